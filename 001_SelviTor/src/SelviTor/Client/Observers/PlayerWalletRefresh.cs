@@ -1,0 +1,9 @@
+using SelviTor.Engine;
+
+namespace SelviTor.Client.Observers
+{
+    /// <summary>
+    /// Same signature as PlayerStatRefresh, but not convertible to it.
+    /// </summary>
+    public delegate void PlayerWalletRefresh(IPlayer player);
+}

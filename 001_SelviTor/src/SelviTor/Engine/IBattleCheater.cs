@@ -1,0 +1,8 @@
+namespace SelviTor.Engine
+{
+    public interface IBattleCheater
+	{
+		void Blackjack();
+		void WinRoom();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelviTor.Engine
+{
+    public interface ICollectableItem
+    {
+        bool IsNew { get; set; }
+    }
+}

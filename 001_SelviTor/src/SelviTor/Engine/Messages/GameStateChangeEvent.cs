@@ -1,0 +1,8 @@
+using SelviTor.Utility;
+
+namespace SelviTor.Engine.Messages
+{
+	public class GameStateChangeEvent : GameEvent
+	{
+	}
+}

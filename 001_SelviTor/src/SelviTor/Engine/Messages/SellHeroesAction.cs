@@ -1,0 +1,15 @@
+using Cue;
+using SelviTor.Engine.Messages;
+using SelviTor.Net;
+using static SelviTor.Utils;
+
+namespace SelviTor.Engine.Messages
+{
+	/// <summary>
+	/// One message carries every hero sold, not one message per hero.
+	/// </summary>
+	public class SellHeroesAction : OOBAction
+	{
+		public HeroId[] HeroIds;
+	}
+}

@@ -1,0 +1,7 @@
+namespace SelviTor.Engine.Messages {
+    /// <summary>
+    /// Carries no data. Its type alone ends the turn.
+    /// </summary>
+    public class SkipTurnAction : BattleAction {
+    }
+}
