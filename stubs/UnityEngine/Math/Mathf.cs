@@ -31,6 +31,7 @@ namespace UnityEngine
     public static float Pow(float f, float p) { return (float) Math.Pow(f, p); }
     public static float Sin(float f) { return (float) Math.Sin(f); }
     public static float Cos(float f) { return (float) Math.Cos(f); }
+    public static float Tan(float f) { return (float) Math.Tan(f); }
     public static float Atan2(float y, float x) { return (float) Math.Atan2(y, x); }
     public static float Acos(float f) { return (float) Math.Acos(f); }
     public static float Sign(float f) { return f >= 0 ? 1f : -1f; }
@@ -56,6 +57,15 @@ namespace UnityEngine
     public static float Range(float min, float max) { return min + (float) random.NextDouble() * (max - min); }
     public static int Range(int min, int max) { return max <= min ? min : random.Next(min, max); }
     public static float value { get { return (float) random.NextDouble(); } }
+    public static Vector2 insideUnitCircle
+    {
+      get
+      {
+        var angle = Range(0, 2 * Mathf.PI);
+        var radius = Mathf.Sqrt(value);
+        return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
+      }
+    }
     public static void InitState(int seed) { random = new System.Random(seed); }
   }
 }

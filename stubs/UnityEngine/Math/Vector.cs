@@ -21,6 +21,7 @@ namespace UnityEngine
     public float sqrMagnitude { get { return x * x + y * y; } }
     public float magnitude { get { return Mathf.Sqrt(sqrMagnitude); } }
     public Vector2 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
+    public void Normalize() { this = normalized; }
 
     public static float Dot(Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
     public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
