@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SelviTor.Core;
 
 public class coinAttract : MonoBehaviour {
 

@@ -52,6 +52,11 @@ namespace DungeonMaster
             nodes.RemoveAt(index);
         }
 
+        public Vector3 GetPoint(float ct)
+        {
+            return GetPoint(ct, false);
+        }
+
         public Vector3 GetPoint(float ct, bool loop)
         {
             return GetPoint(ct, loop, Vector3.zero);

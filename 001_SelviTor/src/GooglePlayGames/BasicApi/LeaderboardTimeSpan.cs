@@ -1,7 +1,5 @@
 namespace GooglePlayGames.BasicApi
 {
-    using GooglePlayGames.OurUtils;
-
     /// <summary>
     /// The time span of the leaderboard.
     /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Crutils;
 using Object = UnityEngine.Object;
 using SelviTor.Client;
 using SelviTor.Utility;
@@ -39,6 +38,24 @@ namespace SelviTor.Assets
 			asset = GetAssetInternal<T>(assetName, subPath, isSubAsset, allowNull);
 
 			return asset;
+		}
+
+		/// <summary>
+		/// Looks the asset up in dir; with verbose a miss is logged before the fallback.
+		/// </summary>
+		public T GetAsset<T>(string assetName, string dir, bool verbose)
+			where T : Object
+		{
+			T asset = GetAssetInternal<T>(assetName, dir, false, true);
+			if (asset != null)
+			{
+				return asset;
+			}
+			if (verbose)
+			{
+				ClientHandler.LogWarning("Asset '{0}' not found in '{1}'", assetName, dir);
+			}
+			return LoadMissingIcon<T>();
 		}
 
 		T GetAssetInternal<T>(string assetName, string subPath = "", bool isSubAsset = false, bool allowNull = false)

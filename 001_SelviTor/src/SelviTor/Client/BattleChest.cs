@@ -1,11 +1,6 @@
-using Crutils;
-using SelviTor.Core;
-using SelviTor.Transport;
 using SelviTor.Utility;
-using TMPro;
 using DarkTonic.MasterAudio;
 using SelviTor.Client.Battle;
-using DevionGames;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

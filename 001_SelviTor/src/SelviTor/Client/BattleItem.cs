@@ -1,9 +1,6 @@
-using Crutils;
-using SelviTor.Core;
 using SelviTor.Engine;
 using SelviTor.UI;
 using SelviTor.Utility;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

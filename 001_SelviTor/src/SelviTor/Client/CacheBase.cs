@@ -16,6 +16,17 @@ namespace SelviTor.Client
         public abstract void Reset();
         public abstract void AddToCache(Transform transform, string name, string prefix);
         /// <summary>
+        /// The two-argument overloads use no prefix, so the key is the name alone.
+        /// </summary>
+        public void AddToCache(Transform transform, string name)
+        {
+            AddToCache(transform, name, string.Empty);
+        }
+        public void TryAddToCache(Transform transform, string name)
+        {
+            TryAddToCache(transform, name, string.Empty);
+        }
+        /// <summary>
         /// The Transform overloads cache an object only when its name equals the name asked for,
         /// keying it by that same name.
         /// </summary>

@@ -8,7 +8,6 @@ using SelviTor.Client.Observers;
 using DungeonMaster;
 using UnityEngine.Events;
 using SelviTor.Utility;
-using Crutils;
 using SelviTor.Client.Tracking;
 using SelviTor.Engine;
 using SelviTor.Engine.Config;
@@ -322,7 +321,7 @@ namespace SelviTor.Client
                 yield return null;
             }
 
-            if (screen.ParentType != ScreenType.Null)
+            if (screen.ParentType != ScreenType.None)
             {
                 var routine = ScreenInitialize(screen.ParentType);
                 while (routine.MoveNext())
@@ -358,7 +357,7 @@ namespace SelviTor.Client
                 }
                 switch (ScreenHandler.CurrentScreen)
                 {
-                    case ScreenType.Null:
+                    case ScreenType.None:
                     default:
                         return true;
                     case ScreenType.Reinforcements:
@@ -460,7 +459,7 @@ namespace SelviTor.Client
             List<ScreenType> sTypes = new List<ScreenType>();
             foreach(ScreenType st in System.Enum.GetValues(typeof(ScreenType)))
             {
-                if (st != ScreenType.Null)
+                if (st != ScreenType.None)
                 {
                     sTypes.Add(st);
                 }
@@ -688,7 +687,7 @@ namespace SelviTor.Client
                         MetaClient.TutorialClient.LockButtons(e.TutorialStage);
 
                         var calls = new System.Action[] { 
-                            () => { MetaClient.TutorialClient.OpenSlide ("storyslide3"); } 
+                            () => { MetaClient.TutorialClient.OpenSlide ((TutorialSlideDataId)"storyslide3"); } 
                         };
                         ScreenHandler.AddEnableCallback(ScreenType.MainMenu, calls);
 
@@ -1119,7 +1118,7 @@ namespace SelviTor.Client
             battleRoutine = null;
             BattleClient = null;
             yield return null;
-            Dungeon.Current.DestroyDungeon();
+            DungeonMaster.Dungeon.Current.DestroyDungeon();
             yield return null;
             Resources.UnloadUnusedAssets();
 
@@ -1156,7 +1155,7 @@ namespace SelviTor.Client
                         MetaClient.TutorialClient.LockButtons(e.TutorialStage);
 
                         var calls = new System.Action[] { 
-                            () => { MetaClient.TutorialClient.OpenSlide ("storyslide3"); } 
+                            () => { MetaClient.TutorialClient.OpenSlide ((TutorialSlideDataId)"storyslide3"); } 
                         };
                         ScreenHandler.AddEnableCallback(ScreenType.MainMenu, calls);
 
@@ -1464,10 +1463,10 @@ namespace SelviTor.Client
             button.onClick.AddListener(delegate () { GameEngine.Cheater.CompleteAllAchievements(); });
             button = optionsScreen.FindComponentInChildren<Button>("GiveHeroButton");
             InputField heroInputField = button.transform.FindRecursiveBreadthFirst("InputField").GetComponent<InputField>();
-            button.onClick.AddListener(delegate () { GameEngine.Cheater.GiveHero(heroInputField.text); });
+            button.onClick.AddListener(delegate () { GameEngine.Cheater.GiveHero((HeroDataId)heroInputField.text); });
             button = optionsScreen.FindComponentInChildren<Button>("GiveItemButton");
             InputField itemInputField = button.transform.FindRecursiveBreadthFirst("InputField").GetComponent<InputField>();
-            button.onClick.AddListener(delegate () { GameEngine.Cheater.GiveItem(itemInputField.text); });
+            button.onClick.AddListener(delegate () { GameEngine.Cheater.GiveItem((ItemDataId)itemInputField.text); });
 
         }
 
@@ -1478,9 +1477,9 @@ namespace SelviTor.Client
             var button = shopScreen.FindComponentInChildren<Button>("CloseButton");
             SetBackListener(button, 200, delegate () { ScreenHandler.GoToScreen(ScreenType.MainMenu, 0.1f); });
             var but = shopScreen.FindComponentInChildren<Button>("BuyGemsButton01");
-            but.onClick.AddListener(delegate () { GameEngine.BuyGemPack("GemPack01");});
+            but.onClick.AddListener(delegate () { GameEngine.BuyGemPack((ShopDataId)"GemPack01");});
             but = shopScreen.FindComponentInChildren<Button>("BuyGemsButton02");
-            but.onClick.AddListener(delegate () { GameEngine.BuyGemPack("GemPack02");});
+            but.onClick.AddListener(delegate () { GameEngine.BuyGemPack((ShopDataId)"GemPack02");});
         }
 
         void AddSummonButtonListeners(Transform screens)
@@ -1508,6 +1507,52 @@ namespace SelviTor.Client
         public T GetAsset<T>(string assetName, string subPath = "", bool isSubAsset = false, bool allowNull = false) where T : Object
         {
             return Assets.GetAsset<T>(assetName, subPath, isSubAsset, allowNull);
+        }
+
+        /// <summary>
+        /// Creates a copy of prefab under parent, keeping the prefab's local layout, and gives the
+        /// copy the name.
+        /// </summary>
+        public GameObject InstantiateObject(string name, GameObject prefab, Transform parent)
+        {
+            GameObject instance = Instantiate(prefab);
+            instance.name = name;
+            instance.transform.SetParent(parent, false);
+            return instance;
+        }
+
+        /// <summary>
+        /// The ability ids of the heroes in the current battle, each once.
+        /// </summary>
+        public IEnumerable<AbilityDataId> AttackIds
+        {
+            get
+            {
+                IBattle battle = BattleClient.BattleEngine;
+                return battle.Heroes.Select(heroId => battle.GetHeroAbilityId(heroId)).Distinct();
+            }
+        }
+
+        public HeroData GetHeroByHeroDataId(HeroDataId heroDataId)
+        {
+            return metagame.GetHeroData(heroDataId);
+        }
+
+        /// <summary>
+        /// Load processes still running. The loading overlay is hidden when the last one ends.
+        /// </summary>
+        private int loadProcesses;
+
+        public void DeregisterLoadProcess()
+        {
+            if (loadProcesses > 0)
+            {
+                loadProcesses--;
+            }
+            if (loadProcesses == 0)
+            {
+                ScreenHandler.DisableOverlay(OverlayTypes.Loading);
+            }
         }
 
         public T[] GetAssets<T>(string path) where T : Object

@@ -180,7 +180,7 @@ namespace SelviTor.Client
         // instantiates the skill icon with the given icon id.
         internal static Transform InstantiateSkillIcon(string iconId, bool isResistance = false)
         {
-            var iconPrefab = clientHandler.GetAsset<GameObject>("SkillIconPrefab", dir: "Abilities/SkillIcons/", verbose: false);
+            var iconPrefab = clientHandler.GetAsset<GameObject>("SkillIconPrefab", "Abilities/SkillIcons/");
             var skillIcon = UnityEngine.Object.Instantiate(iconPrefab).transform;
             var iconSprite = clientHandler.GetAsset<Sprite>(Str.Format("{0}", iconId), "Abilities/SkillIcons/");
             var iconImage = skillIcon.FindRecursiveBreadthFirst("Icon").GetComponent<Image>();

@@ -1,11 +1,7 @@
-using SelviTor.Messages.Cms;
-using SelviTor.Messages.Cms.Battle;
 using UnityEngine;
 using PathologicalGames;
 using SelviTor.Engine;
-using SelviTor.Castable;
 using UnityEngine.UI;
-using SelviTor.Client.Dungeon;
 using UnityEngine.EventSystems;
 
 namespace SelviTor.Client

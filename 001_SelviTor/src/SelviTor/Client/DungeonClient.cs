@@ -1188,7 +1188,7 @@ namespace SelviTor.Client
                 heroesList.AddItem(layout);
             }
 
-            for (int i = 0; i < rewards.Runes.Length; i++)
+            for (int i = 0; i < rewards.Runes.Count; i++)
             {
                 IRune rune = rewards.Runes[i];
                 RectTransform runeLayout = metaClient.InventoryClient.InstantiateRune(rune, false, true);

@@ -1,8 +1,5 @@
-using SelviTor.Attributes;
 using SelviTor.Client.Battle;
-using SelviTor.Core;
 using SelviTor.Engine;
-using SelviTor.Messages;
 using SelviTor.Utility;
 using PathologicalGames;
 using System;

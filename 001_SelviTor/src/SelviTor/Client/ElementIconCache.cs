@@ -1,8 +1,5 @@
 using UnityEngine;
-using SelviTor.IO;
-using SelviTor.Core;
 using SelviTor.Engine;
-using SelviTor.Event;
 
 namespace SelviTor.Client
 {

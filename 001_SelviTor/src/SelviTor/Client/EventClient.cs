@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using Com.BelraTix.Dominions.Utility;
 using SelviTor.Engine;
-using Com.BelraTix.Dominions.UI;
-using Com.BelraTix.Dominions.Localization;
 using SelviTor.UI;
 using SelviTor.Utility;
 

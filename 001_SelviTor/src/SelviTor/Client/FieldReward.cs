@@ -1,8 +1,6 @@
 using DarkTonic.MasterAudio;
 using SelviTor.Client.Battle;
 using SelviTor.Engine;
-using SelviTor.Messages.Cms;
-using SelviTor.Messages.Cms.Battle;
 using PathologicalGames;
 using System.Collections;
 using System.Collections.Generic;

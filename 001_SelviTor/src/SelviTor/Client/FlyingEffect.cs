@@ -1,9 +1,5 @@
 using SelviTor.Client;
 using SelviTor.Client.Battle;
-using SelviTor.Engine.Battle;
-using SelviTor.Engine.Rewards;
-using SelviTor.Messages;
-using SelviTor.Messages.Cms.Battle;
 using SelviTor.Utility;
 using PathologicalGames;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Crutils;
 using DarkTonic.MasterAudio;
 using SelviTor.Engine;
 using SelviTor.Engine.Messages;

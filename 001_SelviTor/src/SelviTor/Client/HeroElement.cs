@@ -4,14 +4,9 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Matrix;
 
-using GC = Matrix.GameComponent;
-using GM = Matrix.GameMechanics;
-using GDC = Matrix.GameDataComponent;
-using GDM = Matrix.GameDataMechanics;
-using LOGIC = Matrix.GameLogic;
 using SelviTor.Engine;
+using SelviTor.Client.Battle;
 using System;
 using SelviTor.Utility;
 using dfAnimation = DarkTonic.MasterAudio.MasterAudio;

@@ -16,6 +16,7 @@ namespace SelviTor.Client
         SellCollection,
         ComboPreview,
         MonsterPreview,
-        Other
+        Other,
+        Selected
     }
 }

@@ -260,7 +260,7 @@ namespace SelviTor.Client
             layoutRT.FindRecursiveBreadthFirst("Stars").gameObject.SetActive(false);
             layoutRT.FindRecursiveBreadthFirst("Level").gameObject.SetActive(false);
             layoutRT.FindRecursiveBreadthFirst("Stars").gameObject.SetActive(false);
-            foreach (var child in layoutRT.FindRecursiveBreadthFirst("States"))
+            foreach (Transform child in layoutRT.FindRecursiveBreadthFirst("States"))
             {
                 child.gameObject.SetActive(false);
             }

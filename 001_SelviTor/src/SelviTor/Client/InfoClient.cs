@@ -1,15 +1,8 @@
-using Crutils;
 using SelviTor.Engine;
-using SelviTor.Transport;
-using SelviTor.Core;
 using SelviTor.Utility;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Rewired;
-using DevionGames.UIWidgets;
 using SelviTor.UI;
-using DevionGames;
 
 namespace SelviTor.Client
 {

@@ -1,12 +1,9 @@
 namespace SelviTor.Client {
     using DarkTonic.MasterAudio;
     using SelviTor.Client.Tracking;
-    using SelviTor.Client.Utility;
-    using SelviTor.Core;
     using SelviTor.Engine;
     using SelviTor.Engine.Config;
     using SelviTor.Engine.Messages;
-    using SelviTor.SelvitorResources;
     using SelviTor.UI;
     using SelviTor.Utility;
     using System;
@@ -16,7 +13,6 @@ namespace SelviTor.Client {
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.UI;
-    using SelviTor.AssetBundles;
 
     public class InventoryClient : ClientBase {
         #region Fields
@@ -395,11 +391,11 @@ namespace SelviTor.Client {
         }
 
         void HandleRuneClick(RuneElement rune) {
-            // Clicks are ignored while a bind or unbind animation plays, and on None, Disabled or
+            // Clicks are ignored while a bind or unbind animation plays, and on Empty, Disabled or
             // Locked elements.
             bool valid = rune.IsBinding == false;
             valid &= rune.IsUnbinding == false;
-            valid &= rune.RuneState != RuneState.None;
+            valid &= rune.RuneState != RuneState.Empty;
             valid &= rune.RuneState != RuneState.Disabled;
             valid &= rune.RuneState != RuneState.Locked;
             if(!valid)
@@ -1014,7 +1010,7 @@ namespace SelviTor.Client {
             shardCostObj.GetComponent<TextProxy>().Text = runeString;
             // Unknown shard type falls back to the Rune shard icon. The counts still use the
             // unknown type.
-            var shardImage = this.clientHandler.GetAsset<Sprite>("{0}ShardIcon".Format(rune.UpgradeShardType == RuneShardType.Unknown ? RuneShardType.Rune : rune.UpgradeShardType), "Items/Runes/");
+            var shardImage = this.clientHandler.GetAsset<Sprite>("{0}ShardIcon".Format(rune.UpgradeShardType == RuneShardType.None ? RuneShardType.Rune : rune.UpgradeShardType), "Items/Runes/");
             var runeIconImage = shardCostObj.transform.FindRecursiveBreadthFirst("Icon").GetComponent<Image>();
             runeIconImage.sprite = shardImage;
             var currentShardsObj = this.ObjectCache.GetCachedObject("HeroRune.RuneUpgradePanel.CurrentShards");

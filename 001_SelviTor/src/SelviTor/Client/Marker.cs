@@ -1,5 +1,6 @@
 using UnityEngine;
 using SelviTor.Engine;
+using SelviTor.Utility;
 using UnityEngine.UI;
 
 namespace SelviTor.Client

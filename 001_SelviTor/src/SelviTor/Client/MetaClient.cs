@@ -553,7 +553,7 @@ namespace SelviTor.Client
 
                 heroHandler.RefreshPartyCollection();
 
-                TutorialClient.OpenSlide("HeroSelection");
+                TutorialClient.OpenSlide((TutorialSlideDataId)"HeroSelection");
 
                 // During the first dungeon the back button is hidden, so the player cannot leave
                 // party selection.
@@ -667,7 +667,7 @@ namespace SelviTor.Client
 
                 // Auto-selection runs only when no tutorial slide opens. It may run while the list
                 // is still being built, so it can find no entries yet.
-                if(!TutorialClient.OpenSlide("Reinforcements"))
+                if(!TutorialClient.OpenSlide((TutorialSlideDataId)"Reinforcements"))
                     AutoSelectReinforcement();
 
                 InventoryClient.RefreshEquipSlots();
@@ -1057,7 +1057,7 @@ namespace SelviTor.Client
 
             if((string)heroId == "IncreaseLimit")
             {
-                ClientHandler.SendNotification("IncreaseHeroLimit", null, new UnityEngine.Events.UnityAction[]{
+                ClientHandler.SendNotification((NotificationDataId)"IncreaseHeroLimit", null, new UnityEngine.Events.UnityAction[]{
                     () => gameEngine.IncreaseHeroLimit()
                 });
             }
@@ -1366,7 +1366,7 @@ namespace SelviTor.Client
 
             if(partyCount > 0)
             {
-                ClientHandler.SendNotification("SellHeroes.ContainsPartyHeroes", new object[]{partyCount}, new UnityEngine.Events.UnityAction[]{() => 
+                ClientHandler.SendNotification((NotificationDataId)"SellHeroes.ContainsPartyHeroes", new object[]{partyCount}, new UnityEngine.Events.UnityAction[]{() => 
                     gameEngine.SellHeroes(heroIds)
                 });
             }
@@ -2073,7 +2073,7 @@ namespace SelviTor.Client
             }
             else
             {
-                InfoClient.Instance.InstantiateInfo("GemMine", ObjectCache.GetCachedObject("MainMenu.GemMine"), null);
+                InfoClient.Instance.InstantiateInfo((InfoDataId)"GemMine", ObjectCache.GetCachedObject("MainMenu.GemMine"), null);
                 ClientHandler.RefreshPlayerStats();
             }
         }

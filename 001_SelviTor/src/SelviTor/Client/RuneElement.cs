@@ -1,13 +1,9 @@
 using UnityEngine;
 
-using Matrix;
 
-using GC = Matrix.GameComponent;
-using GM = Matrix.GameMechanics;
-using GDC = Matrix.GameDataComponent;
-using GDM = Matrix.GameDataMechanics;
 using System;
 using SelviTor.Engine;
+using SelviTor.Utility;
 using PathologicalGames;
 
 namespace SelviTor.Client

@@ -3,15 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using UI.Interactive;
 
 using UnityEngine;
 using UnityEngine.UI;
 
-using SelviTor.Core;
 using SelviTor.Engine;
-using SelviTor.MetaGame;
-using SelviTor.MetaGame.Trading;
 using SelviTor.Client.Tracking;
 using SelviTor.Utility;
 
@@ -571,13 +567,13 @@ namespace SelviTor.Client {
 				if (clientHandler.MetaClient != null) {
 					switch (currentScreen) {
 						case ScreenType.MainMenu:
-							clientHandler.MetaClient.TutorialClient.OpenSlide(SlideDataId.storyslide6);
+							clientHandler.MetaClient.TutorialClient.OpenSlide((TutorialSlideDataId)"storyslide6");
 							break;
 						case ScreenType.DungeonReward:
-							clientHandler.MetaClient.TutorialClient.OpenSlide(SlideDataId.RewardScreen);
+							clientHandler.MetaClient.TutorialClient.OpenSlide((TutorialSlideDataId)"RewardScreen");
 							break;
 						case ScreenType.HeroRune:
-							clientHandler.MetaClient.TutorialClient.OpenSlide(SlideDataId.RuneUI);
+							clientHandler.MetaClient.TutorialClient.OpenSlide((TutorialSlideDataId)"RuneUI");
 							break;
 					}
 
@@ -696,6 +692,10 @@ namespace SelviTor.Client {
 
 				enableCallbacks[screenType].Add(actions);
 			}
+		}
+
+		public void AddEnableCallback(ScreenType screenType, Action action) {
+			AddEnableCallback(screenType, new Action[] { action });
 		}
 
 		public void AddEnableRoutine(ScreenType screenType, IEnumerator routine) {

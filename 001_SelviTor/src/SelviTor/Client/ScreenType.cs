@@ -1,8 +1,8 @@
 namespace SelviTor.Client
 {
     /// <summary>
-    /// None is 0 and the rest number by declaration order up to Events at 41. Inserting a screen
-    /// shifts every later value.
+    /// None is 0 and the rest number by declaration order up to HeroLimitUp_NEW at 43. Inserting a
+    /// screen shifts every later value.
     /// </summary>
     public enum ScreenType
     {
@@ -47,6 +47,8 @@ namespace SelviTor.Client
         Friends,
         Achievements,
         Settings,
-        Events
+        Events,
+        Capsule,
+        HeroLimitUp_NEW
     }
 }

@@ -1,12 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-using Matrix;
 
-using GC = Matrix.GameComponent;
-using GM = Matrix.GameMechanics;
-using GDC = Matrix.GameDataComponent;
-using GDM = Matrix.GameDataMechanics;
 
 using SelviTor.Engine;
 

@@ -1,11 +1,6 @@
-using SelviTor.AI.Mind;
-using SelviTor.Core;
 using SelviTor.Engine;
 using SelviTor.Engine.Impl;
-using SelviTor.Reward;
 using SelviTor.Utility;
-using SelviTor.Visuals.Intro;
-using SelviTor.Visuals.Map;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -347,8 +342,8 @@ namespace SelviTor.Client
             TutorialStage tutorialStage = gameEngine.GetTutorialStage;
             // The map and home buttons show only outside the tutorial or in its second dungeon;
             // the restart button is not changed here.
-            ObjectCache.GetCachedObject("DungeonInfo.MapButton").SetActive(tutorialStage == TutorialStage.NotActive || tutorialStage == TutorialStage.SecondDungeon);            
-            ObjectCache.GetCachedObject("DungeonInfo.HomeButton").SetActive(tutorialStage == TutorialStage.NotActive || tutorialStage == TutorialStage.SecondDungeon);
+            ObjectCache.GetCachedObject("DungeonInfo.MapButton").SetActive(tutorialStage == TutorialStage.Finished || tutorialStage == TutorialStage.SecondDungeon);            
+            ObjectCache.GetCachedObject("DungeonInfo.HomeButton").SetActive(tutorialStage == TutorialStage.Finished || tutorialStage == TutorialStage.SecondDungeon);
 
             bool showExitButton = true;
             ObjectCache.GetCachedObject("DungeonInfo.DungeonExitPanel").SetActive(showExitButton);

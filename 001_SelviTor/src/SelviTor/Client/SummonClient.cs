@@ -5,8 +5,6 @@ using SelviTor.Engine;
 using SelviTor.UI;
 using SelviTor.Utility;
 
-using Crutils;
-using DataSheets;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,14 +1,8 @@
-using Crutils;
 using SelviTor.Engine;
-using SelviTor.Transport;
-using SelviTor.Core;
 using SelviTor.Utility;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Rewired;
-using DevionGames.UIWidgets;
 
 namespace SelviTor.Client
 {

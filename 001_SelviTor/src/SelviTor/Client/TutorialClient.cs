@@ -7,7 +7,6 @@ using System.Linq;
 using System.Collections;
 using SelviTor.UI;
 using SelviTor.Utility;
-using SelviTor.Core;
 using SelviTor.Engine;
 using SelviTor.Engine.Impl;
 using SelviTor.Engine.Config;
@@ -627,7 +626,7 @@ namespace SelviTor.Client {
 				foreach (Transform expression in smallCharacter.transform) {
 					// Only the child named after the expression is shown. Expression.None hides
 					// every child.
-					expression.gameObject.SetActive((slideData.Expression != Expression.None && expression.name == slideData.Expression.ToString()));
+					expression.gameObject.SetActive((slideData.Expression != DialogueCharacterExpression.None && expression.name == slideData.Expression.ToString()));
 				}
 				break;
 			case DialogueCharacter.Large:
@@ -635,7 +634,7 @@ namespace SelviTor.Client {
 				largeCharacter.SetActive(true);
 
 				foreach (Transform expression in largeCharacter.transform) {
-					expression.gameObject.SetActive((slideData.Expression != Expression.None && expression.name == slideData.Expression.ToString()));
+					expression.gameObject.SetActive((slideData.Expression != DialogueCharacterExpression.None && expression.name == slideData.Expression.ToString()));
 				}
 				break;
 			}

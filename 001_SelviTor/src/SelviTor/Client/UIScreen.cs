@@ -2,9 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using SelviTor.UI;
+using SelviTor.Utility;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils;
 
 namespace SelviTor.Client {
 
@@ -346,6 +346,10 @@ namespace SelviTor.Client {
             }
         }
 
+        public void AddEnableCallback(System.Action action, bool oneShot = false) {
+            AddEnableCallback(new System.Action[] { action }, oneShot);
+        }
+
         /// <summary>
         /// Both routine lists ignore a routine already added, compared by reference.
         /// </summary>
@@ -373,6 +377,10 @@ namespace SelviTor.Client {
                     }
                 }
             }
+        }
+
+        public void AddDisableCallback(System.Action action, bool oneShot = false) {
+            AddDisableCallback(new System.Action[] { action }, oneShot);
         }
 
         public void AddPreDisableCallback(System.Action[] actions, bool oneShot = false) {

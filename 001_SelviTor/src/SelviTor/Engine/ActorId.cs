@@ -1,5 +1,4 @@
 using System;
-using Utils;
 
 namespace SelviTor.Engine {
     /// <summary>
@@ -228,6 +227,7 @@ namespace SelviTor.Engine {
 	public class NotificationDataId : SelvitorId {
 		protected NotificationDataId(string s) : base(s) { }
         public new static readonly NotificationDataId Empty = new NotificationDataId(string.Empty);
+        public static readonly NotificationDataId SellingPartyMember = new NotificationDataId("SellingPartyMember");
         public static explicit operator NotificationDataId(string s) { return new NotificationDataId(s); }
 	}
 

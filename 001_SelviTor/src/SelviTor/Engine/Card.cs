@@ -21,6 +21,13 @@ namespace SelviTor.Engine {
 			AltLabel = string.IsNullOrEmpty(altLabel) ? label : altLabel;
 		}
 		
+		/// <summary>
+		/// The higher of Value and AltValue, for example 11 for a card worth 1 or 11.
+		/// </summary>
+		public int StrongValue {
+			get { return Value > AltValue ? Value : AltValue; }
+		}
+		
 		public override string ToString() {
 			return Str.Format("[Card - Value: {0}, AltValue: {1}, Elements: {2}, Label: {3}]", Value, AltValue, Elements, Label);
 		}

@@ -15,6 +15,7 @@ namespace SelviTor.Engine
         Default = 0,
         Grim,
         Happy,
-        Worried // 3
+        Worried, // 3
+        None
     }
 }

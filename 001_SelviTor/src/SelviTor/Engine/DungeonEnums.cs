@@ -14,6 +14,7 @@ namespace SelviTor.Engine
     {
         Locked,
         Open,
-        Completed
+        Completed,
+        Previous
     }
 }

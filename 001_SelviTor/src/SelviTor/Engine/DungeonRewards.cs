@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Utils;
 using SelviTor.Utility;
 
 namespace SelviTor.Engine {    

@@ -77,6 +77,14 @@ namespace SelviTor.Engine
 		{
 			g.SendAction(new Messages.WinRoomAction());
 		}
+		public static void UseSpecialAbility(this IGame g, BattleHeroId heroId)
+		{
+			g.UseSpecialAbility(heroId, BattleMonsterId.Empty, BattleHeroId.Empty);
+		}
+		public static void UseSpecialAbility(this IGame g, BattleHeroId heroId, BattleMonsterId monsterId)
+		{
+			g.UseSpecialAbility(heroId, monsterId, BattleHeroId.Empty);
+		}
 		public static void UseSpecialAbility(this IGame g, BattleHeroId heroId, BattleMonsterId monsterId, BattleHeroId targetHeroId)
 		{
 			g.SendAction(new Messages.UseSpecialAbilityAction

@@ -1,7 +1,8 @@
 namespace SelviTor.Engine
 {
     /// <summary>
-    /// Values are explicit, and Unknown is 10, after the ten real types.
+    /// Values are explicit, and Unknown is 10, after the ten real types; CriticalRate came later
+    /// and is 11.
     /// </summary>
     public enum RuneType
     {
@@ -15,6 +16,7 @@ namespace SelviTor.Engine
         CounterDamage = 7,
         Gold = 8,
         Berserk = 9,
-        Unknown = 10
+        Unknown = 10,
+        CriticalRate = 11
     }
 }

@@ -11,6 +11,7 @@ namespace SelviTor.Engine
         Top,
         Bottom,
         Automatic,
+        Center,
     }
     
     /// <summary>
@@ -33,7 +34,8 @@ namespace SelviTor.Engine
         GoldConfirmation,
         Ok,
         EnergyConfirmation,
-        Toggle
+        Toggle,
+        Alert
     }
 
     public enum NotificationPosition

@@ -2,8 +2,6 @@ namespace SelviTor.UI
 {
     #region usings
 
-    using Crutils.Component.UI;
-
     using SelviTor.Client;
     using SelviTor.Engine;
     using SelviTor.Utility;

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -107,7 +108,7 @@ namespace SelviTor.UI
         /// <summary>
         /// Rests the counter and rolls the number from where it stopped
         /// </summary>
-		public IEnumerator Roll(RollingNumberData rollingNumberData, bool overrideQueue, bool reset = true)
+		public IEnumerator Roll(RollingNumberData rollingNumberData, bool overrideQueue = false, bool reset = true)
 		{
 		    canvasGroup.Enable(true, false);
  
@@ -135,7 +136,7 @@ namespace SelviTor.UI
 		    }
 		}
 
-		public IEnumerator Roll(RollingNumberData rollingNumberData, Color color, bool overrideQueue)
+		public IEnumerator Roll(RollingNumberData rollingNumberData, Color color, bool overrideQueue = false)
 		{
 			Text.color = color;
 			

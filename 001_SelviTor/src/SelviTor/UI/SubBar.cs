@@ -1,5 +1,4 @@
 using UnityEngine;
-using SelviTor.Core;
 using UnityEngine.UI;
 
 namespace SelviTor.UI

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using SelviTor.Core;
-using SelviTor.Networking;
 
 namespace SelviTor.Utility
 {

@@ -84,7 +84,7 @@ namespace SelviTor.Utility
             return obj;
         }
 
-        public override bool Equals ( Object obj )
+        public override bool Equals ( object obj )
         {
             return Equals ( obj as ByteTreeBase );
         }

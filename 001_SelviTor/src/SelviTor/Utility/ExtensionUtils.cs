@@ -28,6 +28,11 @@ namespace SelviTor.Utility
 			return result;
 		}
 
+		public static Transform GetDescendant(this Transform transform, string name)
+		{
+			return transform.FindRecursive(name);
+		}
+
 		public static Transform FindRecursive(this Transform transform, string name)
 		{
 			Transform result;
@@ -397,7 +402,7 @@ namespace SelviTor.Utility
             return vector;
         }
 
-        public static void Enable(this CanvasGroup canvasGroup, bool enable)
+        public static void Enable(this CanvasGroup canvasGroup, bool enable = true)
 		{
 			canvasGroup.Enable(enable, enable);
 		}
@@ -410,6 +415,10 @@ namespace SelviTor.Utility
 			canvasGroup.alpha = enable ? 1 : 0;
 			canvasGroup.interactable = interactable;
 			canvasGroup.blocksRaycasts = interactable;
+		}
+		public static void SetInteractable(this Button button, bool interactable)
+		{
+			button.interactable = interactable;
 		}
 		public static bool Toggle(this CanvasGroup canvasGroup)
 		{

@@ -14,6 +14,11 @@ namespace SelviTor.Utility
       return String.Format ( CultureInfo.InvariantCulture , format , parms );
     }
 
+    public static string Form ( this string format , params object [] parms )
+    {
+      return format . Format ( parms );
+    }
+
     /// <summary>
     /// The parse helpers add the input string to the FormatException message; overflow and null
     /// errors pass through unchanged.
@@ -74,7 +79,7 @@ namespace SelviTor.Utility
     /// 1h 1m" and 90000 gives " 1d". Under 60 seconds, negatives included, gives " &lt; 1m". Output
     /// begins with a space.
     /// </summary>
-    public static string FormatToTime ( int inputSeconds )
+    public static string FormatToTime ( this int inputSeconds )
     {
 
       int secondsInAMin = 60;

@@ -165,6 +165,10 @@ namespace SelviTor.Utility
             }
         }
         
+        public StrTree Union(string another)
+        {
+            return Union(CreateRaw(another));
+        }
         public StrTree Union(IEnumerable<string> another)
         {
             return Union(CreateRaw(another));
@@ -190,7 +194,7 @@ namespace SelviTor.Utility
             using (Prof.P("replacekey"))
             {
                 byte[] b = ToKeyBytes(prefix);
-                return ReplaceBranch(this, b, 0, b.Length, value);
+                return ReplaceBranch<StrTree>(this, b, 0, b.Length, value);
             }
         }
         public StrTree RemoveRaw(string prefix)
@@ -202,7 +206,7 @@ namespace SelviTor.Utility
             using (Prof.P("replaceraw"))
             {
                 byte[] b = ToRawBytes(prefix);
-                return ReplaceBranch(this, b, 0, b.Length, value);
+                return ReplaceBranch<StrTree>(this, b, 0, b.Length, value);
             }
         }
         

@@ -8,7 +8,7 @@ namespace SelviTor.Utility
 {
     public static class Utils
     {
-        public static bool TryDispatch(object obj, string method, params object[] param)
+        public static bool TryDispatch(this object obj, string method, params object[] param)
         {
             object returnValue;
             return TryDispatch(obj, method, out returnValue, param);

@@ -1,9 +1,5 @@
-using Crutils;
-using SelviTor.Core;
 using SelviTor.Engine;
-using SelviTor.Transport;
 using SelviTor.Utility;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -7,18 +7,14 @@ using UnityEngine.UI;
 
 using PathologicalGames;
 
-using DataSheets;
-using Crutils;
 
 using SelviTor.UI;
-using SelviTor.Core;
 using SelviTor.Utility;
 using SelviTor.Engine;
 using SelviTor.Client.UI;
 using SelviTor.Engine.Impl;
 using SelviTor.Engine.Config;
 using SelviTor.Engine.Messages;
-using SelviTor.Engine.Controller;
 
 namespace SelviTor.Client.Battle
 {
@@ -634,7 +630,7 @@ private string DumpState()
         /// </summary>
         public IEnumerator HandleEvent(DungeonEnteredEvent e)
         { 
-            if(this.gameEngine.GetTutorialStage != TutorialStage.Completed)
+            if(this.gameEngine.GetTutorialStage != TutorialStage.Finished)
             {
                 Tracking.Analytics.Instance.TrackFTUE("dungeon_entered_" + e.DungeonId);
             }
@@ -805,7 +801,7 @@ private string DumpState()
 
         public IEnumerator HandleEvent(RoomEnteredEvent e)
         {
-            if (this.gameEngine.GetTutorialStage != TutorialStage.Completed)
+            if (this.gameEngine.GetTutorialStage != TutorialStage.Finished)
             {
                 Tracking.Analytics.Instance.TrackFTUE("room_entered_" + e.DungeonId + "_" + e.RoomIndex);
             }
@@ -863,7 +859,7 @@ private string DumpState()
         public IEnumerator HandleEvent(ContinueDungeonEvent e)
         {
             NotificationHandler notificationHandler = clientHandler.NotificationHandler;
-            NotificationData notificationData = this.gameEngine.GetNotificationData("Dungeon.Death");
+            NotificationData notificationData = this.gameEngine.GetNotificationData((NotificationDataId)"Dungeon.Death");
             Notification notification;
             if (notificationHandler.TryGetNotification(notificationData.Title, out notification))
             {
@@ -883,7 +879,7 @@ private string DumpState()
         /// </summary>
         public IEnumerator HandleEvent(DungeonFinishedEvent e)
         {
-            if (this.gameEngine.GetTutorialStage != TutorialStage.Completed)
+            if (this.gameEngine.GetTutorialStage != TutorialStage.Finished)
             {
                 if (e.Won)
                 {
@@ -1090,7 +1086,7 @@ private string DumpState()
                     {
                         if (this.BattleEngine.HasHeroEnoughTokens(heroId))
                         {
-                            clientHandler.MetaClient.TutorialClient.OpenSlide("SkillReady");
+                            clientHandler.MetaClient.TutorialClient.OpenSlide((TutorialSlideDataId)"SkillReady");
                             break;
                         }
                     }
@@ -1167,7 +1163,7 @@ private string DumpState()
             this.BattleBoard.StartSupercharge();
             this.PreviewDamage();
 
-            clientHandler.MetaClient.TutorialClient.OpenSlide("supercharge1");
+            clientHandler.MetaClient.TutorialClient.OpenSlide((TutorialSlideDataId)"supercharge1");
 
             yield return null;
         }

@@ -1,14 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Crutils;
 using DarkTonic.MasterAudio;
-using SelviTor.Core;
 using SelviTor.Engine;
 using SelviTor.UI;
 using SelviTor.Utility;
 using PathologicalGames;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

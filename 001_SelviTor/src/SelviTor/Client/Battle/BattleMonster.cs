@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 using SelviTor.Engine;
+using SelviTor.UI;
 using SelviTor.Utility;
 using dfAnimation = DarkTonic.MasterAudio.MasterAudio;
 

@@ -6,13 +6,11 @@ using DarkTonic.MasterAudio;
 using SelviTor.Engine;
 using SelviTor.UI;
 using SelviTor.Engine.Config;
-using SelviTor.Core;
 using SelviTor.Client.UI;
 using SelviTor.Utility;
 using PathologicalGames;
 using UnityEngine;
 using UnityEngine.UI;
-using SelviTor.Loc;
 
 namespace SelviTor.Client.Battle {
 	public partial class Board : MonoBehaviour {
@@ -582,6 +580,31 @@ namespace SelviTor.Client.Battle {
 			return nextPositionTransform.position;
 		}
 
+		/// <summary>
+		/// Radius of the circle the hand is fanned on, in canvas units. RearrangeCard shifts each
+		/// slot down by the same 750, so the top of the arc lies on the card circle.
+		/// </summary>
+		const float cardCircleRadius = 750f;
+		/// <summary>
+		/// Angle between two neighbouring cards, in degrees; on the radius above they sit about 52
+		/// units apart.
+		/// </summary>
+		const float cardCircleStep = 4f;
+
+		/// <summary>
+		/// The slot of the card at index on a circle whose centre is the card circle's position,
+		/// in canvas units. The hand is centred on the top of the circle, so an odd count puts the
+		/// middle card straight up, and each card is turned to follow the arc.
+		/// </summary>
+		void GetCardPositionInCircle(out Vector2 pos, out Vector3 rot, int index) {
+			float angle = (index - (GameCards.Count - 1) / 2f) * cardCircleStep;
+			float radians = angle * Mathf.Deg2Rad;
+
+			Vector2 centre = CardCircle.position / clientHandler.CanvasScale;
+			pos = centre + new Vector2(Mathf.Sin(radians), Mathf.Cos(radians)) * cardCircleRadius;
+			rot = new Vector3(0, 0, -angle);
+		}
+
 		IEnumerator RearrangeCard(RectTransform card) {
 			int index = GameCards.IndexOf(card);
 			Vector2 pos;
@@ -665,7 +688,7 @@ namespace SelviTor.Client.Battle {
 					pos = new Vector3(0, pos.y, 0);
 
 					// The lookup key is "SpecialAttack_" + animator string + hero Id.
-					var specialAttackName = "SpecialAttack_" + abilityName + clientHandler.GetHeroByHeroDataId(heroDataId).Id.Id;
+					var specialAttackName = "SpecialAttack_" + abilityName + clientHandler.GetHeroByHeroDataId(heroDataId).Id;
 					GameObject go;
 					var hasPooledObject = specialAttackObjects.TryGetValue(specialAttackName, out go);
 

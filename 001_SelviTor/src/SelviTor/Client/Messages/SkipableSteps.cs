@@ -1,6 +1,4 @@
 using SelviTor.Client.Battle;
-using SelviTor.Messages;
-using SelviTor.Messages.Cms.Battle;
 using SelviTor.Utility;
 using PathologicalGames;
 using System.Collections;

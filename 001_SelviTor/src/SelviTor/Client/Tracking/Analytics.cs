@@ -203,6 +203,14 @@ namespace SelviTor.Client.Tracking {
             TrackEvent("hero_gained", data);
         }
 
+        public void TrackHeroEvent(HeroEvent heroEvent, string action, string label) {
+            Dictionary<string, string> data = new Dictionary<string, string>();
+            data.Add("hero_event", heroEvent.ToString());
+            data.Add("action", action);
+            data.Add("label", label);
+            TrackEvent("hero_event", data);
+        }
+
         /// <summary>
         /// Every gameplay event carries level and total experience. player must not be null, and
         /// data must not already hold these keys, or Add throws.

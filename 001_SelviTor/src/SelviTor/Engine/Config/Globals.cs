@@ -30,6 +30,10 @@ namespace SelviTor.Engine.Config {
 		public SummonDataId HardSummonId;
 		public SummonDataId MaterialSummonId;
 		public SummonDataId ReinforcementSummonId;
+		/// <summary>
+		/// When set, a hand over 21 is thrown away for a new one instead of ending the turn.
+		/// </summary>
+		public bool NewHandOnOverage;
 		public bool CardsGiveTokens;
 		public bool TurnsGiveTokens;
 		public int MaxFusionSacrifices;

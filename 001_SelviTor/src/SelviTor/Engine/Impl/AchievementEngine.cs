@@ -330,6 +330,12 @@ namespace SelviTor.Engine.Impl
 		}
 
 
+        public void IncreaseAchievementProgression(AchievementDataId achievementDataId)
+		{
+			IncreaseAchievementProgression(achievementDataId, 1);
+		}
+
+
         public void IncreaseAchievementProgression(AchievementDataId achievementDataId, int increase)
 		{
 			if (increase <= 0)

@@ -2,7 +2,6 @@ using SelviTor.Client;
 using SelviTor.Engine.Config;
 using SelviTor.Engine.Messages;
 using SelviTor.Engine.Impl.Battle;
-using SelviTor.Networking;
 
 namespace SelviTor.Engine.Impl {
     class Area : IArea

@@ -1,5 +1,6 @@
 using SelviTor.Engine.Config;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -23,7 +24,7 @@ namespace SelviTor.Engine.Impl
         /// <summary>
         /// Moves a up to a multiple of b. For example, 7 and 2 give a = 8 and a result of 4.
         /// </summary>
-        internal static int CeilDivide(int a, int b)
+        internal static int CeilDivide(this int a, int b)
         {
             //make it go towards positive inifinity
             a += (-a % b + b) % b;
@@ -44,6 +45,23 @@ namespace SelviTor.Engine.Impl
             return a / b;
         }
                
+        /// <summary>
+        /// Runs a routine to its end at once, nested routines included, and then calls then. Whatever
+        /// the routine yields is dropped, so it suits routines run for their side effects.
+        /// </summary>
+        internal static void FinishWith(this IEnumerator routine, Action then)
+        {
+            var routines = new Stack<IEnumerator>();
+            routines.Push(routine);
+            while (routines.Count > 0)
+            {
+                var top = routines.Peek();
+                if (!top.MoveNext()) routines.Pop();
+                else if (top.Current is IEnumerator) routines.Push((IEnumerator)top.Current);
+            }
+            then();
+        }
+
         internal static int GetDamage(int strength, AbilityEffectiveness effectiveness)
         {           
             // Truncates toward zero. For example, strength 100 with Good gives 135, and with Bad

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SelviTor.Engine.Config;
-using SelviTor.Core;
 using SelviTor.Engine.Messages;
 using SelviTor.Utility;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SelviTor.Core;
 using SelviTor.Engine.Config;
 using SelviTor.Engine.Messages;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SelviTor.Core;
 using SelviTor.Engine.Config;
 
 namespace SelviTor.Engine.Impl

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using SelviTor.Core;
 using SelviTor.Engine.Config;
 using SelviTor.Engine.Messages;
 using UnityEngine.Events;

@@ -2,11 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SelviTor.Curses;
 using SelviTor.Engine;
-using SelviTor.Engine.Adventuring;
-using SelviTor.Localization;
-using SelviTor.Netherworld;
 using SelviTor.Utility;
 using UnityEngine.Events;
 

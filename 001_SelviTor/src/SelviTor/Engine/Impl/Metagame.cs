@@ -4,22 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Text.RegularExpressions;
-using Crutils;
-using SelviTor.Client.Achievements;
-using SelviTor.Client.Ads;
-using SelviTor.Client.Events;
-using SelviTor.Client.Insta;
-using SelviTor.Client.Localization;
-using SelviTor.Client.Notifications;
-using SelviTor.Client.ResultScreen;
-using SelviTor.Client.Social;
 using SelviTor.Client.Tracking;
-using SelviTor.Client.Upsell;
-using SelviTor.Client.Versioning;
-using SelviTor.Config;
 using SelviTor.Engine.Config;
 using SelviTor.Engine.Messages;
-using SelviTor.Events;
 using SelviTor.Utility;
 using UnityEngine;
 using UnityEngine.Events;
@@ -924,7 +911,7 @@ namespace SelviTor.Engine.Impl
         /// <summary>
         /// Sells in order until it reaches a party member. At that point it asks for confirmation
         /// and stops, so heroes before it are already sold, and their gold is never reported
-        /// because the final SellHeroEvent is skipped.
+        /// because the final SellHeroesEvent is skipped.
         /// </summary>
         IEnumerator SellHeroes(SellHeroesAction action) {
             var heroIds = action.HeroIds;
@@ -941,7 +928,7 @@ namespace SelviTor.Engine.Impl
                     var calls = new UnityAction[] {
                         delegate {
                             // Runs only on confirmation. It sells just this hero, and the event
-                            // reports HeroIds[0] with only this hero's gold.
+                            // reports only this hero and its gold.
                             RemoveFromPartyRoutine(new RemoveFromPartyAction { HeroId = heroId }).FinishWith(()=>{
                                 playerGold = SellHero(heroId);
 
@@ -952,7 +939,7 @@ namespace SelviTor.Engine.Impl
                                     GetHeroRarity(heroId) + " " +
                                     GetHeroName(heroId));
 
-                                Events.Post(new SellHeroEvent { HeroId = action.HeroIds[0], Gold = playerGold }, false);
+                                Events.Post(new SellHeroesEvent { Success = true, SoldHeroIds = new[] { heroId }, GainedGold = playerGold }, false);
                             });
                         }
                     };
@@ -985,7 +972,7 @@ namespace SelviTor.Engine.Impl
                 }
             }
 
-            Events.Post(new SellHeroEvent { HeroId = action.HeroIds[0], Gold = playerGold }, false);
+            Events.Post(new SellHeroesEvent { Success = true, SoldHeroIds = heroIds, GainedGold = playerGold }, false);
         }
 
         /// <summary>

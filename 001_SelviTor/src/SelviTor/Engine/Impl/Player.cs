@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Crutils;
 using Config = SelviTor.Engine.Config;
 using SelviTor.Engine.Messages;
 using SelviTor.Utility;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using SelviTor.Core;
-using SelviTor.Battle;
 
 namespace SelviTor.Engine.Impl{
     /// <summary>

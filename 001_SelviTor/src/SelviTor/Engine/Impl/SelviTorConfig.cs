@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using SelviTor.Engine.Adventure;
-using SelviTor.Engine.Cards;
 using SelviTor.Engine.Config;
 using SelviTor.Utility;
 

@@ -1,4 +1,3 @@
-using SelviTor.Core;
 
 namespace SelviTor.Engine.Messages {
     /// <summary>

@@ -1,7 +1,4 @@
-using Cue;
 using SelviTor.Engine;
-using SelviTor.Engine.Adventure;
-using SelviTor.Net;
 
 namespace SelviTor.Engine.Messages
 {

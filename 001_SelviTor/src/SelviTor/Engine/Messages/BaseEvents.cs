@@ -7,10 +7,13 @@ namespace SelviTor.Engine.Messages
 	using System.Reflection;
 
 	/// <summary>
-	/// Type that cannot be constructed, for use as a marker type argument.
+	/// Type that cannot be constructed from outside, for use as a marker type argument; Instance is
+	/// its single value, which step routines may yield in place of null.
 	/// </summary>
 	public sealed class Null
 	{
+		public static readonly Null Instance = new Null();
+
 		private Null()
 		{
 		}

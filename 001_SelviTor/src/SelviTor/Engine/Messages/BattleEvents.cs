@@ -9,6 +9,10 @@ namespace SelviTor.Engine.Messages
 
 	public class HitCardEvent : BattleEvent
 	{
+		/// <summary>
+		/// Cards dealt at once when a turn opens with an empty hand; a plain hit leaves it 0.
+		/// </summary>
+		public int DealCards;
 	}
 
 	public class StandEvent : BattleEvent

@@ -1,7 +1,4 @@
-using Cue;
-using SelviTor.Net;
 using SelviTor.Engine;
-using static SelviTor.Utils;
 
 namespace SelviTor.Engine.Messages
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SelviTor.Client;
-using SelviTor.Engine.Trade;
 using SelviTor.Utility;
 
 namespace SelviTor.Engine.Messages

@@ -1,9 +1,4 @@
-using Cue;
-using SelviTor.Engine.Adventure;
-using SelviTor.Net;
-using SelviTor.Logic;
 using SelviTor.Engine;
-using DataSheets;
 
 namespace SelviTor.Engine.Messages
 {

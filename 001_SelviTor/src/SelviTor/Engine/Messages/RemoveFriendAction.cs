@@ -1,7 +1,4 @@
-using Cue;
 using SelviTor.Engine;
-using SelviTor.Net;
-using static SelviTor.Utils;
 
 namespace SelviTor.Engine.Messages
 {

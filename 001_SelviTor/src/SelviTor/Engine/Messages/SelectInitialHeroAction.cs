@@ -1,4 +1,3 @@
-using Cue;
 
 namespace SelviTor.Engine.Messages
 {

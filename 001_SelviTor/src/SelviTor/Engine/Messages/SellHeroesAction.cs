@@ -1,7 +1,4 @@
-using Cue;
 using SelviTor.Engine.Messages;
-using SelviTor.Net;
-using static SelviTor.Utils;
 
 namespace SelviTor.Engine.Messages
 {

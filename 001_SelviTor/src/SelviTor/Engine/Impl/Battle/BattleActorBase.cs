@@ -1,6 +1,4 @@
-using SelviTor.Engine.Data;
 using SelviTor.Engine.Messages;
-using SelviTor.MetaGame;
 using SelviTor.Utility;
 
 namespace SelviTor.Engine.Impl.Battle
@@ -8,12 +6,12 @@ namespace SelviTor.Engine.Impl.Battle
     internal abstract class BattleActorBase
     {
         protected readonly BattleEngine battleEngine;
-        protected readonly Config.SelviTorConfig conf;
+        protected readonly Impl.SelviTorConfig conf;
         public readonly BattleActorId Id;
         public IRandomState random;
         protected readonly BattleEventQueue Events;
 
-        protected BattleActorBase(BattleEventQueue eq, Config.SelviTorConfig c, BattleEngine d, BattleActorId id, INoiseVal noise, bool postInit)
+        protected BattleActorBase(BattleEventQueue eq, Impl.SelviTorConfig c, BattleEngine d, BattleActorId id, INoiseVal noise, bool postInit)
         {
             Events = eq;
             battleEngine = d;

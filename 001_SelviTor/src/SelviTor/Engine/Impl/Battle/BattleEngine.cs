@@ -2,11 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SelviTor.Core;
 using SelviTor.Engine.Config;
-using SelviTor.Engine.Data;
 using SelviTor.Engine.Messages;
-using SelviTor.MetaGame;
 using SelviTor.Utility;
 
 namespace SelviTor.Engine.Impl.Battle
@@ -17,6 +14,11 @@ namespace SelviTor.Engine.Impl.Battle
         readonly SelviTorConfig conf;
 
         internal Room room;
+        /// <summary>
+        /// Player while a player turn takes actions, Opponent from the end of that turn until the
+        /// next one begins; None until the first turn.
+        /// </summary>
+        internal Phase phase = Phase.None;
         internal IRandomState random;
         List<Room> previousRooms = new List<Room>();
         internal Queue<GameAction> skippedActions = new Queue<GameAction>();
@@ -429,22 +431,22 @@ namespace SelviTor.Engine.Impl.Battle
                 // only once because the stage then becomes Finished.
                 switch (game.tutorialStage)
                 {
-                    case (SelviTor.Engine.Data.TutorialStage.TutorialDungeon):
-                        game.tutorialStage = SelviTor.Engine.Data.TutorialStage.FirstDungeon;
+                    case (SelviTor.Engine.TutorialStage.TutorialDungeon):
+                        game.tutorialStage = SelviTor.Engine.TutorialStage.FirstDungeon;
                         SelviTor.Client.Tracking.Analytics.Instance.TrackFTUE("TutorialStage_" + game.tutorialStage.ToString());
-                        EngineUtils.SaveData("TutorialStage", SelviTor.Engine.Data.TutorialStage.FirstDungeon.ToString());
+                        EngineUtils.SaveData("TutorialStage", SelviTor.Engine.TutorialStage.FirstDungeon.ToString());
                         break;
-                    case (SelviTor.Engine.Data.TutorialStage.FirstDungeon):
-                        game.tutorialStage = SelviTor.Engine.Data.TutorialStage.SecondDungeon;
+                    case (SelviTor.Engine.TutorialStage.FirstDungeon):
+                        game.tutorialStage = SelviTor.Engine.TutorialStage.SecondDungeon;
                         SelviTor.Client.Tracking.Analytics.Instance.TrackFTUE("TutorialStage_" + game.tutorialStage.ToString());
-                        EngineUtils.SaveData("TutorialStage", SelviTor.Engine.Data.TutorialStage.SecondDungeon.ToString());
+                        EngineUtils.SaveData("TutorialStage", SelviTor.Engine.TutorialStage.SecondDungeon.ToString());
                         break;
-                    case (SelviTor.Engine.Data.TutorialStage.SecondDungeon):
+                    case (SelviTor.Engine.TutorialStage.SecondDungeon):
                         game.metagame.Player.GiveGems(conf.tutorialGlobals.TutorialReward);
                         game.metagame.Player.GiveFreeRareSummon(1);
-                        game.tutorialStage = SelviTor.Engine.Data.TutorialStage.Finished;
+                        game.tutorialStage = SelviTor.Engine.TutorialStage.Finished;
                         SelviTor.Client.Tracking.Analytics.Instance.TrackFTUE("TutorialStage_" + game.tutorialStage.ToString());
-                        EngineUtils.SaveData("TutorialStage", SelviTor.Engine.Data.TutorialStage.Finished.ToString());
+                        EngineUtils.SaveData("TutorialStage", SelviTor.Engine.TutorialStage.Finished.ToString());
                         break;
                 }
             }
@@ -593,11 +595,11 @@ namespace SelviTor.Engine.Impl.Battle
             return heroes[id];
         }
 
-        internal void HealHero(BattleHeroId heroId, int amount, bool refreshCombinedHealth = true, bool silent = false)
+        internal void HealHero(BattleHeroId heroId, int amount, bool refreshCombinedHealth = true, bool silent = false, bool fromAbility = false)
         {
             // Healing at full health is dropped entirely, so no HeroHealedEvent is posted;
             // otherwise it is capped at CombinedMaxHealth, while the event still reports the
-            // requested amount.
+            // requested amount. A heal from an ability waits for the cast that caused it.
             if (CombinedHealth == CombinedMaxHealth)
                 return;
             CombinedHealth = Math.Min(CombinedHealth + amount, CombinedMaxHealth);
@@ -606,11 +608,11 @@ namespace SelviTor.Engine.Impl.Battle
                 HeroId = heroId,
                 Heal = amount,
                 RefreshCombinedHealth = refreshCombinedHealth,
-                PrerequisiteEvents = new Type[] { typeof(SuperCastEvent), typeof(ComboCastEvent) }
+                PrerequisiteEvents = fromAbility ? new Type[] { typeof(SuperCastEvent), typeof(ComboCastEvent) } : new Type[0]
             }, silent);
         }
 
-        internal int HurtHero(BattleHeroId heroId, int amount, bool allowDeath)
+        internal int HurtHero(BattleHeroId heroId, int amount, bool allowDeath = false, bool isMonster = false)
         {
             var sh = GetHero(heroId);
             // Damage goes through the shield, then defence scaled by the leader and reinforcement
@@ -624,8 +626,9 @@ namespace SelviTor.Engine.Impl.Battle
             {
                 amount -= EngineUtils.CeilDivide(amount * conf.abilities[a].Barrier, 100);
             }
-            // Without allowDeath the pool never drops below 1, so the hit cannot kill the party.
-            CombinedHealth = Math.Max(CombinedHealth - amount, allowDeath ? 0 : 1);
+            // A monster's blow, or any hit with allowDeath, may empty the pool; other damage leaves
+            // at least 1, so it cannot kill the party.
+            CombinedHealth = Math.Max(CombinedHealth - amount, allowDeath || isMonster ? 0 : 1);
             return amount;
         }
 

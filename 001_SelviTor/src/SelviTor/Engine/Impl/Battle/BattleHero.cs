@@ -1,9 +1,7 @@
-using MatcherUtils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SelviTor.Engine.BattleCommands;
 using SelviTor.Engine.Config;
 using SelviTor.Engine.Messages;
 using SelviTor.Utility;
@@ -261,7 +259,7 @@ namespace SelviTor.Engine.Impl.Battle {
 					// isLast compares against the count of all targets, including cursed ones that
 					// are skipped, so when the last target is cursed no heal is flagged last.
 					bool isLast = cnt == targetHeroes.Count() - 1;
-					battleEngine.HealHero(th.Id, heal, isLast, false);
+					battleEngine.HealHero(th.Id, heal, isLast, false, fromAbility: true);
 					cnt++;
 				}
 			}
@@ -315,7 +313,7 @@ namespace SelviTor.Engine.Impl.Battle {
 			if(spell.Type == SpellType.TransferringSingle && damages > 0) {
 				// Drain converts total damage across all targets at DrainLifeConversionMH percent,
 				// rounded up: 45 damage at 30 heals ceil(1350/100)=14.
-				battleEngine.HealHero(Id, EngineUtils.CeilDivide(damages * conf.globals.DrainLifeConversionMH, 100), true, false);
+				battleEngine.HealHero(Id, EngineUtils.CeilDivide(damages * conf.globals.DrainLifeConversionMH, 100), true, false, fromAbility: true);
 				yield return null;
 			}
 		}

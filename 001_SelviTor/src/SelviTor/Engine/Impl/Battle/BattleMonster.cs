@@ -27,7 +27,7 @@ namespace SelviTor.Engine.Impl.Battle
         internal BattleMonster(
             BattleEventQueue eq, SelviTorConfig c, BattleEngine d,
             MonsterDataId bm, INoiseVal noise)
-            : base(eq, c, d, GenId(), noise)
+            : base(eq, c, d, GenId(), noise, false)
         {
             MonsterDataId = bm;
         }
@@ -35,7 +35,7 @@ namespace SelviTor.Engine.Impl.Battle
         internal BattleMonster(
             BattleEventQueue eq, SelviTorConfig c, BattleEngine d,
             MonsterDataId bm, INoiseVal noise, bool postInit) :
-            base(eq, c, d, GenId(), noise)
+            base(eq, c, d, GenId(), noise, false)
         {
             MonsterDataId = bm;
             if (postInit)
@@ -278,6 +278,9 @@ namespace SelviTor.Engine.Impl.Battle
             else
                 trueDmg = 0;
 
+            // A blow that empties the health bar kills the monster right after its damage event.
+            CheckDeath();
+
             // Any blow, even one that was blocked, uses up the shield.
             SetStatus(ActorStatus.Shielded, 0);
 
@@ -375,6 +378,7 @@ namespace SelviTor.Engine.Impl.Battle
                         EventId = Str.Format(
                             "{0}.Damaged", Id),
                     });
+                    CheckDeath();
                 }
             }
         }

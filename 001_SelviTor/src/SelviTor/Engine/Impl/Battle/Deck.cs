@@ -1,8 +1,6 @@
-using SelviTor.CompilerServices;
 using SelviTor.Engine;
 using SelviTor.Engine.Impl.Battle;
 using SelviTor.Engine.Messages;
-using SelviTor.Math;
 using SelviTor.Utility;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using SelviTor.CompilerServices;
 using SelviTor.Engine;
 using SelviTor.Engine.Config;
 using SelviTor.Engine.Impl;
@@ -9,17 +8,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
-using UnityRNG = SelviTor.Math.UnityRNG;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 using Text = UnityEngine.UI.Text;
 using SelviTor.Client;
-using SelviTor.Social;
-using SelviTor.Engine.Impl.Metagame;
 using UnityEngine;
 using System.Collections;
-using SelviTor.Engine.Impl.Battle.Scheming;
-using SelviTor.Math;
 
 namespace SelviTor.Engine.Impl.Battle
 {
@@ -275,6 +269,23 @@ namespace SelviTor.Engine.Impl.Battle
             }
         }
 
+        /// <summary>
+        /// Throws the hand away and deals two new cards, as at the start of a turn, for a spell
+        /// that grants a new hand. The client is shown the new hand as a whole.
+        /// </summary>
+        internal IEnumerator<Null> DealNewHand()
+        {
+            hand.cards.Clear();
+            for (int i = 0; i < 2; i++)
+            {
+                var pt = PickCard(false, false);
+                while (pt.MoveNext()) yield return null;
+                var ut = UpdateStrengths();
+                while (ut.MoveNext()) yield return null;
+            }
+            Events.Post(new HandChangedEvent { Hand = hand.Cards, PrerequisiteEvents = new[] { typeof(SuperCastEvent), typeof(ComboCastEvent) } });
+        }
+
         public IEnumerator<SelviTor.Engine.Messages.Null> HandleAction(DealAction action)
         {
             deal = true;
@@ -469,7 +480,7 @@ namespace SelviTor.Engine.Impl.Battle
             
             // Single items hit the chosen hero. Other items hit every hero sharing an element with
             // the item, or all heroes when the item has no elements.
-            IEnumerable<BattleHero> heroes = itemdata.Type == TargetType.Single ? new BattleHero[] { dungeon.heroes[action.TargetHeroId] } : dungeon.HeroObjects.Where(h => itemdata.Elements == (Elements)0 || (itemdata.Elements & Events.LiveState.GetHeroElements(h.Id)) != 0);
+            IEnumerable<BattleHero> heroes = itemdata.Type == ItemType.Single ? new BattleHero[] { dungeon.heroes[action.TargetHeroId] } : dungeon.HeroObjects.Where(h => itemdata.Elements == (Elements)0 || (itemdata.Elements & Events.LiveState.GetHeroElements(h.Id)) != 0);
 
             // The item applies to every selected hero and is removed once, as long as at least one
             // hero can take it.
@@ -575,7 +586,7 @@ namespace SelviTor.Engine.Impl.Battle
                         NewHand=true;
                         // In NewHand mode the turn stays open until the dialog callback sets
                         // finished.
-                        Events.Post(new InfoEvent {NotificationId = new NotificationDataId("Oops, too high!"), DescriptionVariables = new object[] { hand.BestValue }, Calls = new UnityAction[] { () => { NewHand=false; finished = true; } } });
+                        Events.Post(new InfoEvent {NotificationId = (NotificationDataId)"Oops, too high!", DescriptionVariables = new object[] { hand.BestValue }, Calls = new UnityAction[] { () => { NewHand=false; finished = true; } } });
                     }
                     else
                     {
@@ -604,7 +615,7 @@ namespace SelviTor.Engine.Impl.Battle
                         {
                             NewHand=true;
                             finished = true;
-                            Events.Post(new InfoEvent {NotificationId = new NotificationDataId("Oops, too high!"), DescriptionVariables = new object[] { hand.BestValue }, Calls = new UnityAction[] { () => { NewHand=false; finished = true; } } });
+                            Events.Post(new InfoEvent {NotificationId = (NotificationDataId)"Oops, too high!", DescriptionVariables = new object[] { hand.BestValue }, Calls = new UnityAction[] { () => { NewHand=false; finished = true; } } });
                         }
                         else
                         {
@@ -639,6 +650,7 @@ namespace SelviTor.Engine.Impl.Battle
                     }
                 }
             }
+            dungeon.phase = Phase.Opponent;
         }
 
         /// <summary>

@@ -1,0 +1,138 @@
+// Stand-in for the Unity engine: Animator, StateMachineBehaviour and Animation, without controllers
+// or clips (the art is missing): parameters and state timing are kept, nothing moves.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+  /// <summary>
+  /// An Animator without a controller asset: it keeps the parameters and layer weights it is
+  /// given and sits in one empty state, which Unity times at one second a cycle. The state starts
+  /// over when the animator is enabled or rebound. There are no transitions, and state machine
+  /// behaviours are never called (they belong to the missing controller).
+  /// </summary>
+  public class Animator : Behaviour
+  {
+    // An empty state (no motion) lasts one second.
+    private const float EmptyStateLength = 1f;
+
+    [NonSerialized] private Dictionary<string, object> m_Parameters;
+    [NonSerialized] private Dictionary<int, float> m_LayerWeights;
+    [NonSerialized] private float m_StateEnterTime;
+
+    private Dictionary<string, object> parameters
+    {
+      get { return m_Parameters ?? (m_Parameters = new Dictionary<string, object>()); }
+    }
+
+    private void OnEnable()
+    {
+      m_StateEnterTime = Time.time;
+    }
+
+    /// <summary>True once the animator runs: enabled on an active object.</summary>
+    public bool isInitialized
+    {
+      get { return isActiveAndEnabled; }
+    }
+
+    /// <summary>A trigger stays set until ResetTrigger: no transition consumes it here.</summary>
+    public void SetTrigger(string name)
+    {
+      parameters[name] = true;
+    }
+
+    public void ResetTrigger(string name)
+    {
+      parameters[name] = false;
+    }
+
+    public void SetBool(string name, bool value)
+    {
+      parameters[name] = value;
+    }
+
+    public void SetInteger(string name, int value)
+    {
+      parameters[name] = value;
+    }
+
+    public void SetLayerWeight(int layerIndex, float weight)
+    {
+      if (m_LayerWeights == null)
+        m_LayerWeights = new Dictionary<int, float>();
+      m_LayerWeights[layerIndex] = weight;
+    }
+
+    /// <summary>Back to the defaults: parameters and weights cleared, the state started over.</summary>
+    public void Rebind()
+    {
+      m_Parameters = null;
+      m_LayerWeights = null;
+      m_StateEnterTime = Time.time;
+    }
+
+    public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+    {
+      return new AnimatorStateInfo((Time.time - m_StateEnterTime) / EmptyStateLength, EmptyStateLength, false);
+    }
+
+    /// <summary>There are no transitions without a controller.</summary>
+    public bool IsInTransition(int layerIndex)
+    {
+      return false;
+    }
+  }
+
+  public struct AnimatorStateInfo
+  {
+    private readonly float m_NormalizedTime;
+    private readonly float m_Length;
+    private readonly bool m_Loop;
+
+    internal AnimatorStateInfo(float normalizedTime, float length, bool loop)
+    {
+      m_NormalizedTime = normalizedTime;
+      m_Length = length;
+      m_Loop = loop;
+    }
+
+    /// <summary>Cycles played: the whole part counts the loops, the fraction the progress in this one.</summary>
+    public float normalizedTime { get { return m_NormalizedTime; } }
+
+    /// <summary>Seconds of one cycle.</summary>
+    public float length { get { return m_Length; } }
+
+    public bool loop { get { return m_Loop; } }
+  }
+
+  /// <summary>A script on a controller's state, told when the state is entered, updated and left.</summary>
+  public abstract class StateMachineBehaviour : ScriptableObject
+  {
+    public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+  }
+
+  /// <summary>
+  /// The legacy Animation component. Its clips are art, which is not here, so it holds none: as in
+  /// Unity for a clip it does not have, Play plays nothing and returns false.
+  /// </summary>
+  public class Animation : Behaviour
+  {
+    public bool isPlaying
+    {
+      get { return false; }
+    }
+
+    public bool Play()
+    {
+      return false;
+    }
+
+    public bool Play(string animation)
+    {
+      return false;
+    }
+  }
+}
