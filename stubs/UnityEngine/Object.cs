@@ -66,7 +66,8 @@ namespace UnityEngine
     /// <summary>
     /// Clones a GameObject with its children and components (a component: its GameObject, and
     /// returns the clone's matching component). Serialised fields are copied; references to
-    /// objects inside the cloned hierarchy point at their clones. The clone is a root object.
+    /// objects inside the cloned hierarchy point at their clones. The clone is a root object with
+    /// the original's local position, rotation and scale; its active parts get Awake and OnEnable.
     /// </summary>
     public static Object Instantiate(Object original)
     {

@@ -25,7 +25,7 @@ namespace UnityEngine
     internal static bool creatingAssets;
     private static float fixedTime;
 
-    private static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+    private static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
     private static readonly Dictionary<Type, PropertyInfo> isDoneProperties = new Dictionary<Type, PropertyInfo>();
 
     private class SceneLoad
@@ -246,7 +246,7 @@ namespace UnityEngine
 
     private static MethodInfo FindMethod(Type type, string name, int argCount)
     {
-      string key = type.AssemblyQualifiedName + ":" + name + ":" + argCount;
+      var key = (type, name, argCount);
       MethodInfo found;
       if (methods.TryGetValue(key, out found)) return found;
       for (var t = type; t != null && t != typeof(Object) && found == null; t = t.BaseType)
