@@ -12,9 +12,11 @@ namespace UnityEngine
     public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
     public static void LogWarning(object message, Object context) { LogWarning(message); }
     public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+    public static void LogWarningFormat(Object context, string format, params object[] args) { LogWarningFormat(format, args); }
     public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
     public static void LogError(object message, Object context) { LogError(message); }
     public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+    public static void LogErrorFormat(Object context, string format, params object[] args) { LogErrorFormat(format, args); }
     public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
     public static void LogException(Exception exception, Object context) { LogException(exception); }
   }

@@ -23,6 +23,12 @@ namespace UnityEngine
     private string errorText;
     private byte[] body = new byte[0];
 
+    /// <summary>
+    /// Form encoding: a space becomes '+', other reserved characters %XX.
+    /// </summary>
+    public static string EscapeURL(string s) { return System.Net.WebUtility.UrlEncode(s); }
+    public static string UnEscapeURL(string s) { return System.Net.WebUtility.UrlDecode(s); }
+
     public WWW(string url) : this(url, null, new Dictionary<string, string>()) { }
 
     public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
