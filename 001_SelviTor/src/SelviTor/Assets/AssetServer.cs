@@ -40,24 +40,6 @@ namespace SelviTor.Assets
 			return asset;
 		}
 
-		/// <summary>
-		/// Looks the asset up in dir; with verbose a miss is logged before the fallback.
-		/// </summary>
-		public T GetAsset<T>(string assetName, string dir, bool verbose)
-			where T : Object
-		{
-			T asset = GetAssetInternal<T>(assetName, dir, false, true);
-			if (asset != null)
-			{
-				return asset;
-			}
-			if (verbose)
-			{
-				ClientHandler.LogWarning("Asset '{0}' not found in '{1}'", assetName, dir);
-			}
-			return LoadMissingIcon<T>();
-		}
-
 		T GetAssetInternal<T>(string assetName, string subPath = "", bool isSubAsset = false, bool allowNull = false)
 			where T : Object
 		{

@@ -9,8 +9,6 @@ namespace SelviTor.Assets
         /// </summary>
         T GetAsset<T>(string assetName, string subPath = "", bool isSubAsset = false, bool allowNull = false) where T : Object;
 
-        T GetAsset<T>(string assetName, string dir, bool verbose) where T : Object;
-
         T[] GetAssets<T>(string path) where T : Object;
 
         void PreloadAssets<T>(string path) where T : Object;

@@ -86,16 +86,16 @@ namespace SelviTor.Client
             // The object map for this list is not cleared here. A second call for the same list id
             // without RefreshCollections or ResetCollections in between throws on the duplicate
             // HeroId key in Add.
-            foreach (Transform child in metagame.Player.HeroCollection.Heroes)
+            foreach (HeroId heroId in metagame.Player.HeroCollection.CollectedHeroes)
             {
-                var heroLayout = InstantiateHeroLayoutSmall(child.GetComponent<IIdentifiable>().Id, child.GetComponent<IMasterDataIdentifiable>().DataId);
+                var heroLayout = InstantiateHeroLayoutSmall(heroId, metagame.GetHeroData(heroId).Id);
                 heroLayout.localScale = Vector3.one;
-                heroObjectLists[heroListId].Add((HeroId)child.GetComponent<IIdentifiable>().Id, heroLayout);
+                heroObjectLists[heroListId].Add(heroId, heroLayout);
 
                 var heroElement = heroLayout.GetComponent<HeroElement>();
                 // InitElement is passed the function, and then ElementFunction is set again to the
                 // same value on the next line.
-                heroElement.InitElement((string)child.GetComponent<IIdentifiable>().Id, heroListId == "Collection" ? HeroElementFunctions.Collection : HeroElementFunctions.Selected);
+                heroElement.InitElement((string)heroId, heroListId == "Collection" ? HeroElementFunctions.Collection : HeroElementFunctions.Selected);
                 heroElement.ElementFunction = heroListId == "Collection" ? HeroElementFunctions.Collection : HeroElementFunctions.Selected;
 
                 scrollList.AddItem(heroLayout);

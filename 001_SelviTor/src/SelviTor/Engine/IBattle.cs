@@ -37,6 +37,9 @@ namespace SelviTor.Engine
         // Get the standard game room
         RoomData GetRoom(RoomDataId roomDataId);
 
+        // Get the config data of a hero
+        HeroData GetHeroData(HeroDataId heroDataId);
+
         // Get the ability of a hero or monster
         AbilityData GetAbility(AbilityDataId abilityDataId);
 

@@ -13,5 +13,10 @@ namespace SelviTor.Engine
         int CollectedHeroCount { get; }
 
         int CollectionLimit { get; }
+
+        /// <summary>
+        /// Works the limit out again from the saved limit increases.
+        /// </summary>
+        void RecalculateCapacity();
     }
 }

@@ -618,6 +618,15 @@ namespace SelviTor.UI
             }
         }
 
+        /// <summary>
+        /// Scrolls back to the start of the list: the left end when horizontal, the top when
+        /// vertical.
+        /// </summary>
+        public void ResetScrollPosition()
+        {
+            ResetScrollPosition(new Vector2(0f, 1f));
+        }
+
         public void ResetScrollPosition(Vector2 position)
         {
             if (GridList == null)

@@ -21,6 +21,14 @@ namespace SelviTor.Utility
         public PooledInstance ParentInstance;
         protected List<PooledInstance> nestedInstances = new List<PooledInstance>();
 
+        /// <summary>
+        /// Belongs to no pool, so Despawn destroys the object.
+        /// </summary>
+        public void Init()
+        {
+            Init(string.Empty);
+        }
+
         public void Init(string poolName)
         {
             PoolName = poolName;

@@ -20,6 +20,14 @@ namespace SelviTor.Utility
     }
 
     /// <summary>
+    /// True for null as for "", like the ids' IsEmpty for a text read from the data.
+    /// </summary>
+    public static bool IsEmpty ( this string s )
+    {
+      return String.IsNullOrEmpty ( s );
+    }
+
+    /// <summary>
     /// The parse helpers add the input string to the FormatException message; overflow and null
     /// errors pass through unchanged.
     /// </summary>

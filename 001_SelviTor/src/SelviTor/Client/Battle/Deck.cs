@@ -21,8 +21,8 @@ namespace SelviTor.Client.Battle {
 		public bool HasInitialHand;
 
 		/// <summary>
-		/// While set, the cards of a hand are dealt all at once rather than one after another.
-		/// Each player turn starts with it cleared.
+		/// While set, a deal does not wait for its cards to reach the circle: they move on their
+		/// own and the deal counts as done at once. Each player turn starts with it cleared.
 		/// </summary>
 		public bool IsSkipping;
 
@@ -65,11 +65,11 @@ namespace SelviTor.Client.Battle {
 		/// <summary>
 		/// Deals the cards in order after those already in the hand, numbering them on from the
 		/// hand's count (hand indices start at 1). The routine pair is marked done and
-		/// HasInitialHand set once the last card is in the circle.
+		/// HasInitialHand set once the last card is in the circle, or while skipping once it is
+		/// dealt.
 		/// </summary>
 		public IEnumerator AutoDraw(IEnumerable<Card> drawnCards, string routinePairId) {
 			int handIndex = board.GameCards.Count;
-			var routines = new List<IEnumerator>();
 
 			foreach (var card in drawnCards) {
 				++handIndex;
@@ -77,17 +77,12 @@ namespace SelviTor.Client.Battle {
 				var routine = board.AddGameCard(gameCard.GetComponent<RectTransform>());
 
 				if (IsSkipping) {
-					routines.Add(routine);
-				} else {
-					while (routine.MoveNext()) {
-						yield return routine.Current;
-					}
+					Coroutines.Start(routine);
+					continue;
 				}
-			}
-
-			var all = Coroutines.YieldAllConcurrent(routines);
-			while (all.MoveNext()) {
-				yield return all.Current;
+				while (routine.MoveNext()) {
+					yield return routine.Current;
+				}
 			}
 
 			HasInitialHand = true;

@@ -35,5 +35,9 @@ namespace SelviTor.Engine.Config {
         public int Barrier;
         public string BlockClass;
         public bool NewHand;
+        /// <summary>
+        /// Name of the ability's attack animation in the client; empty when it has none.
+        /// </summary>
+        public string AnimatorString;
     }
 }

@@ -37,6 +37,10 @@ namespace SelviTor.Engine.Config {
 		/// Empty means no custom sell track applies.
 		/// </summary>
 		public HeroCustomSellTrackDataId CustomSellTrackId = HeroCustomSellTrackDataId.Empty;
+		/// <summary>
+		/// The ability whose attack effect shows this hero; Empty when none does.
+		/// </summary>
+		public AbilityDataId AttackVFXId = AbilityDataId.Empty;
 	}
 	
 	/// <summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using SelviTor.Engine.Config;
+using SelviTor.Utility;
 using System;
 
 namespace SelviTor.Engine.Impl

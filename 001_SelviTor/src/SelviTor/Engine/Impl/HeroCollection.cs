@@ -35,6 +35,10 @@ namespace SelviTor.Engine.Impl {
             get { return collectionLimit; }
         }
 
+        public void RecalculateCapacity() {
+            LoadCollectionLimit();
+        }
+
         /*---------------------
          *       Actions
          * -------------------*/

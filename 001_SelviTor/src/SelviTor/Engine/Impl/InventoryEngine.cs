@@ -102,7 +102,7 @@ namespace SelviTor.Engine.Impl {
       // The equip runs only if the player confirms the "Rune.Bind" notification.
       UnityAction[] calls = { () => metagame.game.EquipRune(action.RuneId, action.HeroId) };
       yield return new Engine.Messages.InfoEvent() {
-        NotificationId = "Rune.Bind", Calls = calls,
+        NotificationId = (NotificationDataId)"Rune.Bind", Calls = calls,
       };
     }
 
@@ -144,7 +144,7 @@ namespace SelviTor.Engine.Impl {
               GameExts.EquipRune(metagame.game, action.RuneId, action.HeroId);
             }};
             yield return new Engine.Messages.InfoEvent() {
-              NotificationId = "Rune_ReplaceExistingWarning",
+              NotificationId = (NotificationDataId)"Rune_ReplaceExistingWarning",
               DescriptionVariables = new object[] { attachedRune.RemoveCost, attachedRune.RemoveCost },
               Calls = calls,
             };
@@ -165,7 +165,7 @@ namespace SelviTor.Engine.Impl {
       IRune rune = Player.GetCollectedRune(action.RuneId);
       UnityAction[] calls = { () => metagame.game.UnequipRune(action.RuneId, action.HeroId) };
       yield return new Engine.Messages.InfoEvent() {
-        NotificationId = "Rune.Unbind", DescriptionVariables = new object[] { rune.RemoveCost, rune.RemoveCost }, Calls = calls,
+        NotificationId = (NotificationDataId)"Rune.Unbind", DescriptionVariables = new object[] { rune.RemoveCost, rune.RemoveCost }, Calls = calls,
       };
     }
 
@@ -185,7 +185,7 @@ namespace SelviTor.Engine.Impl {
           reason = $"Succesfully unequipped rune {rune} from hero {hero}!"; result = true;
         } else { reason = "Not enough gold!"; reasonId = "NotEnoughGold";
           // Sends the cost alongside current gold so the notification can show both.
-          yield return new Engine.Messages.InfoEvent() { NotificationId = reasonId, DescriptionVariables = new object[] { rune.RemoveCost, Player.Gold } };
+          yield return new Engine.Messages.InfoEvent() { NotificationId = (NotificationDataId)reasonId, DescriptionVariables = new object[] { rune.RemoveCost, Player.Gold } };
         }
       } else { reason = "Rune is already unequipped!"; }
 
@@ -225,17 +225,17 @@ namespace SelviTor.Engine.Impl {
               }
               // Saved only on success; a failed roll changes nothing on the rune itself.
               Player_.SaveRune(rune);
-              metagame.AchievementEngine.IncreaseAchievementProgression("RuneUpgrade01", 1);
-              metagame.AchievementEngine.IncreaseAchievementProgression("RuneUpgrade02", 1);
-              metagame.AchievementEngine.IncreaseAchievementProgression("RuneUpgrade03", 1);
-              metagame.AchievementEngine.IncreaseAchievementProgression("RuneUpgrade04", 1);
+              metagame.AchievementEngine.IncreaseAchievementProgression((AchievementDataId)"RuneUpgrade01", 1);
+              metagame.AchievementEngine.IncreaseAchievementProgression((AchievementDataId)"RuneUpgrade02", 1);
+              metagame.AchievementEngine.IncreaseAchievementProgression((AchievementDataId)"RuneUpgrade03", 1);
+              metagame.AchievementEngine.IncreaseAchievementProgression((AchievementDataId)"RuneUpgrade04", 1);
               result = true; reason = "Rune upgrade succeeded!"; reasonId = "Rune_Upgrade_Success";
             } else {
               result = false; reason = "Rune upgrade failed!"; reasonId = "Rune_Upgrade_Failed";
             }
           } else { reason = "Not enough shards!"; reasonId = "Rune_Upgrade_NotEnoughShards";
             yield return new Engine.Messages.InfoEvent() {
-              NotificationId = "Rune_Upgrade_NotEnoughShards", DescriptionVariables = new object[] { rune.UpgradeShardRequirement, rune.UpgradeShardType }
+              NotificationId = (NotificationDataId)"Rune_Upgrade_NotEnoughShards", DescriptionVariables = new object[] { rune.UpgradeShardRequirement, rune.UpgradeShardType }
             };
           }
         } else { reason = "Not enough gold!"; reasonId = "NotEnoughGold"; }
@@ -289,7 +289,7 @@ namespace SelviTor.Engine.Impl {
         $"{rune.MinDisenchantShardGain}-{rune.MaxDisenchantShardGain}" : $"{rune.MinDisenchantShardGain}");
 
       yield return new Engine.Messages.InfoEvent() {
-        NotificationId = "Rune.Disenchant", DescriptionVariables = null, AdditionalDescriptions = additionalDescriptions, Calls = calls, RuneId = action.RuneId,
+        NotificationId = (NotificationDataId)"Rune.Disenchant", DescriptionVariables = null, AdditionalDescriptions = additionalDescriptions, Calls = calls, RuneId = action.RuneId,
       };
     }
 
@@ -302,7 +302,7 @@ namespace SelviTor.Engine.Impl {
       if(rune.IsEquipped()) {
         UnityAction[] calls = { () => GameExts.UnequipRune(metagame.game, action.RuneId, rune.EquippedHeroId, false, false), () => metagame.game.DisenchantRune(action.RuneId) };
         yield return new Engine.Messages.InfoEvent() {
-          NotificationId = "Rune_DestroyAttachedWarning", DescriptionVariables = null, Calls = calls,
+          NotificationId = (NotificationDataId)"Rune_DestroyAttachedWarning", DescriptionVariables = null, Calls = calls,
         };
       } else {
         // The upper bound is passed as Max + 1, so Max itself can be rolled; with Min 2 and Max 4

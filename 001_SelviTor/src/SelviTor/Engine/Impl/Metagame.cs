@@ -528,7 +528,7 @@ namespace SelviTor.Engine.Impl
         public IEnumerable<HeroId> FullParty { get { return party; } }
         public HeroId PartyFriend { get; internal set; }
 
-        public FriendId ReinforcementFriendId { get; internal set; }
+        public FriendId ReinforcementFriendId { get; internal set; } = FriendId.Empty;
 
         public void SetEmptyParty() {
             SetPartyInternal(Enumerable.Repeat(HeroId.Empty, PartySize), HeroId.Empty, false);

@@ -77,6 +77,9 @@ namespace SelviTor.Engine.Impl {
             // target type, such as enums, ids and arrays. The pair of types is cached, so each
             // lookup by reflection happens once per input and output type.
             mh.info = t.GetMethod("Conv", new Type[] { inType, outType.MakeByRefType() });
+            // The binder takes an enum's out parameter for the int one, so the two-argument form
+            // only counts with the exact output type; enums then get their own converter below.
+            if (mh.info != null && mh.info.GetParameters()[1].ParameterType != outType.MakeByRefType()) mh.info = null;
             mh.parms = new object[2];
             // When neither overload exists, the entry is still cached with a null method, so the
             // later Invoke throws on this call and on every later call for the same pair of types.

@@ -193,12 +193,12 @@ namespace SelviTor.Engine.Impl
         {
             var player = metagame.Player;
             var energyTicks = gameTicker.PassTicks();
-            if (energyTicks > 0) Queue(player.PassEnergyTicks(energyTicks));
+            if (energyTicks > 0) QueueEvents(player.PassEnergyTicks(energyTicks));
             var gemTicks = gemMineTicker.PassTicks();
-            if (gemTicks > 0) Queue(player.PassGemMineTicks(gemTicks));
+            if (gemTicks > 0) QueueEvents(player.PassGemMineTicks(gemTicks));
         }
 
-        void Queue(IEnumerator<GameEvent> routine)
+        void QueueEvents(IEnumerator<GameEvent> routine)
         {
             while (routine.MoveNext())
                 if (routine.Current != null) events.Enqueue(routine.Current);
@@ -402,12 +402,16 @@ namespace SelviTor.Engine.Impl
                     foreach (var me in metagame.Events.GetEvents()) yield return me;
                     while (waitForRoom)
                     {
-                        if (actionQueue.Count > 0 && actionQueue.Peek() is EnterRoomAction)
+                        var next = actionQueue.Count > 0 ? actionQueue.Peek() : null;
+                        if (next is EnterRoomAction)
                         {
                             actionQueue.Dequeue();
                             waitForRoom = false;
                         }
-                        else if (actionQueue.Count > 0 && actionQueue.Peek() is OOBAction) yield return OOBRoutine();
+                        // An action for the battle itself belongs to the next room, which then
+                        // starts without waiting.
+                        else if (next is BattleAction || next is GiveUpDungeonAction) waitForRoom = false;
+                        else if (next is OOBAction) yield return OOBRoutine();
                         else yield return null;
                     }
                     if (actionQueue.Count > 0)

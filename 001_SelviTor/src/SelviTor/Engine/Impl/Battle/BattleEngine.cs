@@ -468,6 +468,9 @@ namespace SelviTor.Engine.Impl.Battle
             {
                 actionQueue.Enqueue(skippedActions.Dequeue());
             }
+            // Ends the last step like every other one, so DungeonRoutine hands out the
+            // DungeonFinishedEvent.
+            yield return null;
         }
 
         internal IEnumerable<BattleHero> HeroObjects
@@ -562,6 +565,11 @@ namespace SelviTor.Engine.Impl.Battle
         public RoomData GetRoom(RoomDataId roomDataId)
         {
             return conf.rooms[roomDataId];
+        }
+
+        public HeroData GetHeroData(HeroDataId heroDataId)
+        {
+            return conf.heroes[heroDataId];
         }
 
         public AbilityData GetAbility(AbilityDataId abilityDataId)
