@@ -126,6 +126,33 @@ namespace SelviTor.Tests.Engine
       }
     }
 
+    /// <summary>
+    /// Plays the dungeon being entered as the client does, each answer sent once the game is quiet
+    /// (the deal and the animations done): EnterRoom after the dungeon or a room is shown, and at
+    /// each turn `turn` (true when it acted), or else Forfeit when the party has fallen and Stand.
+    /// </summary>
+    public DungeonFinishedEvent PlayDungeon(Func<IBattle, bool> turn = null, int maxSteps = 500)
+    {
+      IBattle battle = null;
+      int seen = Events.FindLastIndex(e => e is DungeonEnteredEvent);
+      if (seen < 0 || Events.Skip(seen).Any(e => e is DungeonFinishedEvent)) seen = Events.Count;
+      for (int step = 0; step < maxSteps; step++)
+      {
+        Drain(10);
+        var news = Events.Skip(seen).ToList();
+        seen = Events.Count;
+        var finished = news.OfType<DungeonFinishedEvent>().FirstOrDefault();
+        if (finished != null) return finished;
+        var last = news.LastOrDefault(e => e is DungeonEnteredEvent || e is RoomFinishedEvent || e is HitCardEvent);
+        battle = news.OfType<DungeonEnteredEvent>().Select(e => e.Battle).LastOrDefault() ?? battle;
+        if (last is DungeonEnteredEvent || last is RoomFinishedEvent) Game.EnterRoom();
+        else if (turn != null && turn(battle)) { }
+        else if (battle.CombinedHealth <= 0) Game.ForfeitDungeon();
+        else Game.Stand(BattleMonsterId.Empty);
+      }
+      throw new TimeoutException("the dungeon did not end");
+    }
+
     public void Dispose()
     {
       Host.Reset();

@@ -432,7 +432,8 @@ namespace SelviTor.Engine.Impl
                             }
                         }
 
-                        Party = party;
+                        Party = party.Where((h, i) => i < PartySize);
+                        RefreshLeaderSkills();
                         SaveParty();
 
                         // Friends are requested after the party is filled, because LoadFriends
@@ -1556,9 +1557,10 @@ namespace SelviTor.Engine.Impl
                  "friendId", (string)friendId
                  );
             
-            // Neither replaced list is assigned back to friendList.
-            friendList.ReplaceKey((string)(SelvitorId)friendId, friendList[friendId].ReplaceKey("status", "0"));
-            friendList.ReplaceKey((string)(SelvitorId)friendId, friendList[friendId].ReplaceKey("available", "0"));
+            friendList = SelviTor.Utility.ByteTreeBase.Cast<FriendList>(
+                friendList.ReplaceKey((string)(SelvitorId)friendId, friendList[friendId].ReplaceKey("status", "0")));
+            friendList = SelviTor.Utility.ByteTreeBase.Cast<FriendList>(
+                friendList.ReplaceKey((string)(SelvitorId)friendId, friendList[friendId].ReplaceKey("available", "0")));
                 
 
             UpdateAcquaintanceAvailability();

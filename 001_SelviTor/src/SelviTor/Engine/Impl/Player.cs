@@ -269,8 +269,8 @@ namespace SelviTor.Engine.Impl
             this.GemMineCount = LoadPlayerDataInt("GemMineCount", 0);
 
             LoadInventory();
-            // The inventory is loaded before the time skip, and the gem ticker is created before
-            // it, because SkipTime advances that ticker.
+            // The gem ticker is restored from its saved tick time, which already counts the time
+            // offline, so the skip below moves only the energy ticker.
             var secLastTick = Str.ToLong(EngineUtils.LoadString("GemMineTicker.SecondsAtLastTick", "0"));
             // 0 means no stored tick time. Starting from now avoids treating the whole span since
             // the epoch as elapsed mine time.
@@ -283,7 +283,7 @@ namespace SelviTor.Engine.Impl
             if (!DateTime.TryParse(datetimesTage, out lastSavedTime)) { SelviTorGame.LogWarning("Unable to parse saved DateTime " + datetimesTage + "!"); lastSavedTime = DateTime.UtcNow; }
             var timePassed = DateTime.UtcNow - lastSavedTime;
             // Fractional seconds are truncated. A save 90.7 s ago skips 90 s.
-            this.game.SkipTime((long)timePassed.TotalSeconds);
+            this.game.gameTicker.Skip((long)timePassed.TotalSeconds);
 
             // Set rather than increased, so repeated loads do not inflate progress.
             this.game.metagame.AchievementEngine.SetAchievementProgression((AchievementDataId)"Guardian01", this.Level);
