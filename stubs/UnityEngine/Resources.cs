@@ -1,8 +1,11 @@
 // Stand-in for the Unity engine: Resources. The game has no assets here: the host registers its
 // prefabs (Resources.Register, stand-in API), and art asked for (sprites, fonts, sounds, ...) is a
-// blank object of the asked type.
+// blank object of the asked type. Prefabs may also be plain-text files (.txt) in the folder named by
+// the setting UNITY_RESOURCES_PATH: an indented tree of object names, each with its components.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine
@@ -11,6 +14,7 @@ namespace UnityEngine
   {
     private static readonly List<KeyValuePair<string, Object>> assets = new List<KeyValuePair<string, Object>>();
     private static readonly Dictionary<string, Object> placeholders = new Dictionary<string, Object>();
+    private static bool folderRead;
 
     /// <summary>
     /// Stand-in API, not Unity's: makes asset loadable at path (as under a Resources folder,
@@ -27,6 +31,7 @@ namespace UnityEngine
     /// <summary>The asset at path of that type (a prefab's component of that type), a blank art object, or null.</summary>
     public static Object Load(string path, Type systemTypeInstance)
     {
+      ReadFolder();
       foreach (var pair in assets)
       {
         if (pair.Key != path) continue;
@@ -39,6 +44,7 @@ namespace UnityEngine
     /// <summary>The assets of that type at path, or in the folder path and below.</summary>
     public static Object[] LoadAll(string path, Type systemTypeInstance)
     {
+      ReadFolder();
       var folder = path.TrimEnd('/');
       var result = new List<Object>();
       foreach (var pair in assets)
@@ -82,10 +88,101 @@ namespace UnityEngine
       return placeholder;
     }
 
+    /// <summary>
+    /// Registers each .txt file under UNITY_RESOURCES_PATH as a prefab at its path. A line is
+    /// "Name: Component Field=Value ..., Component ..."; two more spaces of indent make a child;
+    /// a name starting with "-" is an inactive object. A value "@Name" refers to the prefab's
+    /// object of that name (or its component of the field's type).
+    /// </summary>
+    private static void ReadFolder()
+    {
+      var root = Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH");
+      if (folderRead || string.IsNullOrEmpty(root)) return;
+      folderRead = true;
+      var creating = Host.CreatingAssets;
+      Host.CreatingAssets = true;
+      foreach (var file in Directory.GetFiles(root, "*.txt", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+      {
+        var path = Path.ChangeExtension(Path.GetRelativePath(root, file), null).Replace('\\', '/');
+        var parents = new List<Transform>();
+        GameObject prefab = null;
+        references = new List<Action<GameObject>>();
+        foreach (var line in File.ReadAllLines(file).Where(l => l.Trim().Length > 0))
+        {
+          int depth = (line.Length - line.TrimStart().Length) / 2;
+          var parts = line.Trim().Split(new[] { ':' }, 2);
+          var name = parts[0].Trim();
+          var go = new GameObject(name.TrimStart('-'), true);
+          if (name.StartsWith("-")) go.m_ActiveSelf = false;
+          if (depth > 0) go.transform.SetParent(parents[depth - 1], false);
+          else prefab = go;
+          parents.RemoveRange(depth, parents.Count - depth);
+          parents.Add(go.transform);
+          if (parts.Length > 1)
+            foreach (var spec in parts[1].Split(',').Where(c => c.Trim().Length > 0))
+              AddComponent(go, spec.Trim().Split(' '));
+        }
+        foreach (var reference in references) reference(prefab);
+        Register(path, prefab);
+      }
+      Host.CreatingAssets = creating;
+    }
+
+    private static List<Action<GameObject>> references;
+
+    private static void AddComponent(GameObject go, string[] spec)
+    {
+      var types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+        .Where(t => typeof(Component).IsAssignableFrom(t) && (t.Name == spec[0] || t.FullName == spec[0])).ToList();
+      if (types.Count != 1) throw new ArgumentException("no single component type " + spec[0] + " for " + go.name);
+      var component = go.GetComponent(types[0]) ?? go.AddComponent(types[0]);
+      Deserialise(component, 0);
+      foreach (var pair in spec.Skip(1).Select(f => f.Split('=')))
+      {
+        var field = types[0].GetField(pair[0]);
+        var property = field == null ? types[0].GetProperty(pair[0]) : null;
+        var type = field != null ? field.FieldType : property.PropertyType;
+        if (pair[1].StartsWith("@"))
+        {
+          references.Add(prefab =>
+          {
+            var target = prefab.GetComponentsInChildren<Transform>(true).First(t => t.name == pair[1].Substring(1)).gameObject;
+            object referred = type.IsAssignableFrom(typeof(GameObject)) ? target : (object)target.GetComponent(type);
+            if (field != null) field.SetValue(component, referred);
+            else property.SetValue(component, referred);
+          });
+          continue;
+        }
+        var value = type.IsEnum ? Enum.Parse(type, pair[1]) : Convert.ChangeType(pair[1], type, System.Globalization.CultureInfo.InvariantCulture);
+        if (field != null) field.SetValue(component, value);
+        else property.SetValue(component, value);
+      }
+    }
+
+    /// <summary>What Unity's deserialisation leaves in serialised fields not set: empty arrays, lists and strings, new serialisable objects.</summary>
+    private static void Deserialise(object target, int depth)
+    {
+      foreach (var field in target.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+      {
+        if (field.GetValue(target) != null || field.IsInitOnly || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), true)) || field.IsDefined(typeof(NonSerializedAttribute), true)) continue;
+        var type = field.FieldType;
+        if (type == typeof(string)) field.SetValue(target, "");
+        else if (type.IsArray) field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+        else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(target, Activator.CreateInstance(type));
+        else if (type.IsClass && type.IsSerializable && !typeof(Object).IsAssignableFrom(type) && depth < 5 && type.GetConstructor(Type.EmptyTypes) != null)
+        {
+          var value = Activator.CreateInstance(type);
+          Deserialise(value, depth + 1);
+          field.SetValue(target, value);
+        }
+      }
+    }
+
     internal static void Clear()
     {
       assets.Clear();
       placeholders.Clear();
+      folderRead = false;
     }
   }
 }
