@@ -1539,20 +1539,11 @@ namespace SelviTor.Client
         }
 
         /// <summary>
-        /// Load processes still running. The loading overlay is hidden when the last one ends.
+        /// A load process has ended: the loading overlay is hidden.
         /// </summary>
-        private int loadProcesses;
-
         public void DeregisterLoadProcess()
         {
-            if (loadProcesses > 0)
-            {
-                loadProcesses--;
-            }
-            if (loadProcesses == 0)
-            {
-                ScreenHandler.DisableOverlay(OverlayTypes.Loading);
-            }
+            ScreenHandler.DisableOverlay(OverlayTypes.Loading);
         }
 
         public T[] GetAssets<T>(string path) where T : Object
