@@ -50,14 +50,12 @@ namespace UnityEngine
     public static int width { get { return resolution.width; } }
     public static int height { get { return resolution.height; } }
     public static float dpi { get { return 160f; } }
-    public static bool fullScreen { get; set; }
     public static Resolution currentResolution { get { return resolution; } }
 
     public static void SetResolution(int width, int height, bool fullscreen)
     {
       resolution.width = width;
       resolution.height = height;
-      fullScreen = fullscreen;
     }
   }
 

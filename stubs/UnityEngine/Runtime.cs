@@ -532,6 +532,7 @@ namespace UnityEngine
       FlushDestroys();
       RunEndOfFrame();
       FlushDestroys();
+      Input.EndFrame();
     }
 
     internal static void SendApplicationMessage(string name, params object[] args)

@@ -19,8 +19,6 @@ namespace UnityEngine
     public static Color cyan { get { return new Color(0, 1, 1, 1); } }
     public static Color magenta { get { return new Color(1, 0, 1, 1); } }
     public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1); } }
-    public static Color gray { get { return grey; } }
-    public static Color clear { get { return new Color(0, 0, 0, 0); } }
 
     public static Color Lerp(Color x, Color y, float t)
     {

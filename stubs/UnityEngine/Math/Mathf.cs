@@ -6,7 +6,6 @@ namespace UnityEngine
   public static class Mathf
   {
     public const float PI = (float) Math.PI;
-    public const float Infinity = float.PositiveInfinity;
     public const float Deg2Rad = PI / 180f;
     public const float Rad2Deg = 180f / PI;
     public static readonly float Epsilon = float.Epsilon;
@@ -43,13 +42,11 @@ namespace UnityEngine
     public static int RoundToInt(float f) { return (int) Math.Round(f); }
     public static int FloorToInt(float f) { return (int) Math.Floor(f); }
     public static int CeilToInt(float f) { return (int) Math.Ceiling(f); }
-    public static float Floor(float f) { return (float) Math.Floor(f); }
-    public static float Ceil(float f) { return (float) Math.Ceiling(f); }
   }
 
   public static class Random
   {
-    static System.Random random = new System.Random();
+    static readonly System.Random random = new System.Random();
 
     /// <summary>
     /// The float range includes max; the int range excludes it.
@@ -66,6 +63,5 @@ namespace UnityEngine
         return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
       }
     }
-    public static void InitState(int seed) { random = new System.Random(seed); }
   }
 }

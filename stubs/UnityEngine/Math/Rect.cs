@@ -27,7 +27,6 @@ namespace UnityEngine
     /// </summary>
     public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
     public bool Contains(Vector3 p) { return Contains((Vector2) p); }
-    public bool Overlaps(Rect o) { return o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax; }
 
     public static bool operator==(Rect a, Rect b) { return a.Equals(b); }
     public static bool operator!=(Rect a, Rect b) { return !a.Equals(b); }
@@ -57,12 +56,8 @@ namespace UnityEngine
     public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
     public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
-    public Vector3 min { get { return center - extents; } set { SetMinMax(value, max); } }
-    public Vector3 max { get { return center + extents; } set { SetMinMax(min, value); } }
-
-    public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
-    public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
-    public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
+    public Vector3 min { get { return center - extents; } }
+    public Vector3 max { get { return center + extents; } }
 
     public bool Contains(Vector3 p)
     {
@@ -88,8 +83,6 @@ namespace UnityEngine
     public float m20, m21, m22, m23;
     public float m30, m31, m32, m33;
 
-    public static Matrix4x4 identity { get { return new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 }; } }
-
     public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
     {
       var x = q * new Vector3(s.x, 0, 0);
@@ -102,65 +95,6 @@ namespace UnityEngine
         m20 = x.z, m21 = y.z, m22 = z.z, m23 = pos.z,
         m33 = 1
       };
-    }
-
-    public Vector3 MultiplyPoint3x4(Vector3 p)
-    {
-      return new Vector3(
-        m00 * p.x + m01 * p.y + m02 * p.z + m03,
-        m10 * p.x + m11 * p.y + m12 * p.z + m13,
-        m20 * p.x + m21 * p.y + m22 * p.z + m23);
-    }
-
-    public Vector3 MultiplyPoint(Vector3 p)
-    {
-      var v = MultiplyPoint3x4(p);
-      var w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-      return w == 0 ? v : v / w;
-    }
-
-    public Vector3 MultiplyVector(Vector3 v)
-    {
-      return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
-    }
-
-    public static Matrix4x4 operator*(Matrix4x4 a, Matrix4x4 b)
-    {
-      var r = new Matrix4x4();
-      for (int i = 0; i < 4; i++)
-        for (int j = 0; j < 4; j++)
-        {
-          float sum = 0;
-          for (int k = 0; k < 4; k++) sum += a[i, k] * b[k, j];
-          r[i, j] = sum;
-        }
-      return r;
-    }
-
-    public float this[int row, int column]
-    {
-      get
-      {
-        switch (row * 4 + column)
-        {
-          case 0: return m00; case 1: return m01; case 2: return m02; case 3: return m03;
-          case 4: return m10; case 5: return m11; case 6: return m12; case 7: return m13;
-          case 8: return m20; case 9: return m21; case 10: return m22; case 11: return m23;
-          case 12: return m30; case 13: return m31; case 14: return m32; case 15: return m33;
-          default: throw new IndexOutOfRangeException();
-        }
-      }
-      set
-      {
-        switch (row * 4 + column)
-        {
-          case 0: m00 = value; break; case 1: m01 = value; break; case 2: m02 = value; break; case 3: m03 = value; break;
-          case 4: m10 = value; break; case 5: m11 = value; break; case 6: m12 = value; break; case 7: m13 = value; break;
-          case 8: m20 = value; break; case 9: m21 = value; break; case 10: m22 = value; break; case 11: m23 = value; break;
-          case 12: m30 = value; break; case 13: m31 = value; break; case 14: m32 = value; break; case 15: m33 = value; break;
-          default: throw new IndexOutOfRangeException();
-        }
-      }
     }
   }
 }

@@ -61,11 +61,8 @@ namespace UnityEngine
     public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
     public static Vector3 one { get { return new Vector3(1, 1, 1); } }
     public static Vector3 up { get { return new Vector3(0, 1, 0); } }
-    public static Vector3 down { get { return new Vector3(0, -1, 0); } }
     public static Vector3 right { get { return new Vector3(1, 0, 0); } }
-    public static Vector3 left { get { return new Vector3(-1, 0, 0); } }
     public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
-    public static Vector3 back { get { return new Vector3(0, 0, -1); } }
 
     public float this[int i]
     {
@@ -88,8 +85,6 @@ namespace UnityEngine
       var m = d.magnitude;
       return m <= maxDistanceDelta || m == 0 ? target : current + d / m * maxDistanceDelta;
     }
-    public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z)); }
-    public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z)); }
 
     public static Vector3 operator+(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
     public static Vector3 operator-(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
@@ -111,8 +106,6 @@ namespace UnityEngine
     public float x, y, z, w;
 
     public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-
-    public static Vector4 zero { get { return new Vector4(0, 0, 0, 0); } }
 
     public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0); }
     public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
