@@ -92,7 +92,7 @@ namespace UnityEngine
     /// Registers each .txt file under UNITY_RESOURCES_PATH as a prefab at its path. A line is
     /// "Name: Component Field=Value ..., Component ..."; two more spaces of indent make a child;
     /// a name starting with "-" is an inactive object. A value "@Name" refers to the prefab's
-    /// object of that name (or its component of the field's type).
+    /// object of that name (or its component of the field's type); "@A;@B" fills an array field.
     /// </summary>
     private static void ReadFolder()
     {
@@ -146,8 +146,21 @@ namespace UnityEngine
         {
           references.Add(prefab =>
           {
-            var target = prefab.GetComponentsInChildren<Transform>(true).First(t => t.name == pair[1].Substring(1)).gameObject;
-            object referred = type.IsAssignableFrom(typeof(GameObject)) ? target : (object)target.GetComponent(type);
+            Func<string, Type, object> refer = (name, t) =>
+            {
+              var target = prefab.GetComponentsInChildren<Transform>(true).First(c => c.name == name.Substring(1)).gameObject;
+              return t.IsAssignableFrom(typeof(GameObject)) ? target : (object)target.GetComponent(t);
+            };
+            object referred;
+            if (type.IsArray)
+            {
+              // An array of references: "@A;@B".
+              var names = pair[1].Split(';');
+              var array = Array.CreateInstance(type.GetElementType(), names.Length);
+              for (int i = 0; i < names.Length; i++) array.SetValue(refer(names[i], type.GetElementType()), i);
+              referred = array;
+            }
+            else referred = refer(pair[1], type);
             if (field != null) field.SetValue(component, referred);
             else property.SetValue(component, referred);
           });

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Animator, StateMachineBehaviour and Animation, without controllers
-// or clips (the art is missing): parameters and state timing are kept, nothing moves.
+// or clips (the art is missing): parameters, state timing and declared clip events are kept, nothing moves.
 using System;
 using System.Collections.Generic;
 
@@ -19,6 +19,15 @@ namespace UnityEngine
     [NonSerialized] private Dictionary<string, object> m_Parameters;
     [NonSerialized] private Dictionary<int, float> m_LayerWeights;
     [NonSerialized] private float m_StateEnterTime;
+    [NonSerialized] private List<KeyValuePair<float, string>> m_PendingEvents;
+
+    /// <summary>
+    /// Stand-in API, not Unity's: the animation events of the missing controller's clips, as
+    /// "Trigger:Method@Seconds;..." (e.g. "Die:TriggerDeath@0.5;Die:FinishDeath@1"). Setting a
+    /// trigger plays its clip: at each event's time the method is sent to this object's components,
+    /// as Unity sends a clip's animation events.
+    /// </summary>
+    public string ClipEvents = "";
 
     private Dictionary<string, object> parameters
     {
@@ -40,6 +49,23 @@ namespace UnityEngine
     public void SetTrigger(string name)
     {
       parameters[name] = true;
+      foreach (var clipEvent in (ClipEvents ?? "").Split(';'))
+      {
+        if (!clipEvent.StartsWith(name + ":")) continue;
+        var at = clipEvent.Substring(name.Length + 1).Split('@');
+        if (m_PendingEvents == null) m_PendingEvents = new List<KeyValuePair<float, string>>();
+        m_PendingEvents.Add(new KeyValuePair<float, string>(Time.time + float.Parse(at[1], System.Globalization.CultureInfo.InvariantCulture), at[0]));
+      }
+    }
+
+    private void Update()
+    {
+      if (m_PendingEvents == null) return;
+      foreach (var due in m_PendingEvents.FindAll(e => e.Key <= Time.time))
+      {
+        m_PendingEvents.Remove(due);
+        gameObject.SendMessage(due.Value, null, SendMessageOptions.DontRequireReceiver);
+      }
     }
 
     public void ResetTrigger(string name)

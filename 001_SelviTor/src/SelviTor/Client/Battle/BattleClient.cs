@@ -1759,8 +1759,8 @@ private string DumpState()
 
         /// <summary>
         /// Spaces out monster turns: waits until MonsterTurnDelay has passed since the previous
-        /// monster's start. monsterTurnStarts is cleared on each opponent turn, because Add throws
-        /// if the same monster starts twice.
+        /// monster's start. monsterTurnStarts is cleared on each opponent turn; a monster's later
+        /// start replaces its earlier one, as the next opponent turn may be handled before it.
         /// </summary>
         public IEnumerator HandleEvent(MonsterPreTurnEvent e)
         {
@@ -1772,7 +1772,7 @@ private string DumpState()
                 while(Time.time < previousMonsterStartTime + clientHandler.TemporaryVariables.MonsterTurnDelay) yield return null;
             }
 
-            monsterTurnStarts.Add(e.MonsterId, Time.time);
+            monsterTurnStarts[e.MonsterId] = Time.time;
         }
 
         // Monster Attacks
@@ -3198,8 +3198,8 @@ private string DumpState()
                 int monsterHealth = this.battleEngine.GetMonsterHealth(monsterId);
                 if (monsterHealth <= trueTotalDamage)
                 {
-                    // Do nothing, update last preview for monster
-                    this.PreviewDamage(monsterId, totalDamage, trueTotalDamage);
+                    // Do nothing, update last preview for monster (once it is shown, as below)
+                    if (monsterObj != null) this.PreviewDamage(monsterId, totalDamage, trueTotalDamage);
 
                     totalDamage         = 0;
                     trueTotalDamage     = 0;

@@ -376,6 +376,8 @@ namespace SelviTor.Engine.Impl
                 DungeonFinishedEvent finished = null;
                 var afterFinish = new List<GameEvent>();
                 var waitForRoom = false;
+                var announced = false;
+                PlayerTurn dealOffered = null;
 
                 var dungeon = battle.DungeonRoutine(dungeonData);
                 while (dungeon.MoveNext())
@@ -414,11 +416,36 @@ namespace SelviTor.Engine.Impl
                         else if (next is OOBAction) yield return OOBRoutine();
                         else yield return null;
                     }
+                    // A new player turn first offers its deal (the hand is dealt at once), then,
+                    // with its hand dealt, tells the client what it may do, and again after each
+                    // action.
+                    if (battle.phase != Phase.Player) announced = false;
+                    else if (dealOffered != battle.room.playerturn)
+                    {
+                        battle.Events.Post(new PlayerActionEvent {
+                            Actions = new[] { typeof(DealAction), typeof(UseItemAction) },
+                            CanHit = false,
+                            CanDeal = true,
+                            PrerequisiteEvents = new[] { typeof(RoomEnteredEvent) }
+                        });
+                        dealOffered = battle.room.playerturn;
+                    }
+                    else if (!announced && actionQueue.Count == 0 && battle.room.playerturn.hand.cards.Count >= 2 && battle.room.playerturn.HeroesCanAct())
+                    {
+                        battle.Events.Post(new PlayerActionEvent {
+                            Actions = new[] { typeof(HitAction), typeof(StandAction), typeof(UseSpecialAbilityAction), typeof(UseComboAbilityAction), typeof(UseItemAction) },
+                            CanHit = battle.room.playerturn.hand.BestValue < 21,
+                            CanDeal = false,
+                            PrerequisiteEvents = new[] { typeof(CardDrawnEvent), typeof(RoomEnteredEvent) }
+                        });
+                        announced = true;
+                    }
                     if (actionQueue.Count > 0)
                     {
                         var action = actionQueue.Peek();
                         if (battle.phase == Phase.Player && (action is BattleAction || action is GiveUpDungeonAction))
                         {
+                            announced = false;
                             actionQueue.Dequeue();
                             var handler = HandleBattleAction(battle.room.playerturn, action);
                             if (handler != null) while (handler.MoveNext()) { }
