@@ -43,8 +43,10 @@ namespace SelviTor.Example
 
         // The player's path through the start: the intro skipped, a name typed and accepted, the
         // first of the initial heroes chosen, the tutorial dungeon played through the battle screen
-        // up to its reward screen, whose rewards play until its buttons show; after each screen
-        // shows, half a second passes before the player acts, as a person looks before tapping.
+        // up to its reward screen, whose rewards play until its buttons show; then on to the next
+        // dungeon the tutorial leads to (party screen, reinforcement screen, quest), played the same
+        // way to its reward screen, and from there to the main menu; after each screen shows, half a
+        // second passes before the player acts, as a person looks before tapping.
         var ok = Run(3000, () => Screen() == ScreenType.Intro) && Look()
           && Press("IntroScreen", "SkipButton", "Button")
           && Run(600, () => Screen() == ScreenType.PlayerCreation) && Look()
@@ -56,8 +58,18 @@ namespace SelviTor.Example
           && Run(3000, () => client.GameEngine.GetTutorialStage == TutorialStage.TutorialDungeon)
           && Run(3000, () => Screen() == ScreenType.Battle && client.BattleClient != null && client.BattleClient.IsInited) && Look()
           && Play(20000, () => Screen() == ScreenType.DungeonReward) && Look()
-          && Play(3000, () => Find("DungeonRewardScreen", "Buttons").activeInHierarchy && Dialogue() == null) && Look();
-        Console.WriteLine(ok ? "Start done at frame " + frame + ": player \"" + client.GameEngine.Metagame.Player.Name + "\" created, initial hero selected, tutorial dungeon won, reward screen shown"
+          && Play(3000, () => Find("DungeonRewardScreen", "Buttons").activeInHierarchy && Dialogue() == null) && Look()
+          && Press("DungeonRewardScreen", "NextDungeonButton")
+          && Run(3000, () => Screen() == ScreenType.BattlePreparation && Dialogue() != null) && Play(600, () => Dialogue() == null) && Look()
+          && Press("BattlePreparationScreen", "OKButton", "Button")
+          && Run(3000, () => Screen() == ScreenType.Reinforcements) && Look() && Look()
+          && Press("ReinforcementsScreen", "QuestButton", "Button")
+          && Run(3000, () => Screen() == ScreenType.Battle && client.BattleClient != null && client.BattleClient.IsInited) && Look()
+          && Play(40000, () => Screen() == ScreenType.DungeonReward) && Look()
+          && Play(3000, () => Find("DungeonRewardScreen", "Buttons").activeInHierarchy && NextTap() == null) && Look()
+          && Press("DungeonRewardScreen", "NextDungeonButton")
+          && Run(3000, () => Screen() == ScreenType.MainMenu && NextTap() != null) && Play(3000, () => NextTap() == null) && Look();
+        Console.WriteLine(ok ? "Start done at frame " + frame + ": player \"" + client.GameEngine.Metagame.Player.Name + "\" created, initial hero selected, tutorial dungeon and the next one won, main menu shown"
           : "Start stopped at frame " + frame + ": " + (Host.Exceptions.Count > 0 ? "exception above" : "step not reached"));
         File.Delete(prefs);
         return ok && Host.Exceptions.Count == 0 ? 0 : 1;
@@ -247,13 +259,15 @@ namespace SelviTor.Example
     /// <summary>
     /// Scene "DungeonNature", the tutorial dungeon's: the dungeon camera and a path of one tile
     /// whose nodes lead from the entrance through the two rooms (each with its "Room" canvas) to the exit.
+    /// Both are dungeon objects, which the client destroys when the dungeon is left.
     /// </summary>
     static void BuildDungeon()
     {
       var camera = new GameObject("DungeonCamera");
       camera.AddComponent<Camera>();
       camera.AddComponent<DungeonMaster.BezierCamera>();
-      var dungeon = new GameObject("Dungeon").AddComponent<DungeonMaster.Dungeon>();
+      camera.AddComponent<DungeonMaster.DungeonObject>();
+      var dungeon = new GameObject("Dungeon", typeof(DungeonMaster.DungeonObject)).AddComponent<DungeonMaster.Dungeon>();
       dungeon.Initialize("Nature");
       var tile = new GameObject("Tile").AddComponent<DungeonMaster.Tile>();
       tile.transform.SetParent(dungeon.transform, false);

@@ -1066,6 +1066,8 @@ namespace SelviTor.Client
             UpdateLoadMessage("Entering room...");
             yield return null;
             yield return Coroutines.Start(HeroHandler.ResetCollections());
+            // The last battle's actors are cleared only now, when its animations have long ended.
+            if (finishedBattleClient != null) finishedBattleClient.Deinit();
             GameEngine.EnterRoom();
             UpdateLoadMessage("Creating Battle Client...");
             BattleClient = new BattleClient(e.Battle);
@@ -1075,6 +1077,7 @@ namespace SelviTor.Client
         }
         private bool isInBattle = false;
         private System.Collections.IEnumerator battleRoutine;
+        private BattleClient finishedBattleClient;
 
         public IEnumerator HandleEvent(DungeonFinishedEvent e)
         {
@@ -1116,6 +1119,7 @@ namespace SelviTor.Client
                 ScreenHandler.GoToScreen(ScreenType.Loading);
             }
             battleRoutine = null;
+            finishedBattleClient = BattleClient;
             BattleClient = null;
             yield return null;
             DungeonMaster.Dungeon.Current.DestroyDungeon();

@@ -166,6 +166,8 @@ namespace SelviTor.Client.Battle {
 		}
 
 		IEnumerator ReturnCardRoutine(RectTransform card) {
+			// A battle that ended meanwhile leaves the card where it is; the next Init parks it.
+			if (battleClient == null) yield break;
 			var target = transform.position / clientHandler.CanvasScale;
 			var routine = board.MoveCardTowards(card, target, transform.rotation.eulerAngles, card.localScale.x, 2f);
 			while (routine.MoveNext()) {
