@@ -128,6 +128,8 @@ namespace SelviTor.Tests.Engine
         Assert.Equal(heroCount + 1, h.Metagame.CollectedHeroes.Count());
         Assert.NotEmpty(h.Player.Items);
         Assert.Equal(DungeonState.Open, h.Metagame.GetDungeon((DungeonId)"Dungeon01").DungeonState);
+        // The client's reinforcement screen enters the tutorial's dungeon of the new stage.
+        Assert.Equal((DungeonId)"Dungeon01", h.Game.GetTutorialDungeonId);
       }
     }
   }

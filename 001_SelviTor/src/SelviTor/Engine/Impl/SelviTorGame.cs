@@ -98,7 +98,18 @@ namespace SelviTor.Engine.Impl
 
         public TutorialStage GetTutorialStage { get { return tutorialStage; } }
 
-        public DungeonId GetTutorialDungeonId { get { return conf.tutorialGlobals.TutorialDungeonIds[0]; } }
+        /// <summary>
+        /// The dungeon the tutorial plays at its stage: the tutorial dungeon, and in the FirstDungeon
+        /// stage the dungeon that it opens.
+        /// </summary>
+        public DungeonId GetTutorialDungeonId
+        {
+            get
+            {
+                var tutorialDungeonId = conf.tutorialGlobals.TutorialDungeonIds[0];
+                return tutorialStage == TutorialStage.FirstDungeon ? conf.dungeons[tutorialDungeonId].NextDungeonId : tutorialDungeonId;
+            }
+        }
 
         public WorldDataId InitialWorldId { get { return conf.globals.InitialWorldId; } }
 
