@@ -37,7 +37,8 @@ namespace SelviTor.Example
         AndroidJavaObject.Device["com.google.android.gms.ads.identifier.AdvertisingIdClient$Info.getId"] = "00000000-0000-0000-0000-000000000000";
         AndroidJavaObject.Device["android.provider.Settings$Secure.getString"] = "0000000000000000";
 
-        Host.RegisterScene("DungeonNature", BuildDungeon);
+        Host.RegisterScene("DungeonNature", () => BuildDungeon("Nature"));
+        Host.RegisterScene("DungeonFire", () => BuildDungeon("Fire"));
         client = BuildScene(root);
         Console.WriteLine("Scene \"Main\" built; running frames");
 
@@ -257,18 +258,18 @@ namespace SelviTor.Example
     }
 
     /// <summary>
-    /// Scene "DungeonNature", the tutorial dungeon's: the dungeon camera and a path of one tile
+    /// Scene "Dungeon" + element (the tutorial dungeon's and the first dungeon's): the dungeon camera and a path of one tile
     /// whose nodes lead from the entrance through the two rooms (each with its "Room" canvas) to the exit.
     /// Both are dungeon objects, which the client destroys when the dungeon is left.
     /// </summary>
-    static void BuildDungeon()
+    static void BuildDungeon(string element)
     {
       var camera = new GameObject("DungeonCamera");
       camera.AddComponent<Camera>();
       camera.AddComponent<DungeonMaster.BezierCamera>();
       camera.AddComponent<DungeonMaster.DungeonObject>();
       var dungeon = new GameObject("Dungeon", typeof(DungeonMaster.DungeonObject)).AddComponent<DungeonMaster.Dungeon>();
-      dungeon.Initialize("Nature");
+      dungeon.Initialize(element);
       var tile = new GameObject("Tile").AddComponent<DungeonMaster.Tile>();
       tile.transform.SetParent(dungeon.transform, false);
       for (int i = 0; i < 4; i++)
