@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 
 namespace GameServer.Stub
@@ -14,7 +15,7 @@ namespace GameServer.Stub
   /// Answers what Metagame sends: `?action=createPlayer` (GET) and the actions login, friendList,
   /// inviteFriend, acceptFriend, removeFriend, collectHonor and useFriend, as query or form fields.
   /// Replies are `key=value` lines; the friend list is one block of lines per player, blocks
-  /// separated by a blank line. Everything is kept in memory.
+  /// separated by a blank line. Everything is kept in memory, and in a file when one is given.
   /// </summary>
   public class GameServer : IDisposable
   {
@@ -41,7 +42,24 @@ namespace GameServer.Stub
     readonly Dictionary<string, PlayerEntry> players = new Dictionary<string, PlayerEntry>();
     readonly Dictionary<(string, string), Relation> relations = new Dictionary<(string, string), Relation>();
     readonly Thread thread;
+    readonly string dataPath;
     int nextPlayer = 1;
+
+    /// <summary>What the data file holds.</summary>
+    class Saved
+    {
+      public int NextPlayer;
+      public List<PlayerEntry> Players;
+      public List<SavedRelation> Relations;
+    }
+
+    class SavedRelation
+    {
+      public string From, To;
+      public Relation Relation;
+    }
+
+    static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true };
 
     /// <summary>
     /// When set, every login is answered with success=0 and this failcode and failtext.
@@ -53,10 +71,19 @@ namespace GameServer.Stub
     public string Url { get { return "http://127.0.0.1:" + Port; } }
 
     /// <summary>
-    /// Port 0 takes a free port.
+    /// Port 0 takes a free port. With a dataPath the players and their relations are read from that
+    /// file, when it exists, and written to it after each request.
     /// </summary>
-    public GameServer(int port = 0)
+    public GameServer(int port = 0, string dataPath = null)
     {
+      this.dataPath = dataPath;
+      if (dataPath != null && File.Exists(dataPath))
+      {
+        var saved = JsonSerializer.Deserialize<Saved>(File.ReadAllText(dataPath), Json);
+        nextPlayer = saved.NextPlayer;
+        foreach (var p in saved.Players) players[p.Id] = p;
+        foreach (var r in saved.Relations) relations[(r.From, r.To)] = r.Relation;
+      }
       Port = port != 0 ? port : FreePort();
       listener.Prefixes.Add(Url + "/");
       listener.Start();
@@ -87,7 +114,17 @@ namespace GameServer.Stub
         try
         {
           var fields = Fields(ctx.Request);
-          lock (players) reply = Handle(fields);
+          lock (players)
+          {
+            reply = Handle(fields);
+            if (dataPath != null)
+              File.WriteAllText(dataPath, JsonSerializer.Serialize(new Saved
+              {
+                NextPlayer = nextPlayer,
+                Players = players.Values.ToList(),
+                Relations = relations.Select(r => new SavedRelation { From = r.Key.Item1, To = r.Key.Item2, Relation = r.Value }).ToList()
+              }, Json));
+          }
         }
         catch (Exception e)
         {

@@ -7,11 +7,12 @@ namespace GameServer.Stub
   static class Program
   {
     /// <summary>
-    /// dotnet run --project stubs/GameServer [port] [--refuse-login CODE TEXT]
+    /// dotnet run --project stubs/GameServer [port] [--data FILE] [--refuse-login CODE TEXT]
     /// </summary>
     static void Main(string[] args)
     {
-      var server = new GameServer(args.Length > 0 && args[0] != "--refuse-login" ? int.Parse(args[0]) : 0);
+      var data = Array.IndexOf(args, "--data");
+      var server = new GameServer(args.Length > 0 && !args[0].StartsWith("--") ? int.Parse(args[0]) : 0, data >= 0 ? args[data + 1] : null);
       var refuse = Array.IndexOf(args, "--refuse-login");
       if (refuse >= 0)
       {

@@ -68,6 +68,23 @@ namespace UnityEngine
     /// <summary>What the game's messages and coroutines threw (Unity logs these and goes on).</summary>
     public static IList<Exception> Exceptions { get { return Runtime.exceptions; } }
 
+    /// <summary>
+    /// A finger put down on target, as the input module sends it through the current EventSystem:
+    /// the raycasters hit target (see GraphicRaycaster), pointer down goes to its handler. Null when
+    /// nothing was hit (no EventSystem, target hidden, blocked or on no raycaster's canvas).
+    /// </summary>
+    public static UnityEngine.EventSystems.PointerEventData PointerDown(GameObject target)
+    {
+      var eventSystem = UnityEngine.EventSystems.EventSystem.current;
+      return eventSystem != null ? eventSystem.PointerDown(target) : null;
+    }
+
+    /// <summary>The finger lifted: pointer up, and the click when it is still on what it pressed.</summary>
+    public static void PointerUp(UnityEngine.EventSystems.PointerEventData press)
+    {
+      UnityEngine.EventSystems.EventSystem.current.PointerUp(press);
+    }
+
     /// <summary>OnApplicationPause(paused) to every active component.</summary>
     public static void Pause(bool paused)
     {

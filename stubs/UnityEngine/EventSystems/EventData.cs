@@ -34,6 +34,9 @@ namespace UnityEngine.EventSystems
     // What lies under the pointer: the first hit of EventSystem.RaycastAll at position.
     public RaycastResult pointerCurrentRaycast { get; set; }
 
+    // The object that took the press: it gets pointer up and the click.
+    public GameObject pointerPress { get; set; }
+
     public PointerEventData(EventSystem eventSystem) : base(eventSystem)
     {
     }

@@ -1,4 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.EventSystems.EventSystem (the current one, raycasts of all active raycasters) and BaseRaycaster.
+// Stand-in API, not Unity's: the host's pointer (Host.PointerDown/PointerUp), delivered as Unity's input module does.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -39,6 +41,70 @@ namespace UnityEngine.EventSystems
         module.Raycast(eventData, raycastResults);
       }
       raycastResults.Sort((a, b) => b.depth.CompareTo(a.depth));
+    }
+
+    // Stand-in API: what the host's pointer is on. While it is set, the raycasters hit it and the
+    // graphics it is drawn on (its parents), wherever the views place them.
+    internal static GameObject pointed;
+
+    // Stand-in API: a press on target. The raycast at its centre finds what lies on top; pointer
+    // down goes to the first object from there up that handles it (else the press is the first
+    // click handler), as Unity's input module sends it. Null when nothing is hit.
+    internal PointerEventData PointerDown(GameObject target)
+    {
+      var hits = new List<RaycastResult>();
+      pointed = target;
+      var eventData = new PointerEventData(this) { position = (Vector2)target.transform.position };
+      try { RaycastAll(eventData, hits); }
+      finally { pointed = null; }
+      if (hits.Count == 0)
+        return null;
+      eventData.pointerCurrentRaycast = hits[0];
+      var over = hits[0].gameObject;
+      eventData.pointerPress = Execute<IPointerDownHandler>(Handler<IPointerDownHandler>(over), h => h.OnPointerDown(eventData)) ?? Handler<IPointerClickHandler>(over);
+      return eventData;
+    }
+
+    // Stand-in API: the release of a press where it began: pointer up to the pressed object, then
+    // a click when that object is also the one that handles clicks there.
+    internal void PointerUp(PointerEventData eventData)
+    {
+      var press = eventData.pointerPress;
+      Execute<IPointerUpHandler>(press, h => h.OnPointerUp(eventData));
+      var over = eventData.pointerCurrentRaycast.gameObject;
+      if (press != null && over != null && press == Handler<IPointerClickHandler>(over))
+        Execute<IPointerClickHandler>(press, h => h.OnPointerClick(eventData));
+      eventData.pointerPress = null;
+    }
+
+    // The object itself or its nearest parent with an active, enabled handler of T.
+    private static GameObject Handler<T>(GameObject go) where T : IEventSystemHandler
+    {
+      for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
+        if (Handlers<T>(t.gameObject).Count > 0)
+          return t.gameObject;
+      return null;
+    }
+
+    private static List<T> Handlers<T>(GameObject go) where T : IEventSystemHandler
+    {
+      var handlers = new List<T>();
+      foreach (var component in go.GetComponents(typeof(Component)))
+      {
+        var behaviour = component as Behaviour;
+        if (component is T && (behaviour == null || behaviour.isActiveAndEnabled))
+          handlers.Add((T)(object)component);
+      }
+      return handlers;
+    }
+
+    private static GameObject Execute<T>(GameObject go, Action<T> send) where T : IEventSystemHandler
+    {
+      if (go == null)
+        return null;
+      foreach (var handler in Handlers<T>(go))
+        send(handler);
+      return go;
     }
   }
 

@@ -185,6 +185,7 @@ namespace SelviTor.Client
         private void OnApplicationQuit()
         {
             SaveAll();
+            LocalNotifications.Instance.UpdateAll();
         }
 
         private void OnDestroy()
@@ -604,6 +605,7 @@ namespace SelviTor.Client
         {
             if (pauseStatus)
             {
+                LocalNotifications.Instance.UpdateAll();
                 return;
             }
             else
