@@ -68,8 +68,8 @@ namespace SelviTor.Example
       Environment.SetEnvironmentVariable(GooglePlayDownloader.PathVariable, ObbPath);
 
       Host.RegisterScene("Main", () => Client = BuildScene());
-      Host.RegisterScene("DungeonNature", () => BuildDungeon("Nature"));
-      Host.RegisterScene("DungeonFire", () => BuildDungeon("Fire"));
+      foreach (var element in new[] { "Fire", "Water", "Nature", "Light", "Dark" })
+        Host.RegisterScene("Dungeon" + element, () => BuildDungeon(element));
     }
 
     /// <summary>
@@ -437,7 +437,7 @@ namespace SelviTor.Example
     }
 
     /// <summary>
-    /// Scene "Dungeon" + element (the tutorial dungeon's and the first dungeon's): the dungeon camera and a path of one tile
+    /// Scene "Dungeon" + element (each dungeon's, by its element): the dungeon camera and a path of one tile
     /// whose nodes lead from the entrance through the two rooms (each with its "Room" canvas) to the exit.
     /// Both are dungeon objects, which the client destroys when the dungeon is left.
     /// </summary>

@@ -110,7 +110,6 @@ namespace SelviTor.Client
                 clientHandler.UpdateLoadMessage(Str.Format("Refreshing DungeonClient Object Cache... {0:P0}", 0f));
             }
             yield return Coroutines.WaitIfLowFrameRate();
-            cache.Reset();
             foreach (Transform transform in transforms)
             {
                 string transformName = transform.name;
@@ -505,7 +504,7 @@ namespace SelviTor.Client
         /// </summary>
         public void OpenLastSelected()
         {
-            selectedAreaId = AreaDataId.Empty;
+            selectedAreaId = lastSelectedAreaId;
             selectedDungeonId = DungeonId.Empty;
             if (lastSelectedAreaId.IsEmpty()) // NOTE: If there's no last selected area, we're gonna find it ourselves
             {

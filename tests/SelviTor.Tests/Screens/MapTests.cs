@@ -1,0 +1,71 @@
+using SelviTor.Client;
+using SelviTor.Engine;
+using SelviTor.Tests.Start;
+using Xunit;
+
+namespace SelviTor.Tests.Screens
+{
+  public class MapTests
+  {
+    [Fact]
+    public void ADungeonChosenOnTheMapIsEnteredThroughPartyAndReinforcementsForItsEnergy()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        var player = host.Client.GameEngine.Metagame.Player;
+        var energy = player.Energy;
+        Assert.True(host.Command("tap MainMenuScreen/QuestButton"));
+        Assert.True(host.Command("tap MapScreen/Area1"));
+        Assert.Contains("DungeonListItem/EnergyCost: 4", host.Show());
+        Assert.True(host.Command("tap DungeonListItem#2"));
+        Assert.Contains("DungeonInfo/Content/DungeonName: Sunken Halls", host.Show());
+        Assert.True(host.Command("tap DungeonInfo/OKButton/Button"));
+        Assert.Equal(ScreenType.BattlePreparation, host.Screen());
+        Assert.True(host.Command("tap BattlePreparationScreen/OKButton/Button"));
+        Assert.Contains("ReinforcementsScreen/EnergyCost: 4", host.Show());
+        Assert.True(host.Command("tap ReinforcementsScreen/QuestButton/Button"));
+        Assert.True(host.Run(600, () => host.Screen() == ScreenType.Battle));
+        Assert.Equal(energy - 4, player.Energy);
+        Assert.Equal((DungeonId)"Dungeon02", host.Client.GameEngine.Metagame.CurrentDungeonData.Id);
+      }
+    }
+
+    [Fact]
+    public void ALockedAreaListsNoDungeonsAndTooLittleEnergyOffersTheRefill()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        Assert.True(host.Command("tap MainMenuScreen/DebugButton"));
+        Assert.True(host.Command("tap OptionsScreen/SpendEnergyButton"));
+        Assert.True(host.Command("tap OptionsScreen/CloseButton"));
+        Assert.True(host.Command("tap MainMenuScreen/QuestButton"));
+        Assert.True(host.Command("tap MapScreen/Area2"));
+        Assert.DoesNotContain("AreaName", host.Show());
+        Assert.True(host.Command("tap MapScreen/Area1"));
+        Assert.True(host.Command("tap DungeonListItem#1"));
+        Assert.True(host.Command("tap DungeonInfo/OKButton/Button"));
+        Assert.True(host.Command("tap BattlePreparationScreen/OKButton/Button"));
+        Assert.True(host.Command("tap ReinforcementsScreen/QuestButton/Button"));
+        Assert.Contains("Content/Title: Not enough energy", host.Show());
+        Assert.Equal(ScreenType.Reinforcements, host.Screen());
+      }
+    }
+
+    [Fact]
+    public void BackLeavesTheMapAndContinueOpensTheLastAreaChosen()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        Assert.True(host.Command("tap MainMenuScreen/QuestButton"));
+        Assert.True(host.Command("tap MapScreen/Area1"));
+        Assert.True(host.Command("tap CloseSelectorButton/Button"));
+        Assert.DoesNotContain("AreaName", host.Show());
+        Assert.True(host.Command("tap MapScreen/BackButton/Button"));
+        Assert.Equal(ScreenType.MainMenu, host.Screen());
+        Assert.True(host.Command("tap MainMenuScreen/ContinueButton"));
+        Assert.Equal(ScreenType.Map, host.Screen());
+        Assert.Contains("DungeonSelector/Content/AreaName: Greenmarch", host.Show());
+      }
+    }
+  }
+}
