@@ -246,14 +246,15 @@ namespace SelviTor.Example
     }
 
     /// <summary>
-    /// What the user sees: the screen, overlays, notifications and tutorial text, then the texts of
-    /// the visible objects of the active screen, overlays and notifications, one a line with its path.
+    /// What the user sees: the screen, overlays, window, notifications and tutorial text, then the texts
+    /// of the visible objects of the active screen, open window, overlays and notifications, one a line
+    /// with its path.
     /// </summary>
     public string Show()
     {
       var lines = new List<string> { Shown() };
       var handler = Client.GetComponent<ScreenHandler>();
-      var views = Client.GetComponentsInChildren<UIScreen>().Where(s => s.ScreenType == handler.CurrentScreen).Select(s => s.transform)
+      var views = Client.GetComponentsInChildren<UIScreen>().Where(s => s.ScreenType == handler.CurrentScreen || s.IsWindow && s.IsActive).Select(s => s.transform)
         .Concat(Client.GetComponentsInChildren<UIOverlay>().Where(o => o.IsActive).Select(o => o.transform))
         .Concat(Client.GetComponentsInChildren<Notification>().Select(n => n.transform));
       foreach (var view in views)
@@ -480,13 +481,15 @@ namespace SelviTor.Example
       return tables;
     }
 
-    /// <summary>The active screen, the active overlays, the notifications shown and the loading message.</summary>
+    /// <summary>The active screen, the active overlays, the open window, the notifications shown and the loading message.</summary>
     public string Shown()
     {
       var handler = Client == null ? null : Client.GetComponent<ScreenHandler>();
       if (handler == null) return "";
       var overlays = Client.GetComponentsInChildren<UIOverlay>(true).Where(o => o.IsActive).Select(o => o.OverlayType.ToString());
       var text = "screen " + handler.CurrentScreen + "; overlays [" + string.Join(", ", overlays) + "]";
+      var window = Client.GetComponentsInChildren<UIScreen>(true).FirstOrDefault(s => s.IsWindow && s.IsActive);
+      if (window != null) text += "; window " + window.ScreenType;
       var notifications = Client.transform.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == "Notifications");
       if (notifications != null && notifications.childCount > 0)
         text += "; notifications [" + string.Join(", ", notifications.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)) + "]";
