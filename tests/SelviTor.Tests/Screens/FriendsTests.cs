@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using SelviTor.Client;
+using SelviTor.Example;
+using SelviTor.Tests.Start;
+using Xunit;
+
+namespace SelviTor.Tests.Screens
+{
+  /// <summary>
+  /// Friends from the saved player's main menu ("player1" on its backend), with other players the
+  /// backend stand-in made through its own calls before the game logged in: Bob and Carol invite
+  /// the player, Dave took the player's leader into a dungeon (5 honor to collect).
+  /// </summary>
+  public class FriendsTests
+  {
+    const string Me = "player1";
+
+    /// <summary>One request to the backend, as a player's game sends it: its reply.</summary>
+    static string Backend(GameHost host, params string[] fields)
+    {
+      var form = new Dictionary<string, string>();
+      for (int i = 0; i + 1 < fields.Length; i += 2) form[fields[i]] = fields[i + 1];
+      using (var http = new HttpClient())
+        return http.PostAsync(host.Server.Url + "/eocserver", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+    }
+
+    /// <summary>A new player on the backend with its name, rank and leader sent: its id.</summary>
+    static string NewPlayer(GameHost host, string name)
+    {
+      var id = Backend(host, "action", "createPlayer").Trim().Split('=')[1];
+      Backend(host, "action", "friendList", "playerId", id, "name", name, "rank", "3", "leaderHeroData", "baseId=Pyra,level=4");
+      return id;
+    }
+
+    /// <summary>The status the other player's friend list gives the saved player.</summary>
+    static string StatusSeenBy(GameHost host, string id, string name)
+    {
+      var list = Backend(host, "action", "friendList", "playerId", id, "name", name, "rank", "3", "leaderHeroData", "baseId=Pyra,level=4");
+      return list.Split("\n\n").Single(b => b.StartsWith("playerId=" + Me + "\n")).Split('\n').Single(l => l.StartsWith("status=")).Substring(7);
+    }
+
+    static GameHost Launch(out string bob, out string carol)
+    {
+      string b = null, c = null;
+      var host = SavedPlayer.Launch(h =>
+      {
+        b = NewPlayer(h, "Bob");
+        c = NewPlayer(h, "Carol");
+        var dave = NewPlayer(h, "Dave");
+        Backend(h, "action", "inviteFriend", "playerId", b, "friendId", Me);
+        Backend(h, "action", "inviteFriend", "playerId", c, "friendId", Me);
+        Backend(h, "action", "useFriend", "playerId", dave, "friendId", Me);
+      });
+      bob = b;
+      carol = c;
+      return host;
+    }
+
+    static string[] Names(string shown, string list)
+    {
+      return shown.Split('\n').Where(l => l.Contains("/" + list + "/") && l.Contains("/PlayerName: ")).Select(l => l.Substring(l.IndexOf(": ") + 2).Trim()).ToArray();
+    }
+
+    [Fact]
+    public void PendingRequestsAreAcceptedOrDeniedHonorIsCollectedAndAFriendRemoved()
+    {
+      string bob, carol;
+      using (var host = Launch(out bob, out carol))
+      {
+        var player = host.Client.GameEngine.Metagame.Player;
+        Assert.True(host.Command("tap MainNavigation/Friends"));
+        Assert.Equal(ScreenType.Friends, host.Screen());
+        var shown = host.Show();
+        Assert.Equal(new[] { "Bob", "Carol" }, Names(shown, "FriendRequests").OrderBy(n => n));
+        Assert.Equal(new[] { "Dave" }, Names(shown, "Rewards"));
+        Assert.Contains("Rewards/RewardsContent/FriendLayout/Buttons/CollectButton/HonorAmount: 5", shown);
+
+        var bobRow = Names(shown, "FriendRequests")[0] == "Bob" ? 1 : 2;
+        Assert.True(host.Command("tap FriendRequests/FriendLayout#" + bobRow + "/AcceptButton"));
+        Assert.Equal(new[] { "Carol" }, Names(host.Show(), "FriendRequests"));
+        Assert.True(host.Command("tap FriendRequests/FriendLayout#1/DenyButton"));
+        Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
+        Assert.Empty(Names(host.Show(), "FriendRequests"));
+
+        var honor = player.Honor;
+        Assert.True(host.Command("tap Rewards/FriendLayout#1/CollectButton"));
+        Assert.Equal(honor + 5, player.Honor);
+        Assert.Empty(Names(host.Show(), "Rewards"));
+
+        Assert.True(host.Command("tap FriendsScreen/FriendsButton/Button"));
+        shown = host.Show();
+        Assert.Contains("FriendsScreen/Friends/FriendsTitle: Friends (1/12)", shown);
+        Assert.Equal(new[] { "Bob" }, Names(shown, "FriendList"));
+        Assert.Equal("3", StatusSeenBy(host, bob, "Bob"));
+        Assert.Equal("4", StatusSeenBy(host, carol, "Carol"));
+
+        Assert.True(host.Command("tap FriendList/FriendLayout#1/RemoveButton"));
+        Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
+        shown = host.Show();
+        Assert.Contains("FriendsScreen/Friends/FriendsTitle: Friends (0/12)", shown);
+        Assert.Empty(Names(shown, "FriendList"));
+        Assert.Equal("4", StatusSeenBy(host, bob, "Bob"));
+        Assert.True(host.Command("tap FriendsScreen/BackButton"));
+        Assert.Equal(ScreenType.MainMenu, host.Screen());
+      }
+    }
+
+    [Fact]
+    public void ARemoveAnsweredNoKeepsTheFriend()
+    {
+      string bob, carol;
+      using (var host = Launch(out bob, out carol))
+      {
+        Assert.True(host.Command("tap MainNavigation/Friends"));
+        var bobRow = Names(host.Show(), "FriendRequests")[0] == "Bob" ? 1 : 2;
+        Assert.True(host.Command("tap FriendRequests/FriendLayout#" + bobRow + "/AcceptButton"));
+        Assert.True(host.Command("tap FriendsScreen/FriendsButton/Button"));
+        Assert.True(host.Command("tap FriendList/FriendLayout#1/RemoveButton"));
+        Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/NoButton"));
+        var shown = host.Show();
+        Assert.Contains("FriendsScreen/Friends/FriendsTitle: Friends (1/12)", shown);
+        Assert.Equal(new[] { "Bob" }, Names(shown, "FriendList"));
+        Assert.Equal("3", StatusSeenBy(host, bob, "Bob"));
+      }
+    }
+  }
+}
