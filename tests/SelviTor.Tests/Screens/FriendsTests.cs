@@ -11,7 +11,8 @@ namespace SelviTor.Tests.Screens
   /// <summary>
   /// Friends from the saved player's main menu ("player1" on its backend), with other players the
   /// backend stand-in made through its own calls before the game logged in: Bob and Carol invite
-  /// the player, Dave took the player's leader into a dungeon (5 honor to collect).
+  /// the player, Dave took the player's leader into a dungeon (5 honor to collect), and the player
+  /// has invited Erin (the call the game's invite sends, as after a dungeon with Erin's leader).
   /// </summary>
   public class FriendsTests
   {
@@ -41,9 +42,9 @@ namespace SelviTor.Tests.Screens
       return list.Split("\n\n").Single(b => b.StartsWith("playerId=" + Me + "\n")).Split('\n').Single(l => l.StartsWith("status=")).Substring(7);
     }
 
-    static GameHost Launch(out string bob, out string carol)
+    static GameHost Launch(out string bob, out string carol, out string erin)
     {
-      string b = null, c = null;
+      string b = null, c = null, e = null;
       var host = SavedPlayer.Launch(h =>
       {
         b = NewPlayer(h, "Bob");
@@ -52,9 +53,12 @@ namespace SelviTor.Tests.Screens
         Backend(h, "action", "inviteFriend", "playerId", b, "friendId", Me);
         Backend(h, "action", "inviteFriend", "playerId", c, "friendId", Me);
         Backend(h, "action", "useFriend", "playerId", dave, "friendId", Me);
+        e = NewPlayer(h, "Erin");
+        Backend(h, "action", "inviteFriend", "playerId", Me, "friendId", e);
       });
       bob = b;
       carol = c;
+      erin = e;
       return host;
     }
 
@@ -63,26 +67,36 @@ namespace SelviTor.Tests.Screens
       return shown.Split('\n').Where(l => l.Contains("/" + list + "/") && l.Contains("/PlayerName: ")).Select(l => l.Substring(l.IndexOf(": ") + 2).Trim()).ToArray();
     }
 
-    [Fact]
-    public void PendingRequestsAreAcceptedOrDeniedHonorIsCollectedAndAFriendRemoved()
+    /// <summary>The path of the button on that player's row of the list.</summary>
+    static string Button(GameHost host, string list, string name, string button)
     {
-      string bob, carol;
-      using (var host = Launch(out bob, out carol))
+      return list + "/FriendLayout#" + (System.Array.IndexOf(Names(host.Show(), list), name) + 1) + "/" + button;
+    }
+
+    [Fact]
+    public void PendingRequestsAreAcceptedDeniedOrCancelledHonorIsCollectedAndAFriendRemoved()
+    {
+      string bob, carol, erin;
+      using (var host = Launch(out bob, out carol, out erin))
       {
         var player = host.Client.GameEngine.Metagame.Player;
         Assert.True(host.Command("tap MainNavigation/Friends"));
         Assert.Equal(ScreenType.Friends, host.Screen());
         var shown = host.Show();
-        Assert.Equal(new[] { "Bob", "Carol" }, Names(shown, "FriendRequests").OrderBy(n => n));
+        Assert.Equal(new[] { "Bob", "Carol", "Erin" }, Names(shown, "FriendRequests").OrderBy(n => n));
         Assert.Equal(new[] { "Dave" }, Names(shown, "Rewards"));
         Assert.Contains("Rewards/RewardsContent/FriendLayout/Buttons/CollectButton/HonorAmount: 5", shown);
 
-        var bobRow = Names(shown, "FriendRequests")[0] == "Bob" ? 1 : 2;
-        Assert.True(host.Command("tap FriendRequests/FriendLayout#" + bobRow + "/AcceptButton"));
-        Assert.Equal(new[] { "Carol" }, Names(host.Show(), "FriendRequests"));
-        Assert.True(host.Command("tap FriendRequests/FriendLayout#1/DenyButton"));
+        Assert.True(host.Command("tap " + Button(host, "FriendRequests", "Bob", "AcceptButton")));
+        Assert.True(host.Command("tap " + Button(host, "FriendRequests", "Carol", "DenyButton")));
+        Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
+        Assert.Equal(new[] { "Erin" }, Names(host.Show(), "FriendRequests"));
+        Assert.True(host.Command("tap " + Button(host, "FriendRequests", "Erin", "CancelButton")));
         Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
         Assert.Empty(Names(host.Show(), "FriendRequests"));
+        Assert.Equal("3", StatusSeenBy(host, bob, "Bob"));
+        Assert.Equal("4", StatusSeenBy(host, carol, "Carol"));
+        Assert.Equal("4", StatusSeenBy(host, erin, "Erin"));
 
         var honor = player.Honor;
         Assert.True(host.Command("tap Rewards/FriendLayout#1/CollectButton"));
@@ -93,9 +107,6 @@ namespace SelviTor.Tests.Screens
         shown = host.Show();
         Assert.Contains("FriendsScreen/Friends/FriendsTitle: Friends (1/12)", shown);
         Assert.Equal(new[] { "Bob" }, Names(shown, "FriendList"));
-        Assert.Equal("3", StatusSeenBy(host, bob, "Bob"));
-        Assert.Equal("4", StatusSeenBy(host, carol, "Carol"));
-
         Assert.True(host.Command("tap FriendList/FriendLayout#1/RemoveButton"));
         Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
         shown = host.Show();
@@ -110,12 +121,11 @@ namespace SelviTor.Tests.Screens
     [Fact]
     public void ARemoveAnsweredNoKeepsTheFriend()
     {
-      string bob, carol;
-      using (var host = Launch(out bob, out carol))
+      string bob, carol, erin;
+      using (var host = Launch(out bob, out carol, out erin))
       {
         Assert.True(host.Command("tap MainNavigation/Friends"));
-        var bobRow = Names(host.Show(), "FriendRequests")[0] == "Bob" ? 1 : 2;
-        Assert.True(host.Command("tap FriendRequests/FriendLayout#" + bobRow + "/AcceptButton"));
+        Assert.True(host.Command("tap " + Button(host, "FriendRequests", "Bob", "AcceptButton")));
         Assert.True(host.Command("tap FriendsScreen/FriendsButton/Button"));
         Assert.True(host.Command("tap FriendList/FriendLayout#1/RemoveButton"));
         Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/NoButton"));
