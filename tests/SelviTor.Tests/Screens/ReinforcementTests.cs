@@ -98,6 +98,21 @@ namespace SelviTor.Tests.Screens
     }
 
     [Fact]
+    public void AnAcquaintanceMetAsAReinforcementIsInvitedAfterTheDungeon()
+    {
+      string carol = null;
+      using (var host = SavedPlayer.Launch(h => carol = NewPlayer(h, "Carol", "baseId=Umbra,level=2")))
+      {
+        ToReinforcements(host);
+        Assert.True(host.Command("tap " + Leader(host, "Carol")));
+        Assert.True(host.Command("tap ReinforcementsScreen/QuestButton/Button"));
+        Assert.True(host.Play(40000, () => host.Find("NotificationPrefab_Friends.Invite/YesButton") != null));
+        Assert.True(host.Command("tap NotificationPrefab_Friends.Invite/YesButton"));
+        Assert.Equal("status=2", Line(Backend(host, "action", "friendList", "playerId", carol, "name", "Carol", "rank", "3", "leaderHeroData", "baseId=Umbra,level=2"), Me, "status"));
+      }
+    }
+
+    [Fact]
     public void AFriendUsedRecentlyIsCoolingDownAndCannotBeTaken()
     {
       using (var host = SavedPlayer.Launch(h =>
