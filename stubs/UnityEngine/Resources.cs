@@ -137,7 +137,7 @@ namespace UnityEngine
       if (types.Count != 1) throw new ArgumentException("no single component type " + spec[0] + " for " + go.name);
       var component = go.GetComponent(types[0]) ?? go.AddComponent(types[0]);
       Deserialise(component, 0);
-      foreach (var pair in spec.Skip(1).Select(f => f.Split('=')))
+      foreach (var pair in spec.Skip(1).Select(f => f.Split(new[] { '=' }, 2)))
       {
         var field = types[0].GetField(pair[0]);
         var property = field == null ? types[0].GetProperty(pair[0]) : null;

@@ -25,7 +25,9 @@ namespace UnityEngine
     /// Stand-in API, not Unity's: the animation events of the missing controller's clips, as
     /// "Trigger:Method@Seconds;..." (e.g. "Die:TriggerDeath@0.5;Die:FinishDeath@1"). Setting a
     /// trigger plays its clip: at each event's time the method is sent to this object's components,
-    /// as Unity sends a clip's animation events.
+    /// as Unity sends a clip's animation events. An event "Child/Path/Component.member=value" is a
+    /// key of the clip's curves instead: at its time that member of the component on the object at
+    /// the path below this one is set (e.g. "Open:Panel/CanvasGroup.alpha=1@0.2").
     /// </summary>
     public string ClipEvents = "";
 
@@ -64,8 +66,27 @@ namespace UnityEngine
       foreach (var due in m_PendingEvents.FindAll(e => e.Key <= Time.time))
       {
         m_PendingEvents.Remove(due);
-        gameObject.SendMessage(due.Value, null, SendMessageOptions.DontRequireReceiver);
+        if (due.Value.Contains("="))
+          SetCurveKey(due.Value);
+        else
+          gameObject.SendMessage(due.Value, null, SendMessageOptions.DontRequireReceiver);
       }
+    }
+
+    private void SetCurveKey(string key)
+    {
+      var parts = key.Split('=');
+      var path = parts[0].Substring(0, parts[0].LastIndexOf('.'));
+      var slash = path.LastIndexOf('/');
+      var target = slash < 0 ? transform : transform.Find(path.Substring(0, slash));
+      var component = target.GetComponent(path.Substring(slash + 1));
+      var name = parts[0].Substring(path.Length + 1);
+      var field = component.GetType().GetField(name);
+      var property = field == null ? component.GetType().GetProperty(name) : null;
+      var type = field != null ? field.FieldType : property.PropertyType;
+      var value = Convert.ChangeType(parts[1], type, System.Globalization.CultureInfo.InvariantCulture);
+      if (field != null) field.SetValue(component, value);
+      else property.SetValue(component, value);
     }
 
     public void ResetTrigger(string name)

@@ -72,15 +72,28 @@ namespace SelviTor.Tests.Screens
     }
 
     [Fact]
-    public void AnAchievementInADungeonLeadsToTheMap()
+    public void AnAchievementInADungeonLeadsToTheMapOrTravelsToOneOfItsDungeons()
     {
       using (var host = SavedPlayer.Launch())
       {
         Assert.True(host.Command("tap MainMenuScreen/AchievementButton"));
         Assert.Equal("Hunter", Rows(host.Show(), "Name")[0]);
-        // The map screen opens; its own view is the map's job (its InitMap may still throw here).
-        host.Command("tap AchievementListItem#1/MapButton");
+        Assert.True(host.Command("tap AchievementListItem#1/MapButton"));
         Assert.Equal(ScreenType.Map, host.Screen());
+
+        // Collector II, after Collector I is collected, names its dungeons: the travel button lists them.
+        Assert.True(host.Command("tap MapScreen/BackButton/Button"));
+        Assert.True(host.Command("tap MainMenuScreen/AchievementButton"));
+        Assert.True(host.Command("tap AchievementListItem#4/CollectButton"));
+        Assert.Equal("Collector II", Rows(host.Show(), "Name")[3]);
+        Assert.False(host.Command("tap AchievementListItem#4/MapButton"));
+        Assert.True(host.Command("tap AchievementListItem#4/TravelButton"));
+        var shown = host.Show();
+        Assert.Contains("DungeonPanel/DungeonList/ListContent/DungeonListContent/DungeonListItem/Name: Ember Woods", shown);
+        Assert.Contains("DungeonPanel/DungeonList/ListContent/DungeonListContent/DungeonListItem/Name: Sunken Halls", shown);
+        Assert.True(host.Command("tap DungeonPanel/DungeonListItem#2"));
+        Assert.Equal(ScreenType.Map, host.Screen());
+        Assert.Contains("DungeonInfo/Content/DungeonName: Sunken Halls", host.Show());
       }
     }
 
