@@ -44,7 +44,8 @@ namespace UnityEngine.EventSystems
     }
 
     // Stand-in API: what the host's pointer is on. While it is set, the raycasters hit it and the
-    // graphics it is drawn on (its parents), wherever the views place them.
+    // graphics it is drawn on (its parents), wherever the views place them; it stays set while the
+    // press's handlers run, so their raycasts at the pointer's position find it too.
     internal static GameObject pointed;
 
     // Stand-in API: a press on target. The raycast at its centre finds what lies on top; pointer
@@ -55,13 +56,16 @@ namespace UnityEngine.EventSystems
       var hits = new List<RaycastResult>();
       pointed = target;
       var eventData = new PointerEventData(this) { position = (Vector2)target.transform.position };
-      try { RaycastAll(eventData, hits); }
+      try
+      {
+        RaycastAll(eventData, hits);
+        if (hits.Count == 0)
+          return null;
+        eventData.pointerCurrentRaycast = hits[0];
+        var over = hits[0].gameObject;
+        eventData.pointerPress = Execute<IPointerDownHandler>(Handler<IPointerDownHandler>(over), h => h.OnPointerDown(eventData)) ?? Handler<IPointerClickHandler>(over);
+      }
       finally { pointed = null; }
-      if (hits.Count == 0)
-        return null;
-      eventData.pointerCurrentRaycast = hits[0];
-      var over = hits[0].gameObject;
-      eventData.pointerPress = Execute<IPointerDownHandler>(Handler<IPointerDownHandler>(over), h => h.OnPointerDown(eventData)) ?? Handler<IPointerClickHandler>(over);
       return eventData;
     }
 
@@ -70,10 +74,15 @@ namespace UnityEngine.EventSystems
     internal void PointerUp(PointerEventData eventData)
     {
       var press = eventData.pointerPress;
-      Execute<IPointerUpHandler>(press, h => h.OnPointerUp(eventData));
       var over = eventData.pointerCurrentRaycast.gameObject;
-      if (press != null && over != null && press == Handler<IPointerClickHandler>(over))
-        Execute<IPointerClickHandler>(press, h => h.OnPointerClick(eventData));
+      pointed = over;
+      try
+      {
+        Execute<IPointerUpHandler>(press, h => h.OnPointerUp(eventData));
+        if (press != null && over != null && press == Handler<IPointerClickHandler>(over))
+          Execute<IPointerClickHandler>(press, h => h.OnPointerClick(eventData));
+      }
+      finally { pointed = null; }
       eventData.pointerPress = null;
     }
 
