@@ -95,8 +95,8 @@ namespace SelviTor.Client
                 var heroElement = heroLayout.GetComponent<HeroElement>();
                 // InitElement is passed the function, and then ElementFunction is set again to the
                 // same value on the next line.
-                heroElement.InitElement((string)heroId, heroListId == "Collection" ? HeroElementFunctions.Collection : HeroElementFunctions.Selected);
-                heroElement.ElementFunction = heroListId == "Collection" ? HeroElementFunctions.Collection : HeroElementFunctions.Selected;
+                heroElement.InitElement((string)heroId, heroListId == "Collection" ? HeroElementFunctions.Collection : heroListId == "PartyCollection" ? HeroElementFunctions.PartyCollection : HeroElementFunctions.Selected);
+                heroElement.ElementFunction = heroListId == "Collection" ? HeroElementFunctions.Collection : heroListId == "PartyCollection" ? HeroElementFunctions.PartyCollection : HeroElementFunctions.Selected;
 
                 scrollList.AddItem(heroLayout);
                 scrollList.ResetSize();

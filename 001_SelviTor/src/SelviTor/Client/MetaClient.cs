@@ -297,7 +297,7 @@ namespace SelviTor.Client
             button.onClick.AddListener(() => { screenHandler.GoToScreen(ScreenType.HeroCollection, 0.1f); });
 
             button = objectCache.GetCachedObject("HeroCollection.Party").GetComponent<Button>();
-            button.onClick.AddListener(() => { });
+            button.onClick.AddListener(() => { screenHandler.GoToScreen(ScreenType.BattlePreparation, 0.1f); });
 
             button = objectCache.GetCachedObject("HeroCollection.Fuse").GetComponent<Button>();
             button.onClick.AddListener(() => {
