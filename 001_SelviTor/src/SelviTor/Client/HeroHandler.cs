@@ -66,7 +66,7 @@ namespace SelviTor.Client
             var dynOverlay = screenHandler.GetOverlay(OverlayTypes.HeroCollectionTitle);
             var dynOverlayRT = dynOverlay.GetComponent<RectTransform>();
             var heroCollectionScope = dynOverlayRT.FindRecursive("Content");
-            var scrollList = heroCollectionScope.FindRecursive(heroListId)
+            var scrollList = heroLists.ContainsKey(heroListId) ? heroLists[heroListId] : heroCollectionScope.FindRecursive(heroListId)
                 .GetComponentInChildren<ScrollList>();
             scrollList.Reset();
 
@@ -95,8 +95,8 @@ namespace SelviTor.Client
                 var heroElement = heroLayout.GetComponent<HeroElement>();
                 // InitElement is passed the function, and then ElementFunction is set again to the
                 // same value on the next line.
-                heroElement.InitElement((string)heroId, heroListId == "Collection" ? HeroElementFunctions.Collection : HeroElementFunctions.Selected);
-                heroElement.ElementFunction = heroListId == "Collection" ? HeroElementFunctions.Collection : HeroElementFunctions.Selected;
+                heroElement.InitElement((string)heroId, heroListId == "Collection" ? HeroElementFunctions.Collection : heroListId == "PartyCollection" ? HeroElementFunctions.PartyCollection : HeroElementFunctions.Selected);
+                heroElement.ElementFunction = heroListId == "Collection" ? HeroElementFunctions.Collection : heroListId == "PartyCollection" ? HeroElementFunctions.PartyCollection : HeroElementFunctions.Selected;
 
                 scrollList.AddItem(heroLayout);
                 scrollList.ResetSize();
