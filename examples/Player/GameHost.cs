@@ -247,7 +247,7 @@ namespace SelviTor.Example
 
     /// <summary>
     /// What the user sees: the screen, overlays, notifications and tutorial text, then the texts of
-    /// the visible objects of the active screen, overlays and notifications, one a line with its path.
+    /// the visible objects of the active screen, overlays, notifications and info popups, one a line with its path.
     /// </summary>
     public string Show()
     {
@@ -255,7 +255,8 @@ namespace SelviTor.Example
       var handler = Client.GetComponent<ScreenHandler>();
       var views = Client.GetComponentsInChildren<UIScreen>().Where(s => s.ScreenType == handler.CurrentScreen).Select(s => s.transform)
         .Concat(Client.GetComponentsInChildren<UIOverlay>().Where(o => o.IsActive).Select(o => o.transform))
-        .Concat(Client.GetComponentsInChildren<Notification>().Select(n => n.transform));
+        .Concat(Client.GetComponentsInChildren<Notification>().Select(n => n.transform))
+        .Concat(Client.GetComponentsInChildren<InfoClient>().Select(i => i.transform));
       foreach (var view in views)
       {
         var proxied = new HashSet<UnityEngine.UI.Text>(view.GetComponentsInChildren<TextProxy>().SelectMany(p => p.Texts));

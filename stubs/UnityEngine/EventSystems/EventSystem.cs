@@ -103,7 +103,11 @@ namespace UnityEngine.EventSystems
       if (go == null)
         return null;
       foreach (var handler in Handlers<T>(go))
-        send(handler);
+      {
+        // As Unity's ExecuteEvents: a handler's exception is logged and the event goes on.
+        try { send(handler); }
+        catch (Exception e) { Runtime.Report(e); }
+      }
       return go;
     }
   }
