@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using SelviTor.Client;
+using SelviTor.Engine;
+using SelviTor.Example;
+using SelviTor.Tests.Start;
+using UnityEngine;
+using Xunit;
+
+namespace SelviTor.Tests.Screens
+{
+  public class SummonTests
+  {
+    /// <summary>
+    /// The saved player once the tutorial is finished (its last dungeon won, which the map would
+    /// play): the main navigation's Summon opens only then.
+    /// </summary>
+    internal static GameHost LaunchPastTheTutorial()
+    {
+      var dir = AppContext.BaseDirectory;
+      while (!Directory.Exists(Path.Combine(dir, "tests", "SelviTor.Tests", "Start"))) dir = Path.GetDirectoryName(dir);
+      var saved = Path.Combine(dir, "tests", "SelviTor.Tests", "Start", "SavedPlayer");
+      var prefs = Path.Combine(Path.GetTempPath(), "selvitor-finished-" + Guid.NewGuid().ToString("N") + ".json");
+      var data = JsonNode.Parse(File.ReadAllText(saved + ".json"));
+      data["TutorialStage"][1] = "Finished";
+      File.WriteAllText(prefs, data.ToJsonString());
+      File.Copy(saved + ".backend.json", Path.ChangeExtension(prefs, ".backend.json"));
+      var host = new GameHost(prefs, Path.ChangeExtension(prefs, ".backend.json"), false) { Out = TextWriter.Null };
+      Assert.True(host.Launch(), "the finished player's start");
+      Assert.Equal(ScreenType.MainMenu, host.Screen());
+      return host;
+    }
+
+    [Fact]
+    public void ASoftSummonForHonorShowsTheNewHeroOnTheResultScreenAndKeepsIt()
+    {
+      using (var host = LaunchPastTheTutorial())
+      {
+        var player = host.Client.GameEngine.Metagame.Player;
+        var before = player.HeroCollection.CollectedHeroes.ToList();
+        Assert.True(host.Command("tap MainMenuScreen/DebugButton"));
+        Assert.True(host.Command("tap OptionsScreen/GiveHonorButton"));
+        Assert.True(host.Command("tap OptionsScreen/CloseButton"));
+        Assert.True(host.Command("tap MainNavigation/Summon"));
+        Assert.True(host.Command("tap SummonScreen/SummonSoftButton"));
+        Assert.Equal(ScreenType.HeroSummon, host.Screen());
+        Assert.Contains("HeroSummonScreen/Content/BottomPanel/Cost: 50", host.Show());
+        Assert.True(host.Command("tap HeroSummonScreen/SummonButton"));
+        var hero = player.HeroCollection.CollectedHeroes.Except(before).Single();
+        Assert.Equal(0, player.Honor);
+        // The capsule deals the hero's card; turning it over leads to the result screen.
+        Assert.True(host.Command("tap HeroSummonScreen/Card/Common"));
+        Assert.True(host.Run(300, () => host.Screen() == ScreenType.SummonResult));
+        Assert.Contains("SummonResultScreen/Content/CharacterText: " + host.Client.GameEngine.Metagame.GetHeroDescription(hero), host.Show());
+        Assert.Equal(before.Count + 1, PlayerPrefs.GetInt("PlayerIdplayer1.HeroCollectionSize"));
+      }
+    }
+
+    [Fact]
+    public void ARareSummonWithoutGemsIsRefusedWithItsNotification()
+    {
+      using (var host = LaunchPastTheTutorial())
+      {
+        var count = host.Client.GameEngine.Metagame.Player.HeroCollection.CollectedHeroCount;
+        Assert.True(host.Command("tap MainNavigation/Summon"));
+        Assert.True(host.Command("tap SummonScreen/SummonHardButton"));
+        Assert.Contains("HeroSummonScreen/Content/BottomPanel/Cost: 25", host.Show());
+        Assert.NotNull(host.Find("HeroSummonScreen/HardAmount"));
+        Assert.Null(host.Find("HeroSummonScreen/SoftAmount"));
+        Assert.True(host.Command("tap HeroSummonScreen/SummonButton"));
+        Assert.Contains("NotificationPrefab_Middle/Content/Title: Not enough gems", host.Show());
+        Assert.True(host.Command("tap NotificationPrefab_Middle/OkButton"));
+        Assert.True(host.Command("wait 2.5"));
+        Assert.DoesNotContain("Not enough gems", host.Show());
+        Assert.Equal(ScreenType.HeroSummon, host.Screen());
+        Assert.Equal(count, host.Client.GameEngine.Metagame.Player.HeroCollection.CollectedHeroCount);
+      }
+    }
+  }
+}
