@@ -247,8 +247,8 @@ namespace SelviTor.Example
 
     /// <summary>
     /// What the user sees: the screen, overlays, window, notifications and tutorial text, then the texts
-    /// of the visible objects of the active screen, open window, overlays and notifications, one a line
-    /// with its path.
+    /// of the visible objects of the active screen, open window, overlays, notifications and info
+    /// popups, one a line with its path.
     /// </summary>
     public string Show()
     {
@@ -256,7 +256,8 @@ namespace SelviTor.Example
       var handler = Client.GetComponent<ScreenHandler>();
       var views = Client.GetComponentsInChildren<UIScreen>().Where(s => s.ScreenType == handler.CurrentScreen || s.IsWindow && s.IsActive).Select(s => s.transform)
         .Concat(Client.GetComponentsInChildren<UIOverlay>().Where(o => o.IsActive).Select(o => o.transform))
-        .Concat(Client.GetComponentsInChildren<Notification>().Select(n => n.transform));
+        .Concat(Client.GetComponentsInChildren<Notification>().Select(n => n.transform))
+        .Concat(Client.GetComponentsInChildren<InfoClient>().Select(i => i.transform));
       foreach (var view in views)
       {
         var proxied = new HashSet<UnityEngine.UI.Text>(view.GetComponentsInChildren<TextProxy>().SelectMany(p => p.Texts));
