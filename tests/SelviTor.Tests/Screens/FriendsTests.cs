@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using SelviTor.Client;
 using SelviTor.Example;
 using SelviTor.Tests.Start;
@@ -16,30 +14,11 @@ namespace SelviTor.Tests.Screens
   /// </summary>
   public class FriendsTests
   {
-    const string Me = "player1";
-
-    /// <summary>One request to the backend, as a player's game sends it: its reply.</summary>
-    static string Backend(GameHost host, params string[] fields)
-    {
-      var form = new Dictionary<string, string>();
-      for (int i = 0; i + 1 < fields.Length; i += 2) form[fields[i]] = fields[i + 1];
-      using (var http = new HttpClient())
-        return http.PostAsync(host.Server.Url + "/eocserver", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
-    }
-
-    /// <summary>A new player on the backend with its name, rank and leader sent: its id.</summary>
-    static string NewPlayer(GameHost host, string name)
-    {
-      var id = Backend(host, "action", "createPlayer").Trim().Split('=')[1];
-      Backend(host, "action", "friendList", "playerId", id, "name", name, "rank", "3", "leaderHeroData", "baseId=Pyra,level=4");
-      return id;
-    }
-
     /// <summary>The status the other player's friend list gives the saved player.</summary>
     static string StatusSeenBy(GameHost host, string id, string name)
     {
-      var list = Backend(host, "action", "friendList", "playerId", id, "name", name, "rank", "3", "leaderHeroData", "baseId=Pyra,level=4");
-      return list.Split("\n\n").Single(b => b.StartsWith("playerId=" + Me + "\n")).Split('\n').Single(l => l.StartsWith("status=")).Substring(7);
+      var list = Backend.Send(host, "action", "friendList", "playerId", id, "name", name, "rank", "3", "leaderHeroData", "baseId=Pyra,level=4");
+      return list.Split("\n\n").Single(b => b.StartsWith("playerId=" + Backend.Me + "\n")).Split('\n').Single(l => l.StartsWith("status=")).Substring(7);
     }
 
     static GameHost Launch(out string bob, out string carol, out string erin)
@@ -47,14 +26,14 @@ namespace SelviTor.Tests.Screens
       string b = null, c = null, e = null;
       var host = SavedPlayer.Launch(h =>
       {
-        b = NewPlayer(h, "Bob");
-        c = NewPlayer(h, "Carol");
-        var dave = NewPlayer(h, "Dave");
-        Backend(h, "action", "inviteFriend", "playerId", b, "friendId", Me);
-        Backend(h, "action", "inviteFriend", "playerId", c, "friendId", Me);
-        Backend(h, "action", "useFriend", "playerId", dave, "friendId", Me);
-        e = NewPlayer(h, "Erin");
-        Backend(h, "action", "inviteFriend", "playerId", Me, "friendId", e);
+        b = Backend.NewPlayer(h, "Bob");
+        c = Backend.NewPlayer(h, "Carol");
+        var dave = Backend.NewPlayer(h, "Dave");
+        Backend.Send(h, "action", "inviteFriend", "playerId", b, "friendId", Backend.Me);
+        Backend.Send(h, "action", "inviteFriend", "playerId", c, "friendId", Backend.Me);
+        Backend.Send(h, "action", "useFriend", "playerId", dave, "friendId", Backend.Me);
+        e = Backend.NewPlayer(h, "Erin");
+        Backend.Send(h, "action", "inviteFriend", "playerId", Backend.Me, "friendId", e);
       });
       bob = b;
       carol = c;

@@ -1,5 +1,6 @@
 using SelviTor.Client;
 using SelviTor.Engine;
+using SelviTor.Example;
 using SelviTor.Tests.Start;
 using Xunit;
 
@@ -7,6 +8,17 @@ namespace SelviTor.Tests.Screens
 {
   public class MapTests
   {
+    /// <summary>From the main menu through the map's first area and its dungeon (1 or 2) to the reinforcement screen.</summary>
+    public static void ToReinforcements(GameHost host, int dungeon)
+    {
+      Assert.True(host.Command("tap MainMenuScreen/QuestButton"));
+      Assert.True(host.Command("tap MapScreen/Area1"));
+      Assert.True(host.Command("tap DungeonListItem#" + dungeon));
+      Assert.True(host.Command("tap DungeonInfo/OKButton/Button"));
+      Assert.True(host.Command("tap BattlePreparationScreen/OKButton/Button"));
+      Assert.Equal(ScreenType.Reinforcements, host.Screen());
+    }
+
     [Fact]
     public void ADungeonChosenOnTheMapIsEnteredThroughPartyAndReinforcementsForItsEnergy()
     {
@@ -41,12 +53,14 @@ namespace SelviTor.Tests.Screens
         Assert.True(host.Command("tap MainMenuScreen/QuestButton"));
         Assert.True(host.Command("tap MapScreen/Area2"));
         Assert.DoesNotContain("AreaName", host.Show());
-        Assert.True(host.Command("tap MapScreen/Area1"));
-        Assert.True(host.Command("tap DungeonListItem#1"));
-        Assert.True(host.Command("tap DungeonInfo/OKButton/Button"));
-        Assert.True(host.Command("tap BattlePreparationScreen/OKButton/Button"));
+        Assert.True(host.Command("tap MapScreen/BackButton/Button"));
+        ToReinforcements(host, 1);
         Assert.True(host.Command("tap ReinforcementsScreen/QuestButton/Button"));
         Assert.Contains("Content/Title: Not enough energy", host.Show());
+        // Without gems the refill is refused too.
+        Assert.True(host.Command("tap NotificationPrefab_Middle_GemConfirmation/UseCurrencyButton"));
+        Assert.Contains("NotificationPrefab_Middle/Content/Title: Not enough gems", host.Show());
+        Assert.Equal(0, host.Client.GameEngine.Metagame.Player.Energy);
         Assert.Equal(ScreenType.Reinforcements, host.Screen());
       }
     }

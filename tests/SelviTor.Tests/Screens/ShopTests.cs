@@ -26,21 +26,24 @@ namespace SelviTor.Tests.Screens
     }
 
     [Fact]
-    public void FullEnergyForGemsIsRefusedWithoutGems()
+    public void FullEnergyIsBoughtForGemsWhenADungeonNeedsMore()
     {
       using (var host = SavedPlayer.Launch())
       {
+        var player = host.Client.GameEngine.Metagame.Player;
+        Assert.True(host.Command("tap PlayerInfo/ShopButton"));
+        Assert.True(host.Command("tap ShopScreen/BuyGemsButton01"));
+        Assert.True(host.Command("tap ShopScreen/CloseButton"));
         Assert.True(host.Command("tap MainMenuScreen/DebugButton"));
         Assert.True(host.Command("tap OptionsScreen/SpendEnergyButton"));
         Assert.True(host.Command("tap OptionsScreen/CloseButton"));
-        // What the reinforcement screen's quest button sends (the map leads there).
-        host.Client.GameEngine.EnterDungeon((DungeonId)"Dungeon02");
-        Assert.True(host.Command("wait 0.5"));
-        Assert.Contains("NotificationPrefab_Middle_GemConfirmation/Content/Buttons/UseCurrencyButton/Text: Use 10", host.Show());
+        var gems = player.Gems;
+        MapTests.ToReinforcements(host, 2);
+        Assert.True(host.Command("tap ReinforcementsScreen/QuestButton/Button"));
         Assert.True(host.Command("tap NotificationPrefab_Middle_GemConfirmation/UseCurrencyButton"));
-        Assert.Contains("NotificationPrefab_Middle/Content/Title: Not enough gems", host.Show());
-        Assert.Equal(0, host.Client.GameEngine.Metagame.Player.Energy);
-        Assert.Equal(ScreenType.MainMenu, host.Screen());
+        Assert.True(host.Run(600, () => host.Screen() == ScreenType.Battle));
+        Assert.Equal(gems - 10, player.Gems);
+        Assert.Equal(player.CurrentPlayerProgressionData.MaxEnergy - 4, player.Energy);
       }
     }
   }
