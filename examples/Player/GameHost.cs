@@ -134,7 +134,7 @@ namespace SelviTor.Example
     }
 
     /// <summary>
-    /// One of the user's commands: `tap PATH`, `type PATH TEXT`, `wait SECONDS` or `show`. What does
+    /// One of the user's commands: `tap PATH`, `drag PATH PATH`, `type PATH TEXT`, `wait SECONDS` or `show`. What does
     /// not exist is said in one line; false then.
     /// </summary>
     public bool Command(string line)
@@ -161,6 +161,17 @@ namespace SelviTor.Example
           if (!Tap(target)) Out.WriteLine("Nothing takes a tap at {0}", rest);
           return Look();
         }
+        case "drag":
+        {
+          var ends = rest.Split(new[] { ' ' }, 2);
+          var from = Find(ends[0]);
+          if (from == null) return Missing(ends[0]);
+          var to = ends.Length > 1 ? Find(ends[1].Trim()) : null;
+          if (to == null) return Missing(ends.Length > 1 ? ends[1].Trim() : "(where to)");
+          Out.WriteLine("Player drags {0} onto {1}", ends[0], ends[1].Trim());
+          if (!Drag(from, to)) Out.WriteLine("Nothing takes a press at {0}", ends[0]);
+          return Look();
+        }
         case "type":
         {
           var parts = rest.Split(new[] { ' ' }, 2);
@@ -171,7 +182,7 @@ namespace SelviTor.Example
           return Look();
         }
       }
-      Out.WriteLine("No command \"{0}\" (tap PATH, type PATH TEXT, wait SECONDS, show)", line.Trim());
+      Out.WriteLine("No command \"{0}\" (tap PATH, drag PATH PATH, type PATH TEXT, wait SECONDS, show)", line.Trim());
       return false;
     }
 
@@ -189,6 +200,21 @@ namespace SelviTor.Example
       var press = Host.PointerDown(target);
       if (press == null) return false;
       Run(6, () => false);
+      Host.PointerUp(press);
+      return true;
+    }
+
+    /// <summary>
+    /// A finger put down on from, moved onto to over a tenth of a second and lifted there; false
+    /// when the press hit nothing.
+    /// </summary>
+    public bool Drag(GameObject from, GameObject to)
+    {
+      var press = Host.PointerDown(from);
+      if (press == null) return false;
+      Run(3, () => false);
+      Host.Drag(press, to);
+      Run(3, () => false);
       Host.PointerUp(press);
       return true;
     }

@@ -79,6 +79,12 @@ namespace UnityEngine
       return eventSystem != null ? eventSystem.PointerDown(target) : null;
     }
 
+    /// <summary>The pressed finger moved onto target: the press's drag handler is dragged there.</summary>
+    public static void Drag(UnityEngine.EventSystems.PointerEventData press, GameObject target)
+    {
+      UnityEngine.EventSystems.EventSystem.current.Drag(press, target);
+    }
+
     /// <summary>The finger lifted: pointer up, and the click when it is still on what it pressed.</summary>
     public static void PointerUp(UnityEngine.EventSystems.PointerEventData press)
     {

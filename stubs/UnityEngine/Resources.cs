@@ -92,7 +92,8 @@ namespace UnityEngine
     /// Registers each .txt file under UNITY_RESOURCES_PATH as a prefab at its path. A line is
     /// "Name: Component Field=Value ..., Component ..."; two more spaces of indent make a child;
     /// a name starting with "-" is an inactive object. A value "@Name" refers to the prefab's
-    /// object of that name (or its component of the field's type); "@A;@B" fills an array field.
+    /// object of that name (or its component of the field's type); "@A;@B" fills an array field;
+    /// "X;Y" is a Vector2.
     /// </summary>
     private static void ReadFolder()
     {
@@ -166,7 +167,8 @@ namespace UnityEngine
           });
           continue;
         }
-        var value = type.IsEnum ? Enum.Parse(type, pair[1]) : Convert.ChangeType(pair[1], type, System.Globalization.CultureInfo.InvariantCulture);
+        var xy = pair[1].Split(';');
+        var value = type.IsEnum ? Enum.Parse(type, pair[1]) : type == typeof(Vector2) ? new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture)) : Convert.ChangeType(pair[1], type, System.Globalization.CultureInfo.InvariantCulture);
         if (field != null) field.SetValue(component, value);
         else property.SetValue(component, value);
       }

@@ -1,15 +1,16 @@
 // Stand-in for the Unity engine: Animator, StateMachineBehaviour and Animation, without controllers
-// or clips (the art is missing): parameters, state timing and declared clip events are kept, nothing moves.
+// or clips (the art is missing): parameters, state timing, declared clip events and state behaviours are kept, nothing moves.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
   /// <summary>
   /// An Animator without a controller asset: it keeps the parameters and layer weights it is
   /// given and sits in one empty state, which Unity times at one second a cycle. The state starts
-  /// over when the animator is enabled or rebound. There are no transitions, and state machine
-  /// behaviours are never called (they belong to the missing controller).
+  /// over when the animator is enabled or rebound. There are no transitions; the state machine
+  /// behaviours of the missing controller are those its StateBehaviours field declares.
   /// </summary>
   public class Animator : Behaviour
   {
@@ -20,6 +21,7 @@ namespace UnityEngine
     [NonSerialized] private Dictionary<int, float> m_LayerWeights;
     [NonSerialized] private float m_StateEnterTime;
     [NonSerialized] private List<KeyValuePair<float, string>> m_PendingEvents;
+    [NonSerialized] private List<KeyValuePair<float, string>> m_PendingStates;
 
     /// <summary>
     /// Stand-in API, not Unity's: the animation events of the missing controller's clips, as
@@ -28,6 +30,15 @@ namespace UnityEngine
     /// as Unity sends a clip's animation events.
     /// </summary>
     public string ClipEvents = "";
+
+    /// <summary>
+    /// Stand-in API, not Unity's: the state machine behaviours of the missing controller's states,
+    /// as "Trigger:Type/Field:Value/...@Seconds;..." (e.g. "Close:GoToScreen/Screen:MainMenu@0.5").
+    /// Setting a trigger leads to its state, played for that many seconds: then a new behaviour of
+    /// the type, with those fields, gets OnStateEnter, OnStateUpdate at the state's end and
+    /// OnStateExit, as Unity calls a state's behaviours.
+    /// </summary>
+    public string StateBehaviours = "";
 
     private Dictionary<string, object> parameters
     {
@@ -56,16 +67,52 @@ namespace UnityEngine
         if (m_PendingEvents == null) m_PendingEvents = new List<KeyValuePair<float, string>>();
         m_PendingEvents.Add(new KeyValuePair<float, string>(Time.time + float.Parse(at[1], System.Globalization.CultureInfo.InvariantCulture), at[0]));
       }
+      foreach (var state in (StateBehaviours ?? "").Split(';'))
+      {
+        if (!state.StartsWith(name + ":")) continue;
+        var at = state.Substring(name.Length + 1).Split('@');
+        if (m_PendingStates == null) m_PendingStates = new List<KeyValuePair<float, string>>();
+        m_PendingStates.Add(new KeyValuePair<float, string>(Time.time + float.Parse(at[1], System.Globalization.CultureInfo.InvariantCulture), at[0]));
+      }
     }
 
     private void Update()
     {
-      if (m_PendingEvents == null) return;
-      foreach (var due in m_PendingEvents.FindAll(e => e.Key <= Time.time))
+      if (m_PendingEvents != null)
+        foreach (var due in m_PendingEvents.FindAll(e => e.Key <= Time.time))
+        {
+          m_PendingEvents.Remove(due);
+          gameObject.SendMessage(due.Value, null, SendMessageOptions.DontRequireReceiver);
+        }
+      if (m_PendingStates != null)
+        foreach (var due in m_PendingStates.FindAll(e => e.Key <= Time.time))
+        {
+          m_PendingStates.Remove(due);
+          var behaviour = MakeBehaviour(due.Value);
+          var info = new AnimatorStateInfo(1f, EmptyStateLength, false);
+          behaviour.OnStateEnter(this, info, 0);
+          behaviour.OnStateUpdate(this, info, 0);
+          behaviour.OnStateExit(this, info, 0);
+        }
+    }
+
+    // "Type/Field:Value/...": the behaviour as the controller asset holds it (arrays not given are empty).
+    private static StateMachineBehaviour MakeBehaviour(string spec)
+    {
+      var parts = spec.Split('/');
+      var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => a.GetTypes())
+        .First(t => t.Name == parts[0] && typeof(StateMachineBehaviour).IsAssignableFrom(t));
+      var behaviour = (StateMachineBehaviour)Activator.CreateInstance(type, true);
+      foreach (var field in behaviour.GetType().GetFields())
+        if (field.FieldType.IsArray && field.GetValue(behaviour) == null)
+          field.SetValue(behaviour, Array.CreateInstance(field.FieldType.GetElementType(), 0));
+      for (int i = 1; i < parts.Length; i++)
       {
-        m_PendingEvents.Remove(due);
-        gameObject.SendMessage(due.Value, null, SendMessageOptions.DontRequireReceiver);
+        var pair = parts[i].Split(':');
+        var field = behaviour.GetType().GetField(pair[0]);
+        field.SetValue(behaviour, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, pair[1]) : Convert.ChangeType(pair[1], field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
       }
+      return behaviour;
     }
 
     public void ResetTrigger(string name)

@@ -107,10 +107,19 @@ namespace UnityEngine
     /// <summary>
     /// Whether the screen point falls inside the rectangle: the point's ray from the camera meets
     /// the rectangle's plane inside its rect. With no camera (an overlay canvas) the screen point is
-    /// taken in world space.
+    /// taken in world space. While the host's pointer names an object (EventSystem.pointed), the
+    /// pointer lies in the rectangles of that object and its parents, wherever the views place them.
     /// </summary>
     public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
     {
+      GameObject pointed = EventSystems.EventSystem.pointed;
+      if (pointed != null)
+      {
+        for (Transform t = pointed.transform; t != null; t = t.parent)
+          if (t == rect)
+            return true;
+        return false;
+      }
       Vector3 origin, direction;
       if (cam == null)
       {

@@ -37,6 +37,12 @@ namespace UnityEngine.EventSystems
     // The object that took the press: it gets pointer up and the click.
     public GameObject pointerPress { get; set; }
 
+    // The object that a move of the pressed pointer drags.
+    public GameObject pointerDrag { get; set; }
+
+    // Whether the pressed pointer has moved into a drag.
+    public bool dragging { get; set; }
+
     public PointerEventData(EventSystem eventSystem) : base(eventSystem)
     {
     }

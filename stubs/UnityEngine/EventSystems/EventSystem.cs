@@ -44,37 +44,67 @@ namespace UnityEngine.EventSystems
     }
 
     // Stand-in API: what the host's pointer is on. While it is set, the raycasters hit it and the
-    // graphics it is drawn on (its parents), wherever the views place them.
+    // graphics it is drawn on (its parents), wherever the views place them; it stays set while the
+    // handlers of the pointer's events run, so their own raycasts find what the pointer is on.
     internal static GameObject pointed;
 
     // Stand-in API: a press on target. The raycast at its centre finds what lies on top; pointer
     // down goes to the first object from there up that handles it (else the press is the first
-    // click handler), as Unity's input module sends it. Null when nothing is hit.
+    // click handler), as Unity's input module sends it; the first drag handler from there up is the
+    // one a move drags. Null when nothing is hit.
     internal PointerEventData PointerDown(GameObject target)
     {
       var hits = new List<RaycastResult>();
       pointed = target;
-      var eventData = new PointerEventData(this) { position = (Vector2)target.transform.position };
-      try { RaycastAll(eventData, hits); }
+      try
+      {
+        var eventData = new PointerEventData(this) { position = (Vector2)target.transform.position };
+        RaycastAll(eventData, hits);
+        if (hits.Count == 0)
+          return null;
+        eventData.pointerCurrentRaycast = hits[0];
+        var over = hits[0].gameObject;
+        eventData.pointerDrag = Handler<IDragHandler>(over);
+        eventData.pointerPress = Execute<IPointerDownHandler>(Handler<IPointerDownHandler>(over), h => h.OnPointerDown(eventData)) ?? Handler<IPointerClickHandler>(over);
+        return eventData;
+      }
       finally { pointed = null; }
-      if (hits.Count == 0)
-        return null;
-      eventData.pointerCurrentRaycast = hits[0];
-      var over = hits[0].gameObject;
-      eventData.pointerPress = Execute<IPointerDownHandler>(Handler<IPointerDownHandler>(over), h => h.OnPointerDown(eventData)) ?? Handler<IPointerClickHandler>(over);
-      return eventData;
     }
 
-    // Stand-in API: the release of a press where it began: pointer up to the pressed object, then
-    // a click when that object is also the one that handles clicks there.
+    // Stand-in API: the pressed pointer moved onto target (past the drag threshold): what lies on
+    // top there is under the pointer, and the drag handler of the press is dragged.
+    internal void Drag(PointerEventData eventData, GameObject target)
+    {
+      var hits = new List<RaycastResult>();
+      pointed = target;
+      try
+      {
+        eventData.delta = (Vector2)target.transform.position - eventData.position;
+        eventData.position = (Vector2)target.transform.position;
+        RaycastAll(eventData, hits);
+        eventData.pointerCurrentRaycast = hits.Count > 0 ? hits[0] : new RaycastResult();
+        eventData.dragging = true;
+        Execute<IDragHandler>(eventData.pointerDrag, h => h.OnDrag(eventData));
+      }
+      finally { pointed = null; }
+    }
+
+    // Stand-in API: the release of a press where the pointer is: pointer up to the pressed object,
+    // then a click when that object is also the one that handles clicks there and no drag moved it.
     internal void PointerUp(PointerEventData eventData)
     {
       var press = eventData.pointerPress;
-      Execute<IPointerUpHandler>(press, h => h.OnPointerUp(eventData));
       var over = eventData.pointerCurrentRaycast.gameObject;
-      if (press != null && over != null && press == Handler<IPointerClickHandler>(over))
-        Execute<IPointerClickHandler>(press, h => h.OnPointerClick(eventData));
+      pointed = over;
+      try
+      {
+        Execute<IPointerUpHandler>(press, h => h.OnPointerUp(eventData));
+        if (press != null && over != null && !eventData.dragging && press == Handler<IPointerClickHandler>(over))
+          Execute<IPointerClickHandler>(press, h => h.OnPointerClick(eventData));
+      }
+      finally { pointed = null; }
       eventData.pointerPress = null;
+      eventData.dragging = false;
     }
 
     // The object itself or its nearest parent with an active, enabled handler of T.

@@ -68,12 +68,13 @@ namespace SelviTor.Client
             var heroCollectionScope = dynOverlayRT.FindRecursive("Content");
             var scrollList = heroCollectionScope.FindRecursive(heroListId)
                 .GetComponentInChildren<ScrollList>();
-            scrollList.Reset();
 
             if (!heroLists.ContainsKey(heroListId))
             {
                 heroLists.Add(heroListId, scrollList);
             }
+            scrollList = heroLists[heroListId];
+            scrollList.Reset();
 
             if (!heroObjectLists.ContainsKey(heroListId))
             {

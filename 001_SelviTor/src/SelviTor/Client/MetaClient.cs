@@ -851,6 +851,7 @@ namespace SelviTor.Client
 
                 cache.TryAddToCache(transformName, gameObject, "Heroes", "HeroList", "HeroMenu.");
                 cache.TryAddToCache(transformName, gameObject, "HeroName", "HeroMenu.");
+                cache.TryAddToCache(transformName, gameObject, "Title", "HeroMenu.");
 
                 cache.TryAddToCache(transformName, gameObject, "Pack", "HeroMenu.");
                 cache.TryAddToCache(transformName, gameObject, "Party", "HeroMenu.");
