@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using SelviTor.Client;
 using SelviTor.Example;
@@ -19,6 +21,24 @@ namespace SelviTor.Tests.Screens
     {
       var list = host.Find("HeroMenuScreen", "HeroesContent").transform;
       return "HeroMenuScreen/" + list.GetComponentsInChildren<HeroElement>().First(e => e.HeroId.ToString() == heroId).name;
+    }
+
+    /// <summary>
+    /// The saved player started with its saved tutorial stage set to stage: Finished, as winning the
+    /// next dungeon leaves it, starts on the main menu with every hero menu button unlocked.
+    /// </summary>
+    static GameHost Launch(string stage)
+    {
+      var dir = AppContext.BaseDirectory;
+      while (!Directory.Exists(Path.Combine(dir, "tests", "SelviTor.Tests", "Start"))) dir = Path.GetDirectoryName(dir);
+      var saved = Path.Combine(dir, "tests", "SelviTor.Tests", "Start", "SavedPlayer");
+      var prefs = Path.Combine(Path.GetTempPath(), "selvitor-upgrade-" + Guid.NewGuid().ToString("N") + ".json");
+      File.Copy(saved + ".json", prefs);
+      File.Copy(saved + ".backend.json", Path.ChangeExtension(prefs, ".backend.json"));
+      var host = new GameHost(prefs, Path.ChangeExtension(prefs, ".backend.json"), false) { Out = TextWriter.Null };
+      PlayerPrefs.SetString("TutorialStage", stage);
+      Assert.True(host.Launch(), "the saved player's start");
+      return host;
     }
 
     static void Taps(GameHost host, params string[] commands)
@@ -54,8 +74,8 @@ namespace SelviTor.Tests.Screens
         Assert.True(level > 1);
         var shown = host.Show();
         Assert.Contains("HeroFusionResultScreen/FusionInfo/Level: Level " + level + "/10", shown);
-        // Sylvan's 80 fusion experience, half again for the shared element, times the success multiplier.
-        Assert.Contains(new[] { "120", "180", "240" }, x => shown.Contains("HeroPanel/GainedExperience: " + x));
+        // Sylvan's 80 fusion experience (no element shared with Nerida) times the success multiplier.
+        Assert.Contains(new[] { "80", "120", "160" }, x => shown.Contains("HeroPanel/GainedExperience: " + x));
         Assert.Equal(new[] { "h3", "h4", "h6" }, metagame.Player.HeroCollection.CollectedHeroes.Select(h => h.ToString()));
         Assert.Equal(10150 - 200, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
         Assert.Equal(3, PlayerPrefs.GetInt("PlayerIdplayer1.HeroCollectionSize"));
@@ -79,6 +99,61 @@ namespace SelviTor.Tests.Screens
         Assert.Equal(ScreenType.HeroFusion, host.Screen());
         Assert.Equal(4, host.Client.GameEngine.Metagame.Player.HeroCollection.CollectedHeroCount);
         Assert.Equal(150, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
+      }
+    }
+
+    /// <summary>The collection's Evolve button, tapped: true when it opened the evolve screen.</summary>
+    static bool OpensEvolve(GameHost host)
+    {
+      Taps(host, "tap MainNavigation/Heroes", "tap HeroCollectionScreen/Evolve");
+      return host.Screen() == ScreenType.HeroEvolve;
+    }
+
+    [Fact]
+    public void EvolveTakesAHeroAtMaxLevelWithItsMaterialToItsNextForm()
+    {
+      using (var host = Launch("Finished"))
+      {
+        var metagame = host.Client.GameEngine.Metagame;
+        Taps(host, "tap MainMenuScreen/DebugButton", "tap OptionsScreen/GiveGoldButton", "type OptionsScreen/GiveHeroButton/InputField NatureEssence",
+          "tap OptionsScreen/GiveHeroButton", "tap OptionsScreen/CloseButton");
+        // Sprout to its maximum level 5 (160 experience): Sylvan's 120 and Pyra's 80, yes to each party member.
+        Taps(host, "tap MainNavigation/Heroes", "tap HeroCollectionScreen/Fuse", "drag " + Card(host, "h6") + " HeroFusionScreen/TargetHero",
+          "drag " + Card(host, "h5") + " HeroFusionScreen/Sacrifices", "tap NotificationPrefab_Middle_YesNo/YesButton", "wait 2",
+          "drag " + Card(host, "h3") + " HeroFusionScreen/Sacrifices", "tap NotificationPrefab_Middle_YesNo/YesButton",
+          "tap HeroFusionScreen/FusionButton", "wait 14", "tap HeroFusionResultScreen/OKButton/Button");
+        var sprout = (SelviTor.Engine.HeroId)"h6";
+        Assert.True(metagame.IsHeroMaxLevel(sprout));
+        Taps(host, "tap HeroMenuScreen/Evolve");
+        Assert.Equal(ScreenType.HeroEvolve, host.Screen());
+        var shown = host.Show();
+        Assert.Contains("HeroEvolveScreen/EvolveUI/MaterialSlots/Slot1/Amount: 1/1", shown);
+        Assert.Contains("HeroEvolveScreen/EvolveUI/Gold: 100", shown);
+        Taps(host, "tap HeroEvolveScreen/EvolveButton", "wait 1");
+        Assert.Equal(ScreenType.HeroEvolveResult, host.Screen());
+        Assert.Equal("Sylvan", metagame.GetHeroData(sprout).Id.ToString());
+        Assert.Contains("HeroEvolveResultScreen/Content/CharacterText: " + metagame.GetHeroDescription(sprout), host.Show());
+        Assert.DoesNotContain(metagame.Player.HeroCollection.CollectedHeroes, h => metagame.GetHeroData(h).Id.ToString() == "NatureEssence");
+        Assert.Equal(10150 - 400 - 100, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
+        Assert.Equal("Sylvan", PlayerPrefs.GetString("PlayerIdplayer1.HeroCollection.1.BaseHeroId"));
+      }
+    }
+
+    [Fact]
+    public void EvolveIsLockedUntilTheTutorialIsFinishedAndRefusedBelowMaxLevel()
+    {
+      using (var host = SavedPlayer.Launch())
+        Assert.False(OpensEvolve(host));
+      using (var host = Launch("Finished"))
+      {
+        Taps(host, "tap MainMenuScreen/DebugButton", "tap OptionsScreen/GiveGoldButton", "type OptionsScreen/GiveHeroButton/InputField NatureEssence",
+          "tap OptionsScreen/GiveHeroButton", "tap OptionsScreen/CloseButton");
+        Assert.True(OpensEvolve(host));
+        Taps(host, "tap HeroEvolveScreen/EvolveButton");
+        Assert.Contains("Title: Level too low", host.Show());
+        Assert.Equal(ScreenType.HeroEvolve, host.Screen());
+        Assert.Equal("Sprout", host.Client.GameEngine.Metagame.GetHeroData((SelviTor.Engine.HeroId)"h6").Id.ToString());
+        Assert.Equal(10150, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
       }
     }
   }
