@@ -71,20 +71,25 @@ namespace UnityEngine.EventSystems
       finally { pointed = null; }
     }
 
-    // Stand-in API: the pressed pointer moved onto target (past the drag threshold): what lies on
-    // top there is under the pointer, and the drag handler of the press is dragged.
+    // Stand-in API: the pressed pointer moved onto target: the drag handler of the press is dragged
+    // the drag threshold's way first, then the rest; what lies on top at target is under the pointer.
     internal void Drag(PointerEventData eventData, GameObject target)
     {
       var hits = new List<RaycastResult>();
+      var to = (Vector2)target.transform.position;
+      var way = to - eventData.position;
       pointed = target;
       try
       {
-        eventData.delta = (Vector2)target.transform.position - eventData.position;
-        eventData.position = (Vector2)target.transform.position;
-        RaycastAll(eventData, hits);
-        eventData.pointerCurrentRaycast = hits.Count > 0 ? hits[0] : new RaycastResult();
-        eventData.dragging = true;
-        Execute<IDragHandler>(eventData.pointerDrag, h => h.OnDrag(eventData));
+        foreach (var position in way.magnitude > pixelDragThreshold ? new[] { eventData.position + way.normalized * pixelDragThreshold, to } : new[] { to })
+        {
+          eventData.delta = position - eventData.position;
+          eventData.position = position;
+          RaycastAll(eventData, hits);
+          eventData.pointerCurrentRaycast = hits.Count > 0 ? hits[0] : new RaycastResult();
+          eventData.dragging = true;
+          Execute<IDragHandler>(eventData.pointerDrag, h => h.OnDrag(eventData));
+        }
       }
       finally { pointed = null; }
     }

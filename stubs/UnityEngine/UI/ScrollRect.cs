@@ -1,10 +1,10 @@
-// Stand-in for the Unity engine: UnityEngine.UI.ScrollRect, a view over a larger content (normalized positions, scrollbars, value-changed event; nothing drags it here).
+// Stand-in for the Unity engine: UnityEngine.UI.ScrollRect, a view over a larger content (normalized positions, scrollbars, value-changed event; a drag moves the content with the pointer).
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-  public class ScrollRect : UIBehaviour
+  public class ScrollRect : UIBehaviour, IDragHandler
   {
     public class ScrollRectEvent : UnityEvent<Vector2>
     {
@@ -48,6 +48,14 @@ namespace UnityEngine.UI
     public void StopMovement()
     {
       velocity = Vector2.zero;
+    }
+
+    // The content follows the pointer's move (the canvas is unscaled here: a pixel is a unit of the view).
+    public virtual void OnDrag(PointerEventData eventData)
+    {
+      if (!IsActive() || content == null)
+        return;
+      content.anchoredPosition += eventData.delta;
     }
 
     // When the content has moved since the last frame, the scrollbars follow it and

@@ -156,5 +156,72 @@ namespace SelviTor.Tests.Screens
         Assert.Equal(10150, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
       }
     }
+
+    /// <summary>From the main menu to the rune screen (its first-visit tutorial slide answered).</summary>
+    static void ToRunes(GameHost host)
+    {
+      Taps(host, "tap MainNavigation/Heroes", "tap HeroCollectionScreen/Runes", "tap Tutorials/Dialogue/DialoguePrefab.Dialogue/OKButton/Button");
+      Assert.Equal(ScreenType.HeroRune, host.Screen());
+    }
+
+    [Fact]
+    public void RunesOfAHeroPickedAreEquippedUnequippedUpgradedAndDisenchanted()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        var player = host.Client.GameEngine.Metagame.Player;
+        var rune = player.GetCollectedRune((SelviTor.Engine.RuneId)"r1");
+        Taps(host, "tap MainMenuScreen/DebugButton", "tap OptionsScreen/GiveGoldButton", "tap OptionsScreen/GiveRuneShardsButton", "tap OptionsScreen/CloseButton");
+        ToRunes(host);
+        // Nerida's card dragged to the middle of the hero list: her stats.
+        Taps(host, "drag " + Card(host, "h4") + " HeroMenuScreen/Heroes");
+        Assert.Contains("HeroRuneScreen/DefaultPanel/Health: 100", host.Show());
+        Taps(host, "tap HeroRuneScreen/RunePrefab05");
+        Assert.Contains("HeroRuneScreen/RunePanel/RuneName: Rune of Piercing Rune", host.Show());
+        Taps(host, "tap HeroRuneScreen/RunePanel/EquipButton", "tap NotificationPrefab_Middle_YesNo/YesButton", "wait 1");
+        Assert.Equal("h4", rune.EquippedHeroId.ToString());
+        Assert.Equal("h4", PlayerPrefs.GetString("PlayerIdplayer1.Inventory.Rune0.EquippedHeroId"));
+        Assert.Contains(host.Find("HeroRuneScreen", "RuneBase").GetComponentsInChildren<RuneElement>(), slot => slot.Id == rune.Id);
+        Assert.DoesNotContain("RuneSelectorContent/RunePrefab05", host.Show());
+        // Taking it off costs 50 gold.
+        Taps(host, "tap HeroRuneScreen/RunePanel/UnequipButton", "tap NotificationPrefab_Middle_GoldConfirmation/UseCurrencyButton", "wait 1");
+        Assert.False(rune.IsEquipped());
+        Assert.Contains("RuneSelectorContent/RunePrefab05/RuneLevel: Lv.1", host.Show());
+        Taps(host, "tap HeroRuneScreen/RunePanel/UpgradeButton");
+        var shown = host.Show();
+        Assert.Contains("HeroRuneScreen/RuneUpgradePanel/GoldCost: 100", shown);
+        Assert.Contains("HeroRuneScreen/RuneUpgradePanel/ShardCost: 1", shown);
+        Assert.Contains("HeroRuneScreen/RuneUpgradePanel/CurrentShards: 50", shown);
+        Taps(host, "tap HeroRuneScreen/RuneUpgradePanel/UpgradeButton", "wait 2");
+        Assert.Equal(2, rune.Level);
+        Assert.Contains("HeroRuneScreen/RunePanel/Level: Lv.2", host.Show());
+        Assert.Equal(10150 - 50 - 100, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
+        Assert.Equal(49, player.GetRuneShardCount(SelviTor.Engine.RuneShardType.Rune));
+        Taps(host, "tap HeroRuneScreen/RuneUpgradePanel/CloseButton", "tap HeroRuneScreen/RunePanel/DisenchantButton");
+        Assert.Contains("NotificationPrefab_Rune.Disenchant/Content/Shards: ", host.Show());
+        Taps(host, "tap NotificationPrefab_Rune.Disenchant/YesButton", "wait 1");
+        Assert.Empty(player.Runes);
+        Assert.Equal(0, PlayerPrefs.GetInt("PlayerIdplayer1.Inventory.RuneCount"));
+        Assert.True(player.GetRuneShardCount(SelviTor.Engine.RuneShardType.Rune) > 49);
+        Assert.DoesNotContain("RunePrefab05", host.Show());
+      }
+    }
+
+    [Fact]
+    public void RuneUpgradeWithoutShardsIsRefused()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        ToRunes(host);
+        Taps(host, "tap HeroRuneScreen/RunePrefab05", "tap HeroRuneScreen/RunePanel/UpgradeButton");
+        Assert.Contains("HeroRuneScreen/RuneUpgradePanel/ShardCost: <color=red>1</color>", host.Show());
+        Taps(host, "tap HeroRuneScreen/RuneUpgradePanel/UpgradeButton", "wait 1");
+        var shown = host.Show();
+        Assert.Contains("Title: Not enough shards", shown);
+        Assert.Contains("Description: Upgrading needs 1 Rune shards.", shown);
+        Assert.Equal(1, host.Client.GameEngine.Metagame.Player.GetCollectedRune((SelviTor.Engine.RuneId)"r1").Level);
+        Assert.Equal(150, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
+      }
+    }
   }
 }
