@@ -25,7 +25,9 @@ namespace SelviTor.Tests.Screens
 
     /// <summary>
     /// The saved player started with its saved tutorial stage set to stage: Finished, as winning the
-    /// next dungeon leaves it, starts on the main menu with every hero menu button unlocked.
+    /// next dungeon leaves it, starts on the main menu with every hero menu button unlocked;
+    /// FirstDungeon, as winning the tutorial dungeon leaves it, starts on the next dungeon's party
+    /// screen.
     /// </summary>
     static GameHost Launch(string stage)
     {
@@ -221,6 +223,61 @@ namespace SelviTor.Tests.Screens
         Assert.Contains("Description: Upgrading needs 1 Rune shards.", shown);
         Assert.Equal(1, host.Client.GameEngine.Metagame.Player.GetCollectedRune((SelviTor.Engine.RuneId)"r1").Level);
         Assert.Equal(150, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
+      }
+    }
+
+    /// <summary>From the party screen to the reinforcement screen's inventory, opened.</summary>
+    static void ToInventory(GameHost host)
+    {
+      Assert.Equal(ScreenType.BattlePreparation, host.Screen());
+      Taps(host, "tap BattlePreparationScreen/OKButton/Button");
+      Assert.Equal(ScreenType.Reinforcements, host.Screen());
+      Taps(host, "tap Inventory/InventoryButton");
+    }
+
+    /// <summary>The path of the inventory's entry of that item.</summary>
+    static string Item(GameHost host, string name)
+    {
+      var names = host.Show().Split('\n').Where(l => l.Contains("/InventoryItem/ItemInfo/ItemName: ")).Select(l => l.Substring(l.IndexOf(": ") + 2).Trim()).ToList();
+      return "ItemsContent/InventoryItem#" + (names.IndexOf(name) + 1);
+    }
+
+    [Fact]
+    public void ItemsAreEquippedAndUnequippedForTheNextDungeon()
+    {
+      using (var host = Launch("FirstDungeon"))
+      {
+        var metagame = host.Client.GameEngine.Metagame;
+        ToInventory(host);
+        var shown = host.Show();
+        Assert.Contains("ItemsContent/InventoryItem/ItemInfo/ItemName: Potion", shown);
+        Assert.Contains("ItemsContent/InventoryItem/ItemInfo/ItemName: Antidote", shown);
+        Taps(host, "tap " + Item(host, "Antidote"), "tap " + Item(host, "Potion"));
+        Assert.Equal(new[] { "Antidote", "Potion", "" }, metagame.EquippedItemIds.Select(i => i.ToString()));
+        shown = host.Show();
+        Assert.Contains("Inventory/EquipSlot1/Item/ItemPrefab/ItemCount: 1", shown);
+        Assert.Contains("Inventory/EquipSlot2/Item/ItemPrefab/ItemCount: 1", shown);
+        Assert.Contains("ItemsContent/InventoryItem/ItemCount: 2", shown);
+        Assert.Null(host.Find("EquipSlot1/AddItemButton"));
+        // The equipped antidote tapped goes back to the inventory.
+        Taps(host, "tap EquipSlot1/ItemPrefab");
+        Assert.Equal(new[] { "", "Potion", "" }, metagame.EquippedItemIds.Select(i => i.ToString()));
+        Assert.NotNull(host.Find("EquipSlot1/AddItemButton"));
+        Assert.DoesNotContain("Inventory/EquipSlot1/Item/ItemPrefab", host.Show());
+      }
+    }
+
+    [Fact]
+    public void AnItemWhoseCopiesAreAllEquippedIsNotEquippedAgain()
+    {
+      using (var host = Launch("FirstDungeon"))
+      {
+        var metagame = host.Client.GameEngine.Metagame;
+        ToInventory(host);
+        Taps(host, "tap " + Item(host, "Antidote"), "tap " + Item(host, "Antidote"));
+        Assert.Equal(1, metagame.GetEquippedItemCount((SelviTor.Engine.ItemDataId)"Antidote"));
+        Assert.Equal(new[] { "Antidote", "", "" }, metagame.EquippedItemIds.Select(i => i.ToString()));
+        Assert.DoesNotContain("Inventory/EquipSlot2/Item/ItemPrefab", host.Show());
       }
     }
   }
