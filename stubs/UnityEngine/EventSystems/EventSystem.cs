@@ -45,7 +45,7 @@ namespace UnityEngine.EventSystems
 
     // Stand-in API: what the host's pointer is on. While it is set, the raycasters hit it and the
     // graphics it is drawn on (its parents), wherever the views place them; it stays set while the
-    // handlers of the pointer's events run, so their own raycasts find what the pointer is on.
+    // press's handlers run, so their raycasts at the pointer's position find it too.
     internal static GameObject pointed;
 
     // Stand-in API: a press on target. The raycast at its centre finds what lies on top; pointer
@@ -56,9 +56,9 @@ namespace UnityEngine.EventSystems
     {
       var hits = new List<RaycastResult>();
       pointed = target;
+      var eventData = new PointerEventData(this) { position = (Vector2)target.transform.position };
       try
       {
-        var eventData = new PointerEventData(this) { position = (Vector2)target.transform.position };
         RaycastAll(eventData, hits);
         if (hits.Count == 0)
           return null;
@@ -66,9 +66,9 @@ namespace UnityEngine.EventSystems
         var over = hits[0].gameObject;
         eventData.pointerDrag = Handler<IDragHandler>(over);
         eventData.pointerPress = Execute<IPointerDownHandler>(Handler<IPointerDownHandler>(over), h => h.OnPointerDown(eventData)) ?? Handler<IPointerClickHandler>(over);
-        return eventData;
       }
       finally { pointed = null; }
+      return eventData;
     }
 
     // Stand-in API: the pressed pointer moved onto target: the drag handler of the press is dragged
@@ -94,8 +94,9 @@ namespace UnityEngine.EventSystems
       finally { pointed = null; }
     }
 
-    // Stand-in API: the release of a press where the pointer is: pointer up to the pressed object,
-    // then a click when that object is also the one that handles clicks there and no drag moved it.
+    // Stand-in API: the release of a press where the pointer is (where it began, unless dragged):
+    // pointer up to the pressed object, then a click when that object is also the one that handles
+    // clicks there and no drag moved it.
     internal void PointerUp(PointerEventData eventData)
     {
       var press = eventData.pointerPress;
@@ -138,7 +139,11 @@ namespace UnityEngine.EventSystems
       if (go == null)
         return null;
       foreach (var handler in Handlers<T>(go))
-        send(handler);
+      {
+        // As Unity's ExecuteEvents: a handler's exception is logged and the event goes on.
+        try { send(handler); }
+        catch (Exception e) { Runtime.Report(e); }
+      }
       return go;
     }
   }

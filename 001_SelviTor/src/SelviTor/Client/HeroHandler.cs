@@ -66,15 +66,14 @@ namespace SelviTor.Client
             var dynOverlay = screenHandler.GetOverlay(OverlayTypes.HeroCollectionTitle);
             var dynOverlayRT = dynOverlay.GetComponent<RectTransform>();
             var heroCollectionScope = dynOverlayRT.FindRecursive("Content");
-            var scrollList = heroCollectionScope.FindRecursive(heroListId)
+            var scrollList = heroLists.ContainsKey(heroListId) ? heroLists[heroListId] : heroCollectionScope.FindRecursive(heroListId)
                 .GetComponentInChildren<ScrollList>();
+            scrollList.Reset();
 
             if (!heroLists.ContainsKey(heroListId))
             {
                 heroLists.Add(heroListId, scrollList);
             }
-            scrollList = heroLists[heroListId];
-            scrollList.Reset();
 
             if (!heroObjectLists.ContainsKey(heroListId))
             {
