@@ -50,7 +50,8 @@ namespace UnityEngine.EventSystems
 
     // Stand-in API: a press on target. The raycast at its centre finds what lies on top; pointer
     // down goes to the first object from there up that handles it (else the press is the first
-    // click handler), as Unity's input module sends it. Null when nothing is hit.
+    // click handler), as Unity's input module sends it; the first drag handler from there up is the
+    // one a move drags. Null when nothing is hit.
     internal PointerEventData PointerDown(GameObject target)
     {
       var hits = new List<RaycastResult>();
@@ -63,14 +64,39 @@ namespace UnityEngine.EventSystems
           return null;
         eventData.pointerCurrentRaycast = hits[0];
         var over = hits[0].gameObject;
+        eventData.pointerDrag = Handler<IDragHandler>(over);
         eventData.pointerPress = Execute<IPointerDownHandler>(Handler<IPointerDownHandler>(over), h => h.OnPointerDown(eventData)) ?? Handler<IPointerClickHandler>(over);
       }
       finally { pointed = null; }
       return eventData;
     }
 
-    // Stand-in API: the release of a press where it began: pointer up to the pressed object, then
-    // a click when that object is also the one that handles clicks there.
+    // Stand-in API: the pressed pointer moved onto target: the drag handler of the press is dragged
+    // the drag threshold's way first, then the rest; what lies on top at target is under the pointer.
+    internal void Drag(PointerEventData eventData, GameObject target)
+    {
+      var hits = new List<RaycastResult>();
+      var to = (Vector2)target.transform.position;
+      var way = to - eventData.position;
+      pointed = target;
+      try
+      {
+        foreach (var position in way.magnitude > pixelDragThreshold ? new[] { eventData.position + way.normalized * pixelDragThreshold, to } : new[] { to })
+        {
+          eventData.delta = position - eventData.position;
+          eventData.position = position;
+          RaycastAll(eventData, hits);
+          eventData.pointerCurrentRaycast = hits.Count > 0 ? hits[0] : new RaycastResult();
+          eventData.dragging = true;
+          Execute<IDragHandler>(eventData.pointerDrag, h => h.OnDrag(eventData));
+        }
+      }
+      finally { pointed = null; }
+    }
+
+    // Stand-in API: the release of a press where the pointer is (where it began, unless dragged):
+    // pointer up to the pressed object, then a click when that object is also the one that handles
+    // clicks there and no drag moved it.
     internal void PointerUp(PointerEventData eventData)
     {
       var press = eventData.pointerPress;
@@ -79,11 +105,12 @@ namespace UnityEngine.EventSystems
       try
       {
         Execute<IPointerUpHandler>(press, h => h.OnPointerUp(eventData));
-        if (press != null && over != null && press == Handler<IPointerClickHandler>(over))
+        if (press != null && over != null && !eventData.dragging && press == Handler<IPointerClickHandler>(over))
           Execute<IPointerClickHandler>(press, h => h.OnPointerClick(eventData));
       }
       finally { pointed = null; }
       eventData.pointerPress = null;
+      eventData.dragging = false;
     }
 
     // The object itself or its nearest parent with an active, enabled handler of T.
