@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using SelviTor.Client;
 using SelviTor.Example;
@@ -21,26 +20,6 @@ namespace SelviTor.Tests.Screens
     {
       var list = host.Find("HeroMenuScreen", "HeroesContent").transform;
       return "HeroMenuScreen/" + list.GetComponentsInChildren<HeroElement>().First(e => e.HeroId.ToString() == heroId).name;
-    }
-
-    /// <summary>
-    /// The saved player started with its saved tutorial stage set to stage: Finished, as winning the
-    /// next dungeon leaves it, starts on the main menu with every hero menu button unlocked;
-    /// FirstDungeon, as winning the tutorial dungeon leaves it, starts on the next dungeon's party
-    /// screen.
-    /// </summary>
-    static GameHost Launch(string stage)
-    {
-      var dir = AppContext.BaseDirectory;
-      while (!Directory.Exists(Path.Combine(dir, "tests", "SelviTor.Tests", "Start"))) dir = Path.GetDirectoryName(dir);
-      var saved = Path.Combine(dir, "tests", "SelviTor.Tests", "Start", "SavedPlayer");
-      var prefs = Path.Combine(Path.GetTempPath(), "selvitor-upgrade-" + Guid.NewGuid().ToString("N") + ".json");
-      File.Copy(saved + ".json", prefs);
-      File.Copy(saved + ".backend.json", Path.ChangeExtension(prefs, ".backend.json"));
-      var host = new GameHost(prefs, Path.ChangeExtension(prefs, ".backend.json"), false) { Out = TextWriter.Null };
-      PlayerPrefs.SetString("TutorialStage", stage);
-      Assert.True(host.Launch(), "the saved player's start");
-      return host;
     }
 
     static void Taps(GameHost host, params string[] commands)
@@ -114,7 +93,7 @@ namespace SelviTor.Tests.Screens
     [Fact]
     public void EvolveTakesAHeroAtMaxLevelWithItsMaterialToItsNextForm()
     {
-      using (var host = Launch("Finished"))
+      using (var host = SavedPlayer.LaunchFinished())
       {
         var metagame = host.Client.GameEngine.Metagame;
         Taps(host, "tap MainMenuScreen/DebugButton", "tap OptionsScreen/GiveGoldButton", "type OptionsScreen/GiveHeroButton/InputField NatureEssence",
@@ -146,7 +125,7 @@ namespace SelviTor.Tests.Screens
     {
       using (var host = SavedPlayer.Launch())
         Assert.False(OpensEvolve(host));
-      using (var host = Launch("Finished"))
+      using (var host = SavedPlayer.LaunchFinished())
       {
         Taps(host, "tap MainMenuScreen/DebugButton", "tap OptionsScreen/GiveGoldButton", "type OptionsScreen/GiveHeroButton/InputField NatureEssence",
           "tap OptionsScreen/GiveHeroButton", "tap OptionsScreen/CloseButton");
@@ -226,12 +205,10 @@ namespace SelviTor.Tests.Screens
       }
     }
 
-    /// <summary>From the party screen to the reinforcement screen's inventory, opened.</summary>
+    /// <summary>From the main menu through the map to the reinforcement screen's inventory, opened.</summary>
     static void ToInventory(GameHost host)
     {
-      Assert.Equal(ScreenType.BattlePreparation, host.Screen());
-      Taps(host, "tap BattlePreparationScreen/OKButton/Button");
-      Assert.Equal(ScreenType.Reinforcements, host.Screen());
+      MapTests.ToReinforcements(host, 1);
       Taps(host, "tap Inventory/InventoryButton");
     }
 
@@ -245,7 +222,7 @@ namespace SelviTor.Tests.Screens
     [Fact]
     public void ItemsAreEquippedAndUnequippedForTheNextDungeon()
     {
-      using (var host = Launch("FirstDungeon"))
+      using (var host = SavedPlayer.Launch())
       {
         var metagame = host.Client.GameEngine.Metagame;
         ToInventory(host);
@@ -270,7 +247,7 @@ namespace SelviTor.Tests.Screens
     [Fact]
     public void AnItemWhoseCopiesAreAllEquippedIsNotEquippedAgain()
     {
-      using (var host = Launch("FirstDungeon"))
+      using (var host = SavedPlayer.Launch())
       {
         var metagame = host.Client.GameEngine.Metagame;
         ToInventory(host);

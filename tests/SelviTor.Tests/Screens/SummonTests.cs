@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using SelviTor.Client;
 using SelviTor.Engine;
 using SelviTor.Example;
@@ -13,30 +11,10 @@ namespace SelviTor.Tests.Screens
 {
   public class SummonTests
   {
-    /// <summary>
-    /// The saved player once the tutorial is finished (its last dungeon won, which the map would
-    /// play): the main navigation's Summon opens only then.
-    /// </summary>
-    internal static GameHost LaunchPastTheTutorial()
-    {
-      var dir = AppContext.BaseDirectory;
-      while (!Directory.Exists(Path.Combine(dir, "tests", "SelviTor.Tests", "Start"))) dir = Path.GetDirectoryName(dir);
-      var saved = Path.Combine(dir, "tests", "SelviTor.Tests", "Start", "SavedPlayer");
-      var prefs = Path.Combine(Path.GetTempPath(), "selvitor-finished-" + Guid.NewGuid().ToString("N") + ".json");
-      var data = JsonNode.Parse(File.ReadAllText(saved + ".json"));
-      data["TutorialStage"][1] = "Finished";
-      File.WriteAllText(prefs, data.ToJsonString());
-      File.Copy(saved + ".backend.json", Path.ChangeExtension(prefs, ".backend.json"));
-      var host = new GameHost(prefs, Path.ChangeExtension(prefs, ".backend.json"), false) { Out = TextWriter.Null };
-      Assert.True(host.Launch(), "the finished player's start");
-      Assert.Equal(ScreenType.MainMenu, host.Screen());
-      return host;
-    }
-
     [Fact]
     public void ASoftSummonForHonorShowsTheNewHeroOnTheResultScreenAndKeepsIt()
     {
-      using (var host = LaunchPastTheTutorial())
+      using (var host = SavedPlayer.LaunchFinished())
       {
         var player = host.Client.GameEngine.Metagame.Player;
         var before = player.HeroCollection.CollectedHeroes.ToList();
@@ -61,7 +39,7 @@ namespace SelviTor.Tests.Screens
     [Fact]
     public void ARareSummonWithoutGemsIsRefusedWithItsNotification()
     {
-      using (var host = LaunchPastTheTutorial())
+      using (var host = SavedPlayer.LaunchFinished())
       {
         var count = host.Client.GameEngine.Metagame.Player.HeroCollection.CollectedHeroCount;
         Assert.True(host.Command("tap MainNavigation/Summon"));

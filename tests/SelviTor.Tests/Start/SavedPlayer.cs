@@ -10,7 +10,8 @@ namespace SelviTor.Tests.Start
   /// The start (examples/Player's GameHost) from a copy of a saved player past the tutorial: the
   /// tutorial dungeon and the one after it won, on the main menu. SavedPlayer.json is its PlayerPrefs
   /// file, SavedPlayer.backend.json the backend's players, as `examples/Player` leaves them.
-  /// beforeLaunch runs once the backend is up, before the game starts and logs in.
+  /// beforeLaunch runs once the backend is up, before the game starts and logs in (it may change the
+  /// copy's PlayerPrefs).
   /// </summary>
   public static class SavedPlayer
   {
@@ -27,6 +28,15 @@ namespace SelviTor.Tests.Start
       Assert.True(host.Launch(), "the saved player's start");
       Assert.Equal(ScreenType.MainMenu, host.Screen());
       return host;
+    }
+
+    /// <summary>
+    /// The saved player once its tutorial is finished, as winning the next dungeon leaves it: the
+    /// buttons the tutorial locks (summon, evolve, ...) are open.
+    /// </summary>
+    public static GameHost LaunchFinished()
+    {
+      return Launch(h => UnityEngine.PlayerPrefs.SetString("TutorialStage", "Finished"));
     }
   }
 }
