@@ -93,6 +93,7 @@ namespace UnityEngine
     /// "Name: Component Field=Value ..., Component ..."; two more spaces of indent make a child;
     /// a name starting with "-" is an inactive object. A value "@Name" refers to the prefab's
     /// object of that name (or its component of the field's type); "@A;@B" fills an array field.
+    /// A state machine behaviour named there goes to the object's Animator (Animator.Behaviours).
     /// </summary>
     private static void ReadFolder()
     {
@@ -133,9 +134,16 @@ namespace UnityEngine
     private static void AddComponent(GameObject go, string[] spec)
     {
       var types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
-        .Where(t => typeof(Component).IsAssignableFrom(t) && (t.Name == spec[0] || t.FullName == spec[0])).ToList();
+        .Where(t => (typeof(Component).IsAssignableFrom(t) || typeof(StateMachineBehaviour).IsAssignableFrom(t)) && !t.IsAbstract && (t.Name == spec[0] || t.FullName == spec[0])).ToList();
       if (types.Count != 1) throw new ArgumentException("no single component type " + spec[0] + " for " + go.name);
-      var component = go.GetComponent(types[0]) ?? go.AddComponent(types[0]);
+      object component;
+      if (typeof(StateMachineBehaviour).IsAssignableFrom(types[0]))
+      {
+        var animator = go.GetComponent<Animator>();
+        component = Activator.CreateInstance(types[0], true);
+        animator.Behaviours = animator.Behaviours.Concat(new[] { (StateMachineBehaviour)component }).ToArray();
+      }
+      else component = go.GetComponent(types[0]) ?? go.AddComponent(types[0]);
       Deserialise(component, 0);
       foreach (var pair in spec.Skip(1).Select(f => f.Split('=')))
       {

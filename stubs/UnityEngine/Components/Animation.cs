@@ -8,8 +8,8 @@ namespace UnityEngine
   /// <summary>
   /// An Animator without a controller asset: it keeps the parameters and layer weights it is
   /// given and sits in one empty state, which Unity times at one second a cycle. The state starts
-  /// over when the animator is enabled or rebound. There are no transitions, and state machine
-  /// behaviours are never called (they belong to the missing controller).
+  /// over when the animator is enabled or rebound. There are no transitions; the state machine
+  /// behaviours that a view declares for it (Behaviours) are told of that state.
   /// </summary>
   public class Animator : Behaviour
   {
@@ -29,6 +29,13 @@ namespace UnityEngine
     /// </summary>
     public string ClipEvents = "";
 
+    /// <summary>
+    /// Stand-in API, not Unity's: the state machine behaviours of the missing controller's state,
+    /// declared in a view's line after its Animator. Each is told when the state is entered (the
+    /// animator enabled) and updated each frame, as Unity tells a state's behaviours.
+    /// </summary>
+    public StateMachineBehaviour[] Behaviours = new StateMachineBehaviour[0];
+
     private Dictionary<string, object> parameters
     {
       get { return m_Parameters ?? (m_Parameters = new Dictionary<string, object>()); }
@@ -37,6 +44,8 @@ namespace UnityEngine
     private void OnEnable()
     {
       m_StateEnterTime = Time.time;
+      foreach (var behaviour in Behaviours)
+        behaviour.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
     }
 
     /// <summary>True once the animator runs: enabled on an active object.</summary>
@@ -60,6 +69,8 @@ namespace UnityEngine
 
     private void Update()
     {
+      foreach (var behaviour in Behaviours)
+        behaviour.OnStateUpdate(this, GetCurrentAnimatorStateInfo(0), 0);
       if (m_PendingEvents == null) return;
       foreach (var due in m_PendingEvents.FindAll(e => e.Key <= Time.time))
       {

@@ -620,6 +620,17 @@ private string DumpState()
 
             yield break;
         }
+
+        /// <summary>
+        /// Once the group's prerequisites are done, its events go to the front of the queue in
+        /// the engine's order and are dispatched one by one like any other.
+        /// </summary>
+        public IEnumerator HandleEvent(GroupEvent e)
+        {
+            this.battleEvents = new Queue<BattleEvent>(e.GroupedEvents.Concat(this.battleEvents));
+
+            yield break;
+        }
         #endregion
 
         #region Dungeon

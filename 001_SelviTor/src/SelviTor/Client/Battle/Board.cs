@@ -646,9 +646,19 @@ namespace SelviTor.Client.Battle {
 		/// <summary>
 		/// Despawns last battle's per-hero attack objects, then creates one for each hero whose
 		/// AttackVFXId matches an attack ID, but only when a prefab for it is registered in
-		/// specialAttackObjects.
+		/// specialAttackObjects. The effects ActivateSpecialAbility shows, one per effect id of the
+		/// heroes' abilities and combos, are made first, under the overlay effects.
 		/// </summary>
 		public IEnumerator InstantiateSpecialAbilitiesRoutine() {
+			foreach (var heroId in battleEngine.Heroes) {
+				foreach (var abilityId in new[] { battleEngine.GetHeroAbilityId(heroId), battleEngine.GetHeroComboAbilityId(heroId) }) {
+					if (abilityId.IsEmpty() || (string)(SelvitorId)abilityId == "None") { continue; }
+					var effectId = battleEngine.GetAbility(abilityId).EffectId;
+					if (specialAttackObjects.ContainsKey(effectId)) { continue; }
+					GameObject abilityPrefab = clientHandler.GetAsset<GameObject>(effectId, "Effects/Abilities/SpecialAbilities/");
+					specialAttackObjects.Add(effectId, InstantiateSpecialAbility(abilityId, abilityPrefab, transform.FindRecursiveBreadthFirst("OverlayEffects")));
+				}
+			}
 			foreach (var g in specialAttackHeroObjects.Values) {
 				var pInstance = g.GetComponent<PooledInstance>();
 				if (pInstance == null) {

@@ -93,7 +93,8 @@ namespace SelviTor.Client.Battle {
 		/// Deals one hit card at the hand index the engine gave it. The routine pair is marked done
 		/// as soon as the card is on the table, so the next action can be offered while it moves.
 		/// Its combo text is prepared once the card is in the circle, by which time the engine's
-		/// combo event for it has been handled.
+		/// combo event for it has been handled. The engine deals a turn's opening hand as two hit
+		/// cards, so the hand is whole once the second is in the circle.
 		/// </summary>
 		public IEnumerator HitRoutine(Card card, int handIndex, string routinePairId) {
 			var gameCard = DealCard(card, handIndex);
@@ -103,6 +104,7 @@ namespace SelviTor.Client.Battle {
 			while (routine.MoveNext()) {
 				yield return routine.Current;
 			}
+			if (handIndex >= 2) HasInitialHand = true;
 
 			battleClient.PrepareCombo(card, handIndex);
 		}

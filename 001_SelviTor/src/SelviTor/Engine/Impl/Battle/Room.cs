@@ -306,9 +306,12 @@ namespace SelviTor.Engine.Impl.Battle {
                         TurnIndex = Events.LiveState.GetTurnIndex() + 1,
                         MonstersAttacking = canAttackCount,
                         MonsterIds = monsterIds,
+                        // The room's monsters must be shown before they act, also when the
+                        // opening hand stood at once.
                         PrerequisiteEvents = new[] {
                             typeof(MonsterDamagedEvent),
-                            typeof(OverchargeEvent)
+                            typeof(OverchargeEvent),
+                            typeof(RoomEnteredEvent)
                         }
                     }
                 );
