@@ -132,5 +132,224 @@ namespace SelviTor.Tests.Screens
         Assert.Null(host.Find("BattleScreen/SpecialAbilityMenu"));
       }
     }
+
+    /// <summary>Stands turn after turn until the monsters have hurt the party.</summary>
+    static void StandUntilHurt(GameHost host, IBattle engine)
+    {
+      for (int turn = 0; turn < 10 && engine.CombinedHealth == engine.CombinedMaxHealth; turn++)
+      {
+        Assert.True(host.Command("tap BattleScreen/StandButton"));
+        Assert.True(Turn(host));
+      }
+      Assert.True(engine.CombinedHealth < engine.CombinedMaxHealth);
+    }
+
+    [Fact]
+    public void APotionFromTheItemBarHealsTheHeroTappedAndAMegaPotionThePartyWithItsButton()
+    {
+      using (var host = LaunchWithItems())
+      {
+        var battle = Enter(host, "Area1", 2);
+        var engine = battle.BattleEngine;
+        var metagame = host.Client.GameEngine.Metagame;
+        Assert.True(Turn(host));
+        Assert.Contains("ItemSlots/Slot01/ItemPrefab/Count: 2", host.Show());
+        Assert.Contains("ItemSlots/Slot02/ItemPrefab/Count: 1", host.Show());
+        StandUntilHurt(host, engine);
+        var health = engine.CombinedHealth;
+        Assert.True(host.Command("tap BattleScreen/Slot01/ItemPrefab"));
+        Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Potion", host.Show());
+        Assert.True(host.Command("tap " + Hero(battle, engine.Heroes.Last())));
+        Assert.True(host.Run(60, () => engine.CombinedHealth > health));
+        Assert.Equal(Math.Min(health + 50, engine.CombinedMaxHealth), engine.CombinedHealth);
+        Assert.Equal(1, metagame.GetEquippedItemCount((ItemDataId)"Potion"));
+        Assert.Equal(2, metagame.GetItemCount((ItemDataId)"Potion"));
+        Assert.Contains("ItemSlots/Slot01/ItemPrefab/Count: 1", host.Show());
+        Assert.True(host.Command("tap SpecialAbilityMenu/CloseButton"));
+
+        StandUntilHurt(host, engine);
+        health = engine.CombinedHealth;
+        Assert.True(host.Command("tap BattleScreen/Slot02/ItemPrefab"));
+        Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Mega Potion", host.Show());
+        Assert.True(host.Command("tap BattleScreen/ItemUseMenu/AreaButtons/UseButton"));
+        Assert.True(host.Run(60, () => engine.CombinedHealth > health));
+        Assert.Equal(Math.Min(health + 150, engine.CombinedMaxHealth), engine.CombinedHealth);
+        Assert.Equal(0, metagame.GetEquippedItemCount((ItemDataId)"MegaPotion"));
+        Assert.Null(host.Find("BattleScreen/Slot02/ItemPrefab"));
+        // The saved inventory: one potion and the mega potion used.
+        Assert.Equal(3, PlayerPrefs.GetInt("PlayerIdplayer1.Inventory.ItemCount"));
+        Assert.Equal(1, PlayerPrefs.GetInt("PlayerIdplayer1.Inventory.EquippedItem0.Count"));
+        Assert.Equal("", PlayerPrefs.GetString("PlayerIdplayer1.Inventory.EquippedItem1.ItemDataId"));
+      }
+    }
+
+    [Fact]
+    public void APotionCancelledOrNotNeededStaysInTheBar()
+    {
+      using (var host = LaunchWithItems())
+      {
+        var battle = Enter(host, "Area1", 2);
+        var engine = battle.BattleEngine;
+        var metagame = host.Client.GameEngine.Metagame;
+        Assert.True(Turn(host));
+        Assert.Equal(engine.CombinedMaxHealth, engine.CombinedHealth);
+        // A party at full health takes no potion.
+        Assert.True(host.Command("tap BattleScreen/Slot01/ItemPrefab"));
+        Assert.True(host.Command("tap " + Hero(battle, engine.Heroes.First())));
+        Assert.Equal(2, metagame.GetEquippedItemCount((ItemDataId)"Potion"));
+        // Cancelled, the next hero tapped takes none either.
+        Assert.True(host.Command("tap BattleScreen/Slot01/ItemPrefab"));
+        Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Potion", host.Show());
+        Assert.True(host.Command("tap BattleScreen/ItemUseMenu/SingleButtons/CancelButton"));
+        StandUntilHurt(host, engine);
+        var health = engine.CombinedHealth;
+        Assert.True(host.Command("tap " + Hero(battle, engine.Heroes.First())));
+        Assert.True(host.Look());
+        Assert.Equal(health, engine.CombinedHealth);
+        Assert.Equal(2, metagame.GetEquippedItemCount((ItemDataId)"Potion"));
+        Assert.Contains("ItemSlots/Slot01/ItemPrefab/Count: 2", host.Show());
+      }
+    }
+
+    [Fact]
+    public void ATappedMonsterIsTheTargetTheHeroesStrikeWhenTheyStand()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        var battle = Enter(host, "Area1", 2);
+        var engine = battle.BattleEngine;
+        Assert.True(Turn(host));
+        var target = engine.LiveMonsters.Last();
+        var others = engine.LiveMonsters.Where(m => m != target).ToArray();
+        Assert.True(host.Tap(battle.GetMonsterObject(target)) && host.Look());
+        Assert.Equal(target, battle.CurrentMonsterId);
+        Assert.Contains("BattleScreen/OpponentField/MonsterInfo/Name: " + engine.GetMonsterName(target), host.Show());
+        Assert.Equal(battle.GetMonsterObject(target).transform.position.x, battle.TargetIndicator.position.x);
+        var health = engine.GetMonsterHealth(target);
+        var othersHealth = others.Select(m => engine.GetMonsterHealth(m)).ToArray();
+        // A hand no hero can strike with stands at once: the target waits for the next.
+        for (int turn = 0; turn < 6 && engine.GetMonsterHealth(target) == health; turn++)
+        {
+          Assert.True(host.Command("tap BattleScreen/StandButton"));
+          Assert.True(Turn(host));
+        }
+        Assert.True(engine.GetMonsterHealth(target) < health);
+        if (engine.GetMonsterHealth(target) > 0)
+          Assert.Equal(othersHealth, others.Select(m => engine.GetMonsterHealth(m)).ToArray());
+      }
+    }
+
+    [Fact]
+    public void TappingTheTargetAgainLetsTheHeroesChoose()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        var battle = Enter(host, "Area1", 2);
+        var engine = battle.BattleEngine;
+        Assert.True(Turn(host));
+        var target = engine.LiveMonsters.Last();
+        Assert.True(host.Tap(battle.GetMonsterObject(target)) && host.Look());
+        Assert.True(host.Tap(battle.GetMonsterObject(target)) && host.Look());
+        Assert.True(battle.CurrentMonsterId.IsEmpty());
+        Assert.DoesNotContain("MonsterInfo/Name", host.Show());
+        Assert.Equal(new Vector3(-1000, -1000), battle.TargetIndicator.position);
+      }
+    }
+
+    /// <summary>
+    /// The Options cheats unlock every dungeon and the map's difficulty is set to Nightmare (the
+    /// user's choice in its dropdown), whose Ember Woods ends with a dragon.
+    /// </summary>
+    static BattleClient EnterNightmare(GameHost host)
+    {
+      Assert.True(host.Command("tap MainMenuScreen/DebugButton"));
+      Assert.True(host.Command("tap OptionsScreen/UnlockDungeonsButton"));
+      Assert.True(host.Command("tap OptionsScreen/CloseButton"));
+      Assert.True(host.Command("tap MainMenuScreen/QuestButton"));
+      Assert.True(host.Command("tap MapScreen/Area1"));
+      host.Find("MapScreen/DifficultySelector/Dropdown").GetComponent<UnityEngine.UI.Dropdown>().value = (int)DungeonDifficulty.Nightmare;
+      Assert.True(host.Look());
+      Assert.Contains("DungeonListItem/Name: Ember Woods (Nightmare)", host.Show());
+      Assert.True(host.Command("tap DungeonListItem#1"));
+      Assert.True(host.Command("tap DungeonInfo/OKButton/Button"));
+      Assert.True(host.Command("tap BattlePreparationScreen/OKButton/Button"));
+      Assert.True(host.Command("tap ReinforcementsScreen/QuestButton/Button"));
+      Assert.True(host.Run(1200, () => host.Screen() == ScreenType.Battle && host.Client.BattleClient != null && host.Client.BattleClient.IsInited));
+      return host.Client.BattleClient;
+    }
+
+    /// <summary>
+    /// The first room played well, then against the dragon the player draws until the hand breaks,
+    /// so the heroes never strike, until the party falls.
+    /// </summary>
+    static void Fall(GameHost host, BattleClient battle)
+    {
+      var engine = battle.BattleEngine;
+      Assert.True(host.Play(20000, () => battle.CurrentRoomIndex == 2));
+      Func<bool> fallen = () => host.Find("NotificationPrefab_Dungeon.Death") != null;
+      for (int turn = 0; turn < 40 && !fallen(); turn++)
+      {
+        Assert.True(host.Run(3000, () => Interactable(host, "BattleScreen/HitButton") != null || (Interactable(host, "BattleScreen/StandButton") != null && engine.Mana == 21) || fallen()));
+        if (fallen()) break;
+        Assert.True(host.Command(Interactable(host, "BattleScreen/HitButton") != null ? "tap BattleScreen/HitButton" : "tap BattleScreen/StandButton"));
+      }
+      Assert.True(fallen());
+      Assert.Equal(0, engine.CombinedHealth);
+    }
+
+    [Fact]
+    public void AFallenPartyFightsOnForGems()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        var player = host.Client.GameEngine.Metagame.Player;
+        // The gem mine, three gems in three hours, collected twice.
+        Assert.True(host.Command("tap MainMenuScreen/DebugButton"));
+        for (int i = 0; i < 6; i++) Assert.True(host.Command("tap OptionsScreen/SkipTimeButton02"));
+        Assert.True(host.Command("tap OptionsScreen/CloseButton"));
+        Assert.True(host.Command("tap MainMenuScreen/GemMine"));
+        Assert.True(host.Command("tap MainMenuScreen/DebugButton"));
+        for (int i = 0; i < 6; i++) Assert.True(host.Command("tap OptionsScreen/SkipTimeButton02"));
+        Assert.True(host.Command("tap OptionsScreen/CloseButton"));
+        Assert.True(host.Command("tap MainMenuScreen/GemMine"));
+        Assert.Equal(6, player.Gems);
+        var battle = EnterNightmare(host);
+        var engine = battle.BattleEngine;
+        Fall(host, battle);
+        var shown = host.Show();
+        Assert.Contains("Content/Title: Your party has fallen", shown);
+        Assert.Contains("Content/Description: Continue the fight for 5 gems?", shown);
+        Assert.Contains("Content/CurrentGems: 6", shown);
+        Assert.True(host.Command("tap NotificationPrefab_Dungeon.Death/UseCurrencyButton"));
+        Assert.True(host.Run(600, () => host.Find("NotificationPrefab_Dungeon.Death") == null && engine.CombinedHealth == engine.CombinedMaxHealth));
+        Assert.Equal(1, player.Gems);
+        Assert.Equal(1, PlayerPrefs.GetInt("PlayerIdplayer1.Gems"));
+        Assert.True(Turn(host));
+        Assert.Equal(ScreenType.Battle, host.Screen());
+        Assert.False(battle.IsFinished);
+      }
+    }
+
+    [Fact]
+    public void WithoutGemsAFallenPartyIsRefusedAndForfeitsWithoutRewards()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        var player = host.Client.GameEngine.Metagame.Player;
+        var gold = player.Gold;
+        var battle = EnterNightmare(host);
+        Fall(host, battle);
+        Assert.True(host.Command("tap NotificationPrefab_Dungeon.Death/UseCurrencyButton"));
+        Assert.Contains("NotificationPrefab_Middle/Content/Description: This needs 5 gems and you have 0.", host.Show());
+        Assert.True(host.Command("tap NotificationPrefab_Middle/OkButton"));
+        Assert.True(host.Run(300, () => host.Find("NotificationPrefab_Middle") == null));
+        Assert.NotNull(host.Find("NotificationPrefab_Dungeon.Death"));
+        Assert.True(host.Command("tap NotificationPrefab_Dungeon.Death/CancelButton"));
+        Assert.True(host.Run(1200, () => host.Screen() == ScreenType.MainMenu));
+        Assert.Equal(gold, player.Gold);
+        Assert.Equal(gold, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
+        Assert.NotEqual(DungeonState.Completed, host.Client.GameEngine.Metagame.GetDungeon((DungeonId)"Nightmare01").DungeonState);
+      }
+    }
   }
 }
