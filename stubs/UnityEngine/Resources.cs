@@ -134,7 +134,7 @@ namespace UnityEngine
     private static void AddComponent(GameObject go, string[] spec)
     {
       var types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
-        .Where(t => (typeof(Component).IsAssignableFrom(t) || typeof(StateMachineBehaviour).IsAssignableFrom(t)) && !t.IsAbstract && (t.Name == spec[0] || t.FullName == spec[0])).ToList();
+        .Where(t => (typeof(Component).IsAssignableFrom(t) || typeof(StateMachineBehaviour).IsAssignableFrom(t)) && (t.Name == spec[0] || t.FullName == spec[0])).ToList();
       if (types.Count != 1) throw new ArgumentException("no single component type " + spec[0] + " for " + go.name);
       object component;
       if (typeof(StateMachineBehaviour).IsAssignableFrom(types[0]))

@@ -115,14 +115,32 @@ namespace SelviTor.Tests.Screens
       {
         var battle = Enter(host, "Area1", 2);
         var engine = battle.BattleEngine;
+        BattleHeroId hero = null;
         // The room's first hand is dealt before its deal is offered: the menu opens from the next.
-        Assert.True(Turn(host));
-        Assert.True(host.Command("tap BattleScreen/StandButton"));
-        Assert.True(Turn(host));
-        var hero = engine.Heroes.Where(h => !engine.HasHeroEnoughTokens(h)).OrderBy(h => engine.GetHeroTokenCount(h)).First();
+        for (int turn = 0; turn < 6 && (object)hero == null; turn++)
+        {
+          Assert.True(Turn(host));
+          hero = engine.Heroes.Where(h => !engine.HasHeroEnoughTokens(h)).OrderBy(h => engine.GetHeroTokenCount(h)).FirstOrDefault();
+          if ((object)hero == null)
+          {
+            // A blackjack charged them all: one casts its special and charges again.
+            var caster = engine.Heroes.First();
+            Assert.True(host.Command("tap " + Hero(battle, caster)));
+            if (host.Find("BattleScreen/SpecialAbilityMenu") == null) { Assert.True(host.Command("tap BattleScreen/StandButton")); continue; }
+            Assert.True(host.Command("tap SpecialAbilityMenu/SpecialAbility/UseButton"));
+            var effect = "BattleScreen/OverlayEffects/" + engine.GetAbility(engine.GetHeroAbilityId(caster)).EffectId;
+            Assert.NotNull(host.Find(effect));
+            Assert.True(host.Run(300, () => host.Find(effect) == null && host.Find("BattleScreen/ActionField").GetComponent<Canvas>().enabled));
+            hero = caster;
+          }
+          Assert.True(host.Command("tap " + Hero(battle, hero)));
+          if (host.Find("BattleScreen/SpecialAbilityMenu") != null) break;
+          hero = null;
+          Assert.True(host.Command("tap BattleScreen/StandButton"));
+        }
+        Assert.NotNull(hero);
         var tokens = engine.GetHeroTokenCount(hero);
         var ability = engine.GetAbility(engine.GetHeroAbilityId(hero));
-        Assert.True(host.Command("tap " + Hero(battle, hero)));
         Assert.Contains("SpecialAbility/Charging/Text: Skill Energy Charged in " + (ability.TokensNeeded - tokens) + " turns...", host.Show());
         Assert.Null(host.Find("SpecialAbilityMenu/SpecialAbility/UseButton"));
         Assert.True(host.Command("tap SpecialAbilityMenu/SpecialAbility/UseButtonCharging"));
@@ -165,7 +183,8 @@ namespace SelviTor.Tests.Screens
         Assert.Equal(1, metagame.GetEquippedItemCount((ItemDataId)"Potion"));
         Assert.Equal(2, metagame.GetItemCount((ItemDataId)"Potion"));
         Assert.Contains("ItemSlots/Slot01/ItemPrefab/Count: 1", host.Show());
-        Assert.True(host.Command("tap SpecialAbilityMenu/CloseButton"));
+        // The hero tapped also opens its ability menu (but not on a room's first hand).
+        if (host.Find("SpecialAbilityMenu/CloseButton") != null) Assert.True(host.Command("tap SpecialAbilityMenu/CloseButton"));
 
         StandUntilHurt(host, engine);
         health = engine.CombinedHealth;
@@ -349,6 +368,107 @@ namespace SelviTor.Tests.Screens
         Assert.Equal(gold, player.Gold);
         Assert.Equal(gold, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
         Assert.NotEqual(DungeonState.Completed, host.Client.GameEngine.Metagame.GetDungeon((DungeonId)"Nightmare01").DungeonState);
+      }
+    }
+
+    [Fact]
+    public void TheSettingsDungeonPanelRestartsForItsEnergyAndGivesUpHome()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        var player = host.Client.GameEngine.Metagame.Player;
+        var gold = player.Gold;
+        Enter(host, "Area1", 2);
+        Assert.Equal(23, player.Energy);
+        Assert.True(Turn(host));
+        Assert.True(host.Command("tap BattleScreen/TopMenu/MenuButton/Button"));
+        Assert.Equal(ScreenType.Settings, host.Screen());
+        Assert.Contains("DungeonPanel/DungeonName: Sunken Halls", host.Show());
+        Assert.Contains("DungeonPanel/RoomNumber: Battle 1/2", host.Show());
+        Assert.True(host.Command("tap SettingsScreen/RestartButton"));
+        Assert.Contains("NotificationPrefab_Dungeon.Restart/Content/EnergyCost: 4", host.Show());
+        Assert.Contains("NotificationPrefab_Dungeon.Restart/Content/CurrentEnergy: 23", host.Show());
+        var first = host.Client.BattleClient;
+        Assert.True(host.Command("tap NotificationPrefab_Dungeon.Restart/YesButton"));
+        Assert.True(host.Run(1200, () => host.Client.BattleClient != null && host.Client.BattleClient != first && host.Client.BattleClient.IsInited && host.Screen() == ScreenType.Battle));
+        Assert.True(host.Run(300, () => host.Find("NotificationPrefab_Dungeon.Restart") == null));
+        Assert.Equal(19, player.Energy);
+        Assert.True(Turn(host));
+        Assert.Equal(1, host.Client.BattleClient.CurrentRoomIndex);
+
+        Assert.True(host.Command("tap BattleScreen/TopMenu/MenuButton/Button"));
+        Assert.True(host.Command("tap SettingsScreen/HomeButton"));
+        Assert.Contains("Content/Title: Give up", host.Show());
+        Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
+        Assert.True(host.Run(1200, () => host.Screen() == ScreenType.MainMenu));
+        Assert.Null(host.Client.BattleClient);
+        Assert.Equal(gold, player.Gold);
+        Assert.Equal(19, player.Energy);
+      }
+    }
+
+    [Fact]
+    public void WithTooLittleEnergyTheRestartOffersARefillAndAGiveUpDeclinedKeepsTheDungeon()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        var player = host.Client.GameEngine.Metagame.Player;
+        // No energy, then an hour: six, and the dungeon takes four.
+        Assert.True(host.Command("tap MainMenuScreen/DebugButton"));
+        Assert.True(host.Command("tap OptionsScreen/SpendEnergyButton"));
+        Assert.True(host.Command("tap OptionsScreen/SkipTimeButton02"));
+        Assert.True(host.Command("tap OptionsScreen/SkipTimeButton02"));
+        Assert.True(host.Command("tap OptionsScreen/CloseButton"));
+        var battle = Enter(host, "Area1", 2);
+        Assert.Equal(2, player.Energy);
+        Assert.True(Turn(host));
+        Assert.True(host.Command("tap BattleScreen/TopMenu/MenuButton/Button"));
+        Assert.True(host.Command("tap SettingsScreen/RestartButton"));
+        Assert.True(host.Command("tap NotificationPrefab_Dungeon.Restart/YesButton"));
+        Assert.True(host.Run(120, () => host.Find("NotificationPrefab_Middle_GemConfirmation") != null));
+        Assert.Contains("Content/Description: Refill your energy for 10 gems? You have 2 energy and need 4.", host.Show());
+        Assert.True(host.Command("tap NotificationPrefab_Middle_GemConfirmation/CancelButton"));
+        Assert.True(host.Command("tap SettingsScreen/HomeButton"));
+        Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/NoButton"));
+        Assert.True(host.Command("wait 2"));
+        Assert.Same(battle, host.Client.BattleClient);
+        Assert.False(battle.IsFinished);
+        Assert.Equal(2, player.Energy);
+        Assert.Equal(ScreenType.Settings, host.Screen());
+      }
+    }
+
+    [Fact]
+    public void AWholeDungeonShowsTheMonstersTurnsTheBossAndItsRageAndThenGivingUpLeadsToTheMap()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        var player = host.Client.GameEngine.Metagame.Player;
+        var battle = Enter(host, "Area1", 1);
+        bool struck = false, warned = false, enraged = false;
+        // Ember Woods: two rooms of imps and thornlings, then the Fire Golem, which rages at each blow.
+        Assert.True(host.Play(30000, () =>
+        {
+          struck |= host.Find("BattleScreen/HeroField/ClawHitEffect001") != null || host.Find("BattleScreen/HeroField/SlamHitEffect001") != null;
+          warned |= host.Find("BattleScreen/Transitions/EarlyBossWarning") != null;
+          enraged |= host.Find("BattleScreen/MonsterField/EnragedStatusEffect001") != null;
+          return host.Screen() == ScreenType.DungeonReward;
+        }));
+        Assert.True(struck && warned && enraged, "struck " + struck + ", warned " + warned + ", enraged " + enraged);
+        Assert.Equal(TutorialStage.Finished, host.Client.GameEngine.GetTutorialStage);
+        Assert.Equal(50, player.Gems);
+        Assert.True(host.Play(3000, () => host.Find("DungeonRewardScreen/Buttons") != null && host.NextTap() == null));
+        Assert.True(host.Command("tap DungeonRewardScreen/HomeButton"));
+        Assert.True(host.Play(3000, () => host.Screen() == ScreenType.MainMenu && host.NextTap() == null));
+
+        // With the tutorial done, giving up sends the player where the dungeon panel's button says.
+        Enter(host, "Area1", 1);
+        Assert.True(Turn(host));
+        Assert.True(host.Command("tap BattleScreen/TopMenu/MenuButton/Button"));
+        Assert.True(host.Command("tap SettingsScreen/MapButton"));
+        Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
+        Assert.True(host.Run(1200, () => host.Screen() == ScreenType.Map));
+        Assert.Null(host.Client.BattleClient);
       }
     }
   }

@@ -94,17 +94,17 @@ namespace SelviTor.Client.Battle {
 		/// as soon as the card is on the table, so the next action can be offered while it moves.
 		/// Its combo text is prepared once the card is in the circle, by which time the engine's
 		/// combo event for it has been handled. The engine deals a turn's opening hand as two hit
-		/// cards, so the hand is whole once the second is in the circle.
+		/// cards, so the hand is whole once the second is on the table.
 		/// </summary>
 		public IEnumerator HitRoutine(Card card, int handIndex, string routinePairId) {
 			var gameCard = DealCard(card, handIndex);
 			battleClient.MarkRoutinePairAsDone(routinePairId);
+			if (handIndex >= 2) HasInitialHand = true;
 
 			var routine = board.AddGameCard(gameCard.GetComponent<RectTransform>());
 			while (routine.MoveNext()) {
 				yield return routine.Current;
 			}
-			if (handIndex >= 2) HasInitialHand = true;
 
 			battleClient.PrepareCombo(card, handIndex);
 		}
