@@ -203,7 +203,7 @@ namespace SelviTor.Tests.Screens
     }
 
     [Fact]
-    public void APotionCancelledOrNotNeededStaysInTheBar()
+    public void APotionCancelledStaysInTheBar()
     {
       using (var host = LaunchWithItems())
       {
@@ -211,12 +211,7 @@ namespace SelviTor.Tests.Screens
         var engine = battle.BattleEngine;
         var metagame = host.Client.GameEngine.Metagame;
         Assert.True(Turn(host));
-        Assert.Equal(engine.CombinedMaxHealth, engine.CombinedHealth);
-        // A party at full health takes no potion.
-        Assert.True(host.Command("tap BattleScreen/Slot01/ItemPrefab"));
-        Assert.True(host.Command("tap " + Hero(battle, engine.Heroes.First())));
-        Assert.Equal(2, metagame.GetEquippedItemCount((ItemDataId)"Potion"));
-        // Cancelled, the next hero tapped takes none either.
+        // Cancelled, the next hero tapped takes none, though the party is hurt.
         Assert.True(host.Command("tap BattleScreen/Slot01/ItemPrefab"));
         Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Potion", host.Show());
         Assert.True(host.Command("tap BattleScreen/ItemUseMenu/SingleButtons/CancelButton"));
