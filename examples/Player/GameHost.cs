@@ -112,6 +112,7 @@ namespace SelviTor.Example
         if (done()) return true;
         Host.RunFrame();
         Thread.Sleep(1);
+        if (Out == TextWriter.Null) continue;
         var now = Shown();
         if (now != shown) Out.WriteLine("Frame {0}: {1}", Frame, now);
         shown = now;
@@ -331,6 +332,7 @@ namespace SelviTor.Example
           continue;
         }
         if (!Look()) return false;
+        if (done()) return true;
         var tap = NextTap();
         if (tap == null) continue;
         Out.WriteLine("Player taps {0}", tap.Item1);

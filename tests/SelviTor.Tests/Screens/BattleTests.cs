@@ -293,14 +293,14 @@ namespace SelviTor.Tests.Screens
     }
 
     /// <summary>
-    /// The first room played well, then against the dragon the player draws until the hand breaks,
-    /// so the heroes never strike, until the party falls.
+    /// The first room played well (unless the party falls there), then against the dragon the player
+    /// draws until the hand breaks, so the heroes never strike, until the party falls.
     /// </summary>
     static void Fall(GameHost host, BattleClient battle)
     {
       var engine = battle.BattleEngine;
-      Assert.True(host.Play(20000, () => battle.CurrentRoomIndex == 2));
       Func<bool> fallen = () => host.Find("NotificationPrefab_Dungeon.Death") != null;
+      Assert.True(host.Play(20000, () => battle.CurrentRoomIndex == 2 || fallen()));
       for (int turn = 0; turn < 40 && !fallen(); turn++)
       {
         Assert.True(host.Run(3000, () => Interactable(host, "BattleScreen/HitButton") != null || (Interactable(host, "BattleScreen/StandButton") != null && engine.Mana == 21) || fallen()));
@@ -398,7 +398,8 @@ namespace SelviTor.Tests.Screens
         Assert.True(host.Run(1200, () => host.Screen() == ScreenType.MainMenu));
         Assert.Null(host.Client.BattleClient);
         Assert.Equal(gold, player.Gold);
-        Assert.Equal(19, player.Energy);
+        // Below its maximum, energy comes back by the clock: at most one more meanwhile.
+        Assert.InRange(player.Energy, 19, 20);
       }
     }
 
@@ -421,14 +422,15 @@ namespace SelviTor.Tests.Screens
         Assert.True(host.Command("tap SettingsScreen/RestartButton"));
         Assert.True(host.Command("tap NotificationPrefab_Dungeon.Restart/YesButton"));
         Assert.True(host.Run(120, () => host.Find("NotificationPrefab_Middle_GemConfirmation") != null));
-        Assert.Contains("Content/Description: Refill your energy for 10 gems? You have 2 energy and need 4.", host.Show());
+        // Energy comes back by the clock, so it may have risen by one meanwhile.
+        Assert.Contains("Content/Description: Refill your energy for 10 gems? You have " + player.Energy + " energy and need 4.", host.Show());
         Assert.True(host.Command("tap NotificationPrefab_Middle_GemConfirmation/CancelButton"));
         Assert.True(host.Command("tap SettingsScreen/HomeButton"));
         Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/NoButton"));
         Assert.True(host.Command("wait 2"));
         Assert.Same(battle, host.Client.BattleClient);
         Assert.False(battle.IsFinished);
-        Assert.Equal(2, player.Energy);
+        Assert.InRange(player.Energy, 2, 3);
         Assert.Equal(ScreenType.Settings, host.Screen());
       }
     }
