@@ -286,9 +286,13 @@ namespace SelviTor.Tests.Screens
       Assert.Contains("DungeonListItem/Name: Ember Woods (Nightmare)", host.Show());
       Assert.True(host.Command("tap DungeonListItem#1"));
       Assert.True(host.Command("tap DungeonInfo/OKButton/Button"));
+      // The leader goes alone, too weak to win.
+      foreach (var slot in new[] { "Slot3", "Slot2" })
+        Assert.True(host.Command("tap BattlePreparationScreen/" + slot + "/" + host.Find("BattlePreparationScreen", slot).GetComponentInChildren<HeroElement>().name.Replace("(Clone)", "")));
       Assert.True(host.Command("tap BattlePreparationScreen/OKButton/Button"));
       Assert.True(host.Command("tap ReinforcementsScreen/QuestButton/Button"));
       Assert.True(host.Run(1200, () => host.Screen() == ScreenType.Battle && host.Client.BattleClient != null && host.Client.BattleClient.IsInited));
+      Assert.Single(host.Client.BattleClient.BattleEngine.Heroes);
       return host.Client.BattleClient;
     }
 
@@ -301,11 +305,14 @@ namespace SelviTor.Tests.Screens
       var engine = battle.BattleEngine;
       Func<bool> fallen = () => host.Find("NotificationPrefab_Dungeon.Death") != null;
       Assert.True(host.Play(20000, () => battle.CurrentRoomIndex == 2 || fallen()));
-      for (int turn = 0; turn < 40 && !fallen(); turn++)
+      for (int turn = 0; turn < 60 && !fallen(); turn++)
       {
-        Assert.True(host.Run(3000, () => Interactable(host, "BattleScreen/HitButton") != null || (Interactable(host, "BattleScreen/StandButton") != null && engine.Mana == 21) || fallen()));
+        // Hit whenever it is offered; else what the start would tap (deal, stand on 21, a dialogue).
+        Assert.True(host.Run(3000, () => fallen() || host.NextTap() != null));
         if (fallen()) break;
-        Assert.True(host.Command(Interactable(host, "BattleScreen/HitButton") != null ? "tap BattleScreen/HitButton" : "tap BattleScreen/StandButton"));
+        var next = host.NextTap();
+        if (Interactable(host, "BattleScreen/HitButton") != null) Assert.True(host.Command("tap BattleScreen/HitButton"));
+        else Assert.True(host.Tap(next.Item2) && host.Look());
       }
       Assert.True(fallen());
       Assert.Equal(0, engine.CombinedHealth);
@@ -328,17 +335,17 @@ namespace SelviTor.Tests.Screens
         Assert.True(host.Command("tap MainMenuScreen/GemMine"));
         Assert.Equal(6, player.Gems);
         var battle = EnterNightmare(host);
-        var engine = battle.BattleEngine;
         Fall(host, battle);
         var shown = host.Show();
         Assert.Contains("Content/Title: Your party has fallen", shown);
         Assert.Contains("Content/Description: Continue the fight for 5 gems?", shown);
         Assert.Contains("Content/CurrentGems: 6", shown);
         Assert.True(host.Command("tap NotificationPrefab_Dungeon.Death/UseCurrencyButton"));
-        Assert.True(host.Run(600, () => host.Find("NotificationPrefab_Dungeon.Death") == null && engine.CombinedHealth == engine.CombinedMaxHealth));
-        Assert.Equal(1, player.Gems);
+        Assert.True(host.Run(600, () => player.Gems == 1));
         Assert.Equal(1, PlayerPrefs.GetInt("PlayerIdplayer1.Gems"));
-        Assert.True(Turn(host));
+        // The party rises healed and the fight goes on to the player's turn, unless the rest of the
+        // monsters strike at once and the party falls again (with one gem left).
+        Assert.True(host.Run(6000, () => Offered(host, "DealButton") || Offered(host, "HitButton") || Offered(host, "StandButton") || host.Show().Contains("Content/CurrentGems: 1")));
         Assert.Equal(ScreenType.Battle, host.Screen());
         Assert.False(battle.IsFinished);
       }

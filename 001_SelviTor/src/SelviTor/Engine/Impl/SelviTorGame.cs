@@ -429,7 +429,7 @@ namespace SelviTor.Engine.Impl
                     }
                     // A new player turn first offers its deal (the hand is dealt at once), then,
                     // with its hand dealt, tells the client what it may do, and again after each
-                    // action.
+                    // action; never before the client has closed the monsters' turn.
                     if (battle.phase != Phase.Player) announced = false;
                     else if (dealOffered != battle.room.playerturn)
                     {
@@ -437,7 +437,7 @@ namespace SelviTor.Engine.Impl
                             Actions = new[] { typeof(DealAction), typeof(UseItemAction) },
                             CanHit = false,
                             CanDeal = true,
-                            PrerequisiteEvents = new[] { typeof(RoomEnteredEvent) }
+                            PrerequisiteEvents = new[] { typeof(RoomEnteredEvent), typeof(OpponentTurnEvent) }
                         });
                         dealOffered = battle.room.playerturn;
                     }
@@ -447,7 +447,7 @@ namespace SelviTor.Engine.Impl
                             Actions = new[] { typeof(HitAction), typeof(StandAction), typeof(UseSpecialAbilityAction), typeof(UseComboAbilityAction), typeof(UseItemAction) },
                             CanHit = battle.room.playerturn.hand.BestValue < 21,
                             CanDeal = false,
-                            PrerequisiteEvents = new[] { typeof(CardDrawnEvent), typeof(RoomEnteredEvent) }
+                            PrerequisiteEvents = new[] { typeof(CardDrawnEvent), typeof(RoomEnteredEvent), typeof(OpponentTurnEvent) }
                         });
                         announced = true;
                     }
