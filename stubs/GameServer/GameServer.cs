@@ -132,11 +132,17 @@ namespace GameServer.Stub
           reply = "error=" + e.Message + "\n";
         }
         var bytes = Encoding.UTF8.GetBytes(reply);
-        ctx.Response.StatusCode = status;
-        ctx.Response.ContentType = "text/plain; charset=utf-8";
-        ctx.Response.ContentLength64 = bytes.Length;
-        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-        ctx.Response.Close();
+        // The server may be closed (Dispose) or the client gone while the request was handled: the
+        // reply then has nowhere to go, and the thread goes on to the loop's check.
+        try
+        {
+          ctx.Response.StatusCode = status;
+          ctx.Response.ContentType = "text/plain; charset=utf-8";
+          ctx.Response.ContentLength64 = bytes.Length;
+          ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+          ctx.Response.Close();
+        }
+        catch (Exception) { }
       }
     }
 
