@@ -32,6 +32,7 @@ namespace SelviTor.Example
     public TextWriter Out = Console.Out;
     public int Frame;
     string shown = "";
+    int opened;
 
     public readonly string BackendPath;
     readonly bool keepFiles;
@@ -83,11 +84,17 @@ namespace SelviTor.Example
       return Run(3000, () => Client != null && Screen() != ScreenType.None && Screen() != ScreenType.Loading);
     }
 
-    /// <summary>The input ended: the game goes to the background and quits, as the device sends it.</summary>
+    /// <summary>
+    /// The input ended: the game goes to the background and quits, as the device sends it (after
+    /// Application.Quit it only quits); then the reminders the notification plug-in holds.
+    /// </summary>
     public void End()
     {
-      Host.Pause(true);
+      if (Host.QuitRequested) Out.WriteLine("Frame {0}: the game quits (Application.Quit)", Frame);
+      else Host.Pause(true);
       Host.Quit();
+      foreach (var n in Area730.Notifications.AndroidNotifications.Scheduled)
+        Out.WriteLine("Reminder in {0}h{1:00}m: {2}", n.DelayMs / 3600000, n.DelayMs / 60000 % 60, n.Title);
     }
 
     public void Dispose()
@@ -101,17 +108,18 @@ namespace SelviTor.Example
 
     /// <summary>
     /// Runs frames until done holds or maxFrames ran, printing what the client shows when it
-    /// changes; false on a timeout or on an exception of the game.
+    /// changes and the URLs it opens; false on a timeout, on an exception of the game or once it quit.
     /// </summary>
     public bool Run(int maxFrames, Func<bool> done)
     {
       var exceptions = Host.Exceptions.Count;
       for (int i = 0; i < maxFrames; i++, Frame++)
       {
-        if (Host.Exceptions.Count > exceptions) return false;
+        if (Host.Exceptions.Count > exceptions || Host.QuitRequested) return false;
         if (done()) return true;
         Host.RunFrame();
         Thread.Sleep(1);
+        for (; opened < Host.OpenedUrls.Count; opened++) Out.WriteLine("Frame {0}: opens {1}", Frame, Host.OpenedUrls[opened]);
         if (Out == TextWriter.Null) continue;
         var now = Shown();
         if (now != shown) Out.WriteLine("Frame {0}: {1}", Frame, now);
@@ -275,7 +283,8 @@ namespace SelviTor.Example
     /// <summary>
     /// What the user sees: the screen, overlays, window, notifications and tutorial text, then the texts
     /// of the visible objects of the active screen, open window, overlays, notifications and info
-    /// popups, one a line with its path.
+    /// popups, one a line with its path; then the paths of those objects and of the tutorial's
+    /// dialogues that take a tap.
     /// </summary>
     public string Show()
     {
@@ -299,7 +308,51 @@ namespace SelviTor.Example
           lines.Add("  " + path + ": " + value.Replace("\n", " | "));
         }
       }
+      lines.Add("  can tap:");
+      foreach (var view in views.Concat(Client.transform.GetComponentsInChildren<Transform>().Where(t => t.name == "Tutorials")))
+        lines.AddRange(view.GetComponentsInChildren<Transform>().Where(Takes).Select(t => "    " + PathOf(view, t)));
       return string.Join(Environment.NewLine, lines);
+    }
+
+    /// <summary>
+    /// Whether a tap on t reaches a handler of t: a control that is interactable, else a pointer-click
+    /// handler or a pointer-down one where no drag handler (a scroll view) takes the press; t visible,
+    /// on a canvas with a raycaster, and no CanvasGroup above it blocks raycasts.
+    /// </summary>
+    static bool Takes(Transform t)
+    {
+      var handlers = t.GetComponents(typeof(Component)).Where(c => !(c is Behaviour) || ((Behaviour)c).isActiveAndEnabled).ToList();
+      var control = t.GetComponent<UnityEngine.UI.Selectable>();
+      var canvas = t.GetComponentInParent<Canvas>();
+      return Visible(t) && (control != null ? control.isActiveAndEnabled && control.IsInteractable()
+          : handlers.Any(c => c is UnityEngine.EventSystems.IPointerClickHandler) || handlers.Any(c => c is UnityEngine.EventSystems.IPointerDownHandler) && !handlers.Any(c => c is UnityEngine.EventSystems.IDragHandler))
+        && canvas != null && canvas.GetComponents(typeof(UnityEngine.EventSystems.BaseRaycaster)).Any(r => ((Behaviour)r).isActiveAndEnabled)
+        && !Up(t).Any(p => p.GetComponent<CanvasGroup>() != null && !p.GetComponent<CanvasGroup>().blocksRaycasts);
+    }
+
+    static IEnumerable<Transform> Up(Transform t)
+    {
+      for (; t != null; t = t.parent) yield return t;
+    }
+
+    /// <summary>
+    /// The path that Find takes to t: view/name when no other object of the view has that name, else
+    /// view/parent/name (#N when the parent holds more of them), else view/name#N.
+    /// </summary>
+    string PathOf(Transform view, Transform t)
+    {
+      var root = Step(UnityEngine.Object.FindObjectsOfType<Transform>().Where(r => r.parent == null), view);
+      if (t == view) return root;
+      if (view.GetComponentsInChildren<Transform>(true).Count(x => Name(x) == Name(t)) == 1) return root + "/" + Name(t);
+      var path = root + "/" + Name(t.parent) + "/" + Step(new[] { t.parent }, t);
+      return Find(path) == t.gameObject ? path : root + "/" + Step(new[] { view }, t);
+    }
+
+    /// <summary>t's name, with #N when it is the N-th (N > 1) of the visible objects of that name within.</summary>
+    static string Step(IEnumerable<Transform> within, Transform t)
+    {
+      var n = within.SelectMany(w => w.GetComponentsInChildren<Transform>()).Where(x => Name(x) == Name(t) && Visible(x)).Distinct().ToList().IndexOf(t) + 1;
+      return n > 1 ? Name(t) + "#" + n : Name(t);
     }
 
     readonly HashSet<GameObject> answered = new HashSet<GameObject>();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Area730.Notifications;
 using SelviTor.Client;
+using SelviTor.Engine;
 using SelviTor.Example;
 using UnityEngine;
 using Xunit;
@@ -51,6 +52,29 @@ namespace SelviTor.Tests.Start
         Assert.Equal(4, fetches);
         Assert.Null(host.Client);
         Assert.False(PlayerPrefs.HasKey("validobbsize"));
+      }
+    }
+
+    [Fact]
+    public void ANewPlayerRefusedAnEmptyNameIsNamedAndTakesTheHeroSwipedToTheMiddle()
+    {
+      using (var host = NewHost())
+      {
+        Assert.True(host.Launch());
+        Assert.True(host.Command("tap IntroScreen/SkipButton/Button"));
+        Assert.True(host.Command("type PlayerCreationScreen/PlayerNameInput "));
+        Assert.True(host.Command("tap PlayerCreationScreen/AcceptButton"));
+        Assert.Equal(ScreenType.PlayerCreation, host.Screen());
+        Assert.True(host.Command("type PlayerCreationScreen/PlayerNameInput Mira"));
+        Assert.True(host.Command("tap PlayerCreationScreen/AcceptButton"));
+        Assert.True(host.Run(3000, () => host.Screen() == ScreenType.InitialHeroSelection) && host.Look());
+        // The second hero, Nerida, dragged onto the first one's place.
+        Assert.True(host.Command("drag InitialHeroSelectionScreen/LargePortrait#2 InitialHeroSelectionScreen/LargePortrait#1"));
+        Assert.True(host.Command("tap InitialHeroSelectionScreen/OKButton"));
+        Assert.True(host.Run(3000, () => host.Client.GameEngine.GetTutorialStage == TutorialStage.TutorialDungeon));
+        var player = "PlayerId" + PlayerPrefs.GetString("PlayerId");
+        Assert.Equal("Mira", PlayerPrefs.GetString(player + ".Name"));
+        Assert.Equal("Nerida", PlayerPrefs.GetString(player + ".HeroCollection.0.BaseHeroId"));
       }
     }
 
