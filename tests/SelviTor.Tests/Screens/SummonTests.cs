@@ -37,6 +37,30 @@ namespace SelviTor.Tests.Screens
     }
 
     [Fact]
+    public void TwoSummonsInOneSessionAreBothListedInTheCollection()
+    {
+      using (var host = SavedPlayer.LaunchFinished())
+      {
+        var before = host.Client.GameEngine.Metagame.CollectedHeroes.ToList();
+        HeroScreens.Tap(host, "MainMenuScreen/DebugButton", "OptionsScreen/GiveHonorButton", "OptionsScreen/GiveHonorButton",
+          "OptionsScreen/CloseButton", "MainNavigation/Summon", "SummonScreen/SummonSoftButton");
+        for (int i = 0; i < 2; i++)
+        {
+          HeroScreens.Tap(host, "HeroSummonScreen/SummonButton", "HeroSummonScreen/Card/Common");
+          Assert.True(host.Run(300, () => host.Screen() == ScreenType.SummonResult));
+          HeroScreens.Tap(host, "SummonResultScreen/OKButton", "HeroInfoScreen/CloseButton/Button");
+        }
+        var summoned = host.Client.GameEngine.Metagame.CollectedHeroes.Except(before).Select(h => h.ToString());
+        Assert.Equal(2, summoned.Count());
+        HeroScreens.Tap(host, "HeroSummonScreen/BackButton/Button", "SummonScreen/CloseButton");
+        HeroScreens.Enter(host);
+        var tiles = host.Find("HeroCollectionScreen", "HeroesGrid").GetComponentsInChildren<HeroElement>().Select(e => e.Id);
+        Assert.Equal(new[] { "h3", "h4", "h5", "h6" }.Concat(summoned).Concat(new[] { "IncreaseLimit" }), tiles);
+        Assert.Empty(Host.Exceptions);
+      }
+    }
+
+    [Fact]
     public void ARareSummonWithoutGemsIsRefusedWithItsNotification()
     {
       using (var host = SavedPlayer.LaunchFinished())

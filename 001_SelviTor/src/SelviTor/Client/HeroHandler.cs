@@ -468,9 +468,15 @@ namespace SelviTor.Client
                 else
                 {
                     heroElement.InitElement((string)(SelvitorId)heroId, HeroElementFunctions.Collection);
-                    // firstFreeIndex is computed once before the loop, and is -1 when the
-                    // collection has no empty slot left.
-                    pair.Value.ReplaceItemAt(firstFreeIndex, heroLayout);
+                    // firstFreeIndex is computed once before the loop. With no empty slot left
+                    // (the one shown was taken), the hero takes the last item's place, the
+                    // limit increase, which is added again after it.
+                    if (firstFreeIndex < 0)
+                    {
+                        pair.Value.ReplaceItemAt(pair.Value.GetAddedItems.Count - 1, heroLayout);
+                        pair.Value.AddItem(InstantiateLimitIncrease());
+                    }
+                    else pair.Value.ReplaceItemAt(firstFreeIndex, heroLayout);
                 }
 
                 pair.Value.ResetSize();
