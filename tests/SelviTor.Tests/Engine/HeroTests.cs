@@ -35,8 +35,7 @@ namespace SelviTor.Tests.Engine
       using (var h = new GameHarness())
       {
         NewPlayer(h);
-        h.Game.Cheater.GiveHonor(50);
-        h.Game.Cheater.GiveGold(300);
+        h.Game.Cheater.GiveHonor(100);
         h.Game.BuyGemPack((ShopDataId)"GemPack02");
         h.Until<BuyGemPackEvent>();
 
@@ -64,7 +63,7 @@ namespace SelviTor.Tests.Engine
       using (var h = new GameHarness())
       {
         NewPlayer(h);
-        var notices = new[] { (SummonType.Soft, "NotEnoughHonor"), (SummonType.Hard, "NotEnoughGems"), (SummonType.Material, "NotEnoughGold") };
+        var notices = new[] { (SummonType.Soft, "NotEnoughHonor"), (SummonType.Hard, "NotEnoughGems"), (SummonType.Material, "NotEnoughHonor") };
         foreach (var (type, notice) in notices)
         {
           h.Game.SummonHero(type);
