@@ -856,6 +856,7 @@ namespace SelviTor.Client
                 HeroHandler.RemoveFromCollection(e.SoldHeroIds);
                 HeroHandler.SortCollections();
                 yield return null;
+                MetaClient.RefreshCollectionCount();
                 HeroHandler.RefreshCollectionInfo();
                 HeroHandler.RefreshPartyCollection();
                 RefreshPlayerStats();
