@@ -203,6 +203,25 @@ namespace SelviTor.Tests.Screens
         Assert.Contains("PlayerInfo/Gold: 270", host.Show());
       }
     }
+    [Fact]
+    public void AMixedSaleWhosePartyMemberIsKeptShowsTheHeroesSoldBeforeIt()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        HeroScreens.Enter(host);
+        HeroScreens.Tap(host, "HeroCollectionScreen/SellButton/Button", HeroScreens.Tile(host, "HeroCollectionScreen", "h6"),
+          HeroScreens.Tile(host, "HeroCollectionScreen", "h3"), "HeroCollectionScreen/SellButton/Button",
+          "Notifications/NotificationPrefab_Middle_YesNo/YesButton");
+        Assert.True(host.Command("wait 2"));
+        HeroScreens.Tap(host, "Notifications/NotificationPrefab_Middle_YesNo/NoButton");
+        var shown = host.Show();
+        Assert.Contains("PlayerInfo/Gold: 210", shown);
+        Assert.Contains("HeroCollectionScreen/HeroCount: 3/20", shown);
+        var tiles = host.Find("HeroCollectionScreen", "HeroesGrid").GetComponentsInChildren<HeroElement>().Select(e => e.Id);
+        Assert.DoesNotContain("h6", tiles);
+        Assert.Contains("h3", tiles);
+      }
+    }
   }
 
   public class HeroCollectionLimitTests

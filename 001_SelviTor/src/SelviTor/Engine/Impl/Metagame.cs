@@ -910,9 +910,8 @@ namespace SelviTor.Engine.Impl
 
         #region ICollectionMetagame
         /// <summary>
-        /// Sells in order until it reaches a party member. At that point it asks for confirmation
-        /// and stops, so heroes before it are already sold, and their gold is never reported
-        /// because the final SellHeroesEvent is skipped.
+        /// Sells in order until it reaches a party member. At that point the heroes sold before it
+        /// are reported with their gold, and it asks for confirmation and stops.
         /// </summary>
         IEnumerator SellHeroes(SellHeroesAction action) {
             var heroIds = action.HeroIds;
@@ -925,6 +924,8 @@ namespace SelviTor.Engine.Impl
                 var heroId = heroIds[i];
 
                 if (IsPartyMember(heroId)) {
+                    if (removedHeroes.Count > 0)
+                        Events.Post(new SellHeroesEvent { Success = true, SoldHeroIds = removedHeroes.ToArray(), GainedGold = playerGold }, false);
                     var description = new[] { GetHeroName(heroId) };
                     var calls = new UnityAction[] {
                         delegate {
@@ -955,6 +956,7 @@ namespace SelviTor.Engine.Impl
                 }
 
                 playerGold += SellHero(heroId);
+                removedHeroes.Add(heroId);
 
                 Analytics.Instance.TrackHeroEvent(
                     HeroEvent.Sell,
