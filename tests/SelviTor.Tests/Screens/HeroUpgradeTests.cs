@@ -83,6 +83,17 @@ namespace SelviTor.Tests.Screens
       }
     }
 
+    [Fact]
+    public void TheHeroMenusPartyButtonOpensTheParty()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        Taps(host, "tap MainNavigation/Heroes", "tap HeroCollectionScreen/Fuse", "tap HeroMenuScreen/Party");
+        Assert.Equal(ScreenType.BattlePreparation, host.Screen());
+        Assert.Contains("BattlePreparationScreen/Content/PartySize: 15/22", host.Show());
+      }
+    }
+
     /// <summary>The collection's Evolve button, tapped: true when it opened the evolve screen.</summary>
     static bool OpensEvolve(GameHost host)
     {

@@ -784,7 +784,7 @@ namespace SelviTor.Client
             button.onClick.AddListener(() => { screenHandler.GoToScreen(ScreenType.HeroCollection, 0.1f); });
 
             button = objectCache.GetCachedObject("HeroMenu.Party").GetComponent<Button>();
-            button.onClick.AddListener(() => { });
+            button.onClick.AddListener(() => { screenHandler.GoToScreen(ScreenType.BattlePreparation, 0.1f); });
             
             button = objectCache.GetCachedObject("HeroMenu.Fuse").GetComponent<Button>();
             button.onClick.AddListener(() => { 
