@@ -251,9 +251,10 @@ namespace SelviTor.Client
 				}
 			}
 			else {
-				// When adding a sacrifice fails, the item just dropped is taken out of the area
-				// again. This does not happen when the failure is because the maximum was reached.
-				if (!e.IsTargetHero && !e.MaxSacrifices) {
+				// When an add fails, the item just dropped is taken out of the area again. For a
+				// sacrifice this does not happen when the failure is because the maximum was
+				// reached (the full area took no item).
+				if (e.IsTargetHero || !e.MaxSacrifices) {
 					dragTarget.RemoveLastItem();
 				}
 			}
