@@ -169,7 +169,7 @@ namespace SelviTor.Tests.Screens
         Taps(host, "drag " + Card(host, "h4") + " HeroMenuScreen/Heroes");
         Assert.Contains("HeroRuneScreen/DefaultPanel/Health: 100", host.Show());
         Taps(host, "tap HeroRuneScreen/RunePrefab05");
-        Assert.Contains("HeroRuneScreen/RunePanel/RuneName: Rune of Piercing Rune", host.Show());
+        Assert.Contains("HeroRuneScreen/RunePanel/RuneName: Piercing Rune", host.Show());
         Taps(host, "tap HeroRuneScreen/RunePanel/EquipButton", "tap NotificationPrefab_Middle_YesNo/YesButton", "wait 1");
         Assert.Equal("h4", rune.EquippedHeroId.ToString());
         Assert.Equal("h4", PlayerPrefs.GetString("PlayerIdplayer1.Inventory.Rune0.EquippedHeroId"));
