@@ -92,8 +92,8 @@ namespace UnityEngine
     /// Registers each .txt file under UNITY_RESOURCES_PATH as a prefab at its path. A line is
     /// "Name: Component Field=Value ..., Component ..."; two more spaces of indent make a child;
     /// a name starting with "-" is an inactive object. A value "@Name" refers to the prefab's
-    /// object of that name (or its component of the field's type); "@A;@B" fills an array field;
-    /// "X;Y" is a Vector2. A state machine behaviour named there goes to the object's Animator
+    /// object of that name (or its component of the field's type); "@A;@B" fills an array field,
+    /// "A;B" an array of enum values; "X;Y" is a Vector2. A state machine behaviour named there goes to the object's Animator
     /// (Animator.Behaviours).
     /// </summary>
     private static void ReadFolder()
@@ -176,6 +176,13 @@ namespace UnityEngine
           continue;
         }
         var xy = pair[1].Split(';');
+        if (type.IsArray && type.GetElementType().IsEnum)
+        {
+          var values = Array.CreateInstance(type.GetElementType(), xy.Length);
+          for (int i = 0; i < xy.Length; i++) values.SetValue(Enum.Parse(type.GetElementType(), xy[i]), i);
+          field.SetValue(component, values);
+          continue;
+        }
         var value = type.IsEnum ? Enum.Parse(type, pair[1]) : type == typeof(Vector2) ? new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture)) : Convert.ChangeType(pair[1], type, System.Globalization.CultureInfo.InvariantCulture);
         if (field != null) field.SetValue(component, value);
         else property.SetValue(component, value);
