@@ -91,6 +91,9 @@ namespace SelviTor.Tests.Screens
         Taps(host, "tap MainNavigation/Heroes", "tap HeroCollectionScreen/Fuse", "tap HeroMenuScreen/Party");
         Assert.Equal(ScreenType.BattlePreparation, host.Screen());
         Assert.Contains("BattlePreparationScreen/Content/PartySize: 15/22", host.Show());
+        // Neither the collection the fusion screen was opened from nor the hero menu stays behind.
+        Assert.Null(host.Find("HeroCollectionScreen/Party"));
+        Assert.Null(host.Find("HeroMenuScreen/Party"));
       }
     }
 

@@ -502,8 +502,9 @@ namespace SelviTor.Client {
 						screen.Disable(false);
 
 						if (!thisScreen.ActAsSubscreen || thisScreen.ParentType != screen.ParentType) {
-							if (screen.ActAsSubscreen && screens.TryGetValue(parent, out parentScreen)) {
-								parentScreen.Disable(false);
+							UIScreen previousParent;
+							if (screen.ActAsSubscreen && screens.TryGetValue(screen.ParentType, out previousParent)) {
+								previousParent.Disable(false);
 							}
 						}
 					}
