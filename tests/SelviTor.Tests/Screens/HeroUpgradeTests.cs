@@ -83,6 +83,20 @@ namespace SelviTor.Tests.Screens
       }
     }
 
+    [Fact]
+    public void TheHeroMenusPartyButtonOpensTheParty()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        Taps(host, "tap MainNavigation/Heroes", "tap HeroCollectionScreen/Fuse", "tap HeroMenuScreen/Party");
+        Assert.Equal(ScreenType.BattlePreparation, host.Screen());
+        Assert.Contains("BattlePreparationScreen/Content/PartySize: 15/22", host.Show());
+        // Neither the collection the fusion screen was opened from nor the hero menu stays behind.
+        Assert.Null(host.Find("HeroCollectionScreen/Party"));
+        Assert.Null(host.Find("HeroMenuScreen/Party"));
+      }
+    }
+
     /// <summary>The collection's Evolve button, tapped: true when it opened the evolve screen.</summary>
     static bool OpensEvolve(GameHost host)
     {
@@ -158,7 +172,7 @@ namespace SelviTor.Tests.Screens
         Taps(host, "drag " + Card(host, "h4") + " HeroMenuScreen/Heroes");
         Assert.Contains("HeroRuneScreen/DefaultPanel/Health: 100", host.Show());
         Taps(host, "tap HeroRuneScreen/RunePrefab05");
-        Assert.Contains("HeroRuneScreen/RunePanel/RuneName: Rune of Piercing Rune", host.Show());
+        Assert.Contains("HeroRuneScreen/RunePanel/RuneName: Piercing Rune", host.Show());
         Taps(host, "tap HeroRuneScreen/RunePanel/EquipButton", "tap NotificationPrefab_Middle_YesNo/YesButton", "wait 1");
         Assert.Equal("h4", rune.EquippedHeroId.ToString());
         Assert.Equal("h4", PlayerPrefs.GetString("PlayerIdplayer1.Inventory.Rune0.EquippedHeroId"));
