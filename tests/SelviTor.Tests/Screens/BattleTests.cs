@@ -462,8 +462,17 @@ namespace SelviTor.Tests.Screens
         Assert.Equal(TutorialStage.Finished, host.Client.GameEngine.GetTutorialStage);
         Assert.Equal(50, player.Gems);
         Assert.True(host.Play(3000, () => host.Find("DungeonRewardScreen/Buttons") != null && host.NextTap() == null));
-        Assert.True(host.Command("tap DungeonRewardScreen/HomeButton"));
-        Assert.True(host.Play(3000, () => host.Screen() == ScreenType.MainMenu && host.NextTap() == null));
+        Assert.Contains("DungeonRewardScreen/DungeonName: Ember Woods", host.Show());
+        // With the tutorial done, the map is next; its top bar shows what the dungeon gave.
+        Assert.True(host.Command("tap DungeonRewardScreen/NextDungeonButton"));
+        Assert.True(host.Play(600, () => host.Screen() == ScreenType.Map && host.NextTap() == null));
+        var shown = host.Show();
+        Assert.Contains("PlayerInfo/Level: 3", shown);
+        Assert.Contains("PlayerInfo/Gold: " + player.Gold, shown);
+        Assert.Contains("PlayerInfo/Gems: 50", shown);
+        Assert.True(host.Command("tap DungeonInfo/CloseInfoButton/Button"));
+        Assert.True(host.Command("tap CloseSelectorButton/Button"));
+        Assert.True(host.Command("tap MapScreen/BackButton/Button"));
 
         // With the tutorial done, giving up sends the player where the dungeon panel's button says.
         Enter(host, "Area1", 1);

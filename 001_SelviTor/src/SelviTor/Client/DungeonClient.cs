@@ -1093,10 +1093,9 @@ namespace SelviTor.Client
 
         public void ShowDungeonRewards(DungeonId dungeonId, DungeonRewards rewards, bool waitForFriendInvite)
         {
-            // The screen switch is requested first. The enable callback then fills and animates
-            // the screen once it is actually enabled, so cached objects are active when they are
-            // touched.
-            screenHandler.GoToScreen(ScreenType.DungeonReward, false, 0);
+            // The enable callback is registered before the screen switch, which may enable a screen
+            // already built at once; it fills and animates the screen once it is actually enabled,
+            // so cached objects are active when they are touched.
             screenHandler.AddEnableCallback(ScreenType.DungeonReward, new System.Action[]
             {
                 () =>
@@ -1108,6 +1107,7 @@ namespace SelviTor.Client
                     Coroutines.Start(PlayDungeonRewards(dungeonId, rewards));
                 }
             });
+            screenHandler.GoToScreen(ScreenType.DungeonReward, false, 0);
         }
 
         /// <summary>
