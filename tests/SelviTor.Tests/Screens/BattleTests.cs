@@ -80,27 +80,25 @@ namespace SelviTor.Tests.Screens
         for (int turn = 0; turn < 12 && !(special && combo); turn++)
         {
           Assert.True(Turn(host));
+          // Every card of the hand dealt is on the board.
+          Assert.Equal(new[] { 1, 2 }, battle.BattleBoard.GameCards.Select(c => c.GetComponent<GameCard>().HandIndex).OrderBy(i => i));
           var comboCaster = engine.Heroes.FirstOrDefault(h => engine.CanHeroUseCombo(h, engine.GetAbility(engine.GetHeroComboAbilityId(h)).Name));
           var caster = engine.Heroes.FirstOrDefault(h => engine.HasHeroEnoughTokens(h) && (combo || engine.Heroes.All(o => !engine.CanHeroUseCombo(o, engine.GetAbility(engine.GetHeroComboAbilityId(o)).Name))));
           var hero = !combo && (object)comboCaster != null ? comboCaster : !special ? caster : null;
           if ((object)hero != null)
           {
             Assert.True(host.Command("tap " + Hero(battle, hero)));
-            // The room's first hand comes before its deal is offered: the menu waits for the next.
-            if (host.Find("BattleScreen/SpecialAbilityMenu") != null)
-            {
-              var useCombo = !combo && (object)comboCaster != null && hero == comboCaster;
-              var ability = engine.GetAbility(useCombo ? engine.GetHeroComboAbilityId(hero) : engine.GetHeroAbilityId(hero));
-              Assert.Contains((useCombo ? "ComboAbility" : "SpecialAbility") + "/SkillName: " + ability.Name, host.Show());
-              Assert.True(host.Command("tap SpecialAbilityMenu/" + (useCombo ? "ComboAbility" : "SpecialAbility") + "/UseButton"));
-              Assert.Contains("BattleScreen/OverlayEffects/" + ability.EffectId + "/SkillName: " + ability.Name, host.Show());
-              Assert.Equal(0, engine.GetHeroTokenCount(hero));
-              Assert.Null(host.Find("BattleScreen/SpecialAbilityMenu"));
-              // The effect plays, then the board is back.
-              Assert.True(host.Run(300, () => host.Find("BattleScreen/OverlayEffects/" + ability.EffectId) == null && host.Find("BattleScreen/ActionField").GetComponent<Canvas>().enabled));
-              if (useCombo) combo = true; else special = true;
-              continue;
-            }
+            var useCombo = !combo && (object)comboCaster != null && hero == comboCaster;
+            var ability = engine.GetAbility(useCombo ? engine.GetHeroComboAbilityId(hero) : engine.GetHeroAbilityId(hero));
+            Assert.Contains((useCombo ? "ComboAbility" : "SpecialAbility") + "/SkillName: " + ability.Name, host.Show());
+            Assert.True(host.Command("tap SpecialAbilityMenu/" + (useCombo ? "ComboAbility" : "SpecialAbility") + "/UseButton"));
+            Assert.Contains("BattleScreen/OverlayEffects/" + ability.EffectId + "/SkillName: " + ability.Name, host.Show());
+            Assert.Equal(0, engine.GetHeroTokenCount(hero));
+            Assert.Null(host.Find("BattleScreen/SpecialAbilityMenu"));
+            // The effect plays, then the board is back.
+            Assert.True(host.Run(300, () => host.Find("BattleScreen/OverlayEffects/" + ability.EffectId) == null && host.Find("BattleScreen/ActionField").GetComponent<Canvas>().enabled));
+            if (useCombo) combo = true; else special = true;
+            continue;
           }
           Assert.True(host.Command("tap BattleScreen/StandButton"));
         }
@@ -115,29 +113,22 @@ namespace SelviTor.Tests.Screens
       {
         var battle = Enter(host, "Area1", 2);
         var engine = battle.BattleEngine;
-        BattleHeroId hero = null;
-        // The room's first hand is dealt before its deal is offered: the menu opens from the next.
-        for (int turn = 0; turn < 6 && (object)hero == null; turn++)
+        // The room's first hand: the hero tapped opens its menu.
+        Assert.True(Turn(host));
+        var hero = engine.Heroes.Where(h => !engine.HasHeroEnoughTokens(h)).OrderBy(h => engine.GetHeroTokenCount(h)).FirstOrDefault();
+        if ((object)hero == null)
         {
-          Assert.True(Turn(host));
-          hero = engine.Heroes.Where(h => !engine.HasHeroEnoughTokens(h)).OrderBy(h => engine.GetHeroTokenCount(h)).FirstOrDefault();
-          if ((object)hero == null)
-          {
-            // A blackjack charged them all: one casts its special and charges again.
-            var caster = engine.Heroes.First();
-            Assert.True(host.Command("tap " + Hero(battle, caster)));
-            if (host.Find("BattleScreen/SpecialAbilityMenu") == null) { Assert.True(host.Command("tap BattleScreen/StandButton")); continue; }
-            Assert.True(host.Command("tap SpecialAbilityMenu/SpecialAbility/UseButton"));
-            var effect = "BattleScreen/OverlayEffects/" + engine.GetAbility(engine.GetHeroAbilityId(caster)).EffectId;
-            Assert.NotNull(host.Find(effect));
-            Assert.True(host.Run(300, () => host.Find(effect) == null && host.Find("BattleScreen/ActionField").GetComponent<Canvas>().enabled));
-            hero = caster;
-          }
-          Assert.True(host.Command("tap " + Hero(battle, hero)));
-          if (host.Find("BattleScreen/SpecialAbilityMenu") != null) break;
-          hero = null;
-          Assert.True(host.Command("tap BattleScreen/StandButton"));
+          // A blackjack charged them all: one casts its special and charges again.
+          var caster = engine.Heroes.First();
+          Assert.True(host.Command("tap " + Hero(battle, caster)));
+          Assert.True(host.Command("tap SpecialAbilityMenu/SpecialAbility/UseButton"));
+          var effect = "BattleScreen/OverlayEffects/" + engine.GetAbility(engine.GetHeroAbilityId(caster)).EffectId;
+          Assert.NotNull(host.Find(effect));
+          Assert.True(host.Run(300, () => host.Find(effect) == null && host.Find("BattleScreen/ActionField").GetComponent<Canvas>().enabled));
+          hero = caster;
         }
+        Assert.True(host.Command("tap " + Hero(battle, hero)));
+        Assert.NotNull(host.Find("BattleScreen/SpecialAbilityMenu"));
         Assert.NotNull(hero);
         var tokens = engine.GetHeroTokenCount(hero);
         var ability = engine.GetAbility(engine.GetHeroAbilityId(hero));
@@ -183,8 +174,8 @@ namespace SelviTor.Tests.Screens
         Assert.Equal(1, metagame.GetEquippedItemCount((ItemDataId)"Potion"));
         Assert.Equal(2, metagame.GetItemCount((ItemDataId)"Potion"));
         Assert.Contains("ItemSlots/Slot01/ItemPrefab/Count: 1", host.Show());
-        // The hero tapped also opens its ability menu (but not on a room's first hand).
-        if (host.Find("SpecialAbilityMenu/CloseButton") != null) Assert.True(host.Command("tap SpecialAbilityMenu/CloseButton"));
+        // The hero tapped also opens its ability menu.
+        Assert.True(host.Command("tap SpecialAbilityMenu/CloseButton"));
 
         StandUntilHurt(host, engine);
         health = engine.CombinedHealth;

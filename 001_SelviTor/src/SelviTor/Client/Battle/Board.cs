@@ -383,17 +383,17 @@ namespace SelviTor.Client.Battle {
 		/// <summary>
 		/// Cards are added one at a time. A call that arrives while a rearrange is running waits
 		/// for the IsRearranging flag to clear, so two rearranges never move the same cards at
-		/// once.
+		/// once; the card is in the hand meanwhile, so a hand cleared then takes it too.
 		/// </summary>
 		public IEnumerator AddGameCard(RectTransform card) {
+
+			GameCards.Add(card);
 
 			while (IsRearranging) {
 				yield return null;
 			}
 
 			IsRearranging = true;
-
-			GameCards.Add(card);
 
 			// Every card is repositioned, not only the new one, because the circle slots depend on
 			// the total count.

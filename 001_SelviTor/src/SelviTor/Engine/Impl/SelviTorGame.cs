@@ -388,7 +388,8 @@ namespace SelviTor.Engine.Impl
                 var afterFinish = new List<GameEvent>();
                 var waitForRoom = false;
                 var announced = false;
-                PlayerTurn dealOffered = null;
+                PlayerActionEvent dealOffer = null;
+                string monstersTurnId = null;
 
                 var dungeon = battle.DungeonRoutine(dungeonData);
                 while (dungeon.MoveNext())
@@ -406,6 +407,24 @@ namespace SelviTor.Engine.Impl
                             finished = (DungeonFinishedEvent)e;
                             afterFinish.AddRange(FinishDungeon(finished, dungeonData));
                         }
+                        // A new player turn first offers its deal (the hand is dealt at once), never
+                        // before the client has closed the room's entry and the monsters' turn before
+                        // it; the turn's events wait for the offer, so none overtakes that turn.
+                        if (e is OpponentTurnEvent) monstersTurnId = e.EventId = Guid.NewGuid().ToString();
+                        var hit = e as HitCardEvent;
+                        if (hit != null && hit.DealCards == 2)
+                        {
+                            dealOffer = new PlayerActionEvent {
+                                Actions = new[] { typeof(DealAction), typeof(UseItemAction) },
+                                CanHit = false,
+                                CanDeal = true,
+                                EventId = Guid.NewGuid().ToString(),
+                                PrerequisiteEvents = new[] { typeof(RoomEnteredEvent) },
+                                PrerequisiteEventIds = monstersTurnId == null ? new string[0] : new[] { monstersTurnId }
+                            };
+                            yield return dealOffer;
+                        }
+                        if (dealOffer != null && e is BattleEvent) e.PrerequisiteEventIds = e.PrerequisiteEventIds.Concat(new[] { dealOffer.EventId }).ToArray();
                         yield return e;
                         continue;
                     }
@@ -427,20 +446,9 @@ namespace SelviTor.Engine.Impl
                         else if (next is OOBAction) yield return OOBRoutine();
                         else yield return null;
                     }
-                    // A new player turn first offers its deal (the hand is dealt at once), then,
-                    // with its hand dealt, tells the client what it may do, and again after each
-                    // action; never before the client has closed the monsters' turn.
-                    if (battle.phase != Phase.Player) announced = false;
-                    else if (dealOffered != battle.room.playerturn)
-                    {
-                        battle.Events.Post(new PlayerActionEvent {
-                            Actions = new[] { typeof(DealAction), typeof(UseItemAction) },
-                            CanHit = false,
-                            CanDeal = true,
-                            PrerequisiteEvents = new[] { typeof(RoomEnteredEvent), typeof(OpponentTurnEvent) }
-                        });
-                        dealOffered = battle.room.playerturn;
-                    }
+                    // With its hand dealt, the player turn tells the client what it may do, and
+                    // again after each action; never before the client has closed the monsters' turn.
+                    if (battle.phase != Phase.Player) { announced = false; dealOffer = null; }
                     else if (!announced && actionQueue.Count == 0 && battle.room.playerturn.hand.cards.Count >= 2 && battle.room.playerturn.HeroesCanAct())
                     {
                         battle.Events.Post(new PlayerActionEvent {
