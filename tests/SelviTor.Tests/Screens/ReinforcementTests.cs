@@ -94,6 +94,10 @@ namespace SelviTor.Tests.Screens
         Assert.Contains("ReinforcementLayout/Cooldown: Available in:", host.Show());
         Assert.True(host.Command("tap " + Leader(host, "Bob")));
         Assert.True(host.Client.GameEngine.Metagame.PartyFriend.IsEmpty());
+        // Nor is he taken on the next visit, by the choice made for the player.
+        Assert.True(host.Command("tap ReinforcementsScreen/BackButton/Button"));
+        Assert.True(host.Command("tap BattlePreparationScreen/OKButton/Button"));
+        Assert.True(host.Client.GameEngine.Metagame.PartyFriend.IsEmpty());
       }
     }
   }

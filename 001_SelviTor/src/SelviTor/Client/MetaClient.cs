@@ -2334,16 +2334,16 @@ namespace SelviTor.Client
         }
 
         /// <summary>
-        /// Picks the first built entry as the reinforcement only when no party friend is set yet,
-        /// so an existing choice is never replaced. Dictionary key order is not guaranteed, so
-        /// "first" is not a defined friend. If the list is still being built, only entries built so
-        /// far can be chosen.
+        /// Picks the first built entry whose friend is available as the reinforcement only when no
+        /// party friend is set yet, so an existing choice is never replaced. Dictionary key order is
+        /// not guaranteed, so "first" is not a defined friend. If the list is still being built, only
+        /// entries built so far can be chosen.
         /// </summary>
         public void AutoSelectReinforcement()
         {
             if(metagame.PartyFriend.IsEmpty())
             {
-                FriendId[] keys = reinforcementLayouts.Keys.ToArray();
+                FriendId[] keys = reinforcementLayouts.Keys.Where(metagame.GetFriendAvailability).ToArray();
 
                 if(keys.Length > 0)
                 {
