@@ -51,7 +51,26 @@ namespace UnityEngine.UI
 
   public class Toggle : Selectable, IPointerClickHandler
   {
-    public bool isOn { get; set; }
+    public class ToggleEvent : UnityEvent<bool>
+    {
+    }
+
+    private bool m_IsOn;
+
+    public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+    // A change is sent to onValueChanged.
+    public bool isOn
+    {
+      get { return m_IsOn; }
+      set
+      {
+        if (m_IsOn == value)
+          return;
+        m_IsOn = value;
+        onValueChanged.Invoke(value);
+      }
+    }
 
     // A click flips the toggle when it is active and interactable.
     public virtual void OnPointerClick(PointerEventData eventData)

@@ -272,8 +272,8 @@ namespace SelviTor.Tests.Screens
       Assert.True(host.Command("tap OptionsScreen/CloseButton"));
       Assert.True(host.Command("tap MainMenuScreen/QuestButton"));
       Assert.True(host.Command("tap MapScreen/Area1"));
-      host.Find("MapScreen/DifficultySelector/Dropdown").GetComponent<UnityEngine.UI.Dropdown>().value = (int)DungeonDifficulty.Nightmare;
-      Assert.True(host.Look());
+      Assert.True(host.Command("tap DifficultySelector/Dropdown"));
+      Assert.True(host.Command("tap Dropdown List/Item#2"));
       Assert.Contains("DungeonListItem/Name: Ember Woods (Nightmare)", host.Show());
       Assert.True(host.Command("tap DungeonListItem#1"));
       Assert.True(host.Command("tap DungeonInfo/OKButton/Button"));

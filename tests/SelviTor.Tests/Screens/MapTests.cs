@@ -66,6 +66,24 @@ namespace SelviTor.Tests.Screens
     }
 
     [Fact]
+    public void TheDropdownListsTheDifficultiesAndRefusesALockedOne()
+    {
+      using (var host = SavedPlayer.Launch())
+      {
+        Assert.True(host.Command("tap MainMenuScreen/QuestButton"));
+        Assert.True(host.Command("tap MapScreen/Area1"));
+        Assert.True(host.Command("tap DifficultySelector/Dropdown"));
+        Assert.Contains("Dropdown/Dropdown List/Item/Item Label: Nightmare", host.Show());
+        // Nightmare opens once the area is cleared.
+        Assert.True(host.Command("tap Dropdown List/Item#2"));
+        Assert.Contains("Nightmare dungeons open once every dungeon of the area is cleared.", host.Show());
+        Assert.Null(host.Find("Dropdown List"));
+        Assert.Equal(0, host.Find("DifficultySelector/Dropdown").GetComponent<UnityEngine.UI.Dropdown>().value);
+        Assert.DoesNotContain("(Nightmare)", host.Show());
+      }
+    }
+
+    [Fact]
     public void BackLeavesTheMapAndContinueOpensTheLastAreaChosen()
     {
       using (var host = SavedPlayer.Launch())
