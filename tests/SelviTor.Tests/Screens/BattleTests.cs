@@ -206,6 +206,7 @@ namespace SelviTor.Tests.Screens
         Assert.True(host.Command("tap BattleScreen/Slot01/ItemPrefab"));
         Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Potion", host.Show());
         Assert.True(host.Command("tap BattleScreen/ItemUseMenu/SingleButtons/CancelButton"));
+        Assert.Null(host.Find("BattleScreen/ItemUseMenu/Menu"));
         StandUntilHurt(host, engine);
         var health = engine.CombinedHealth;
         Assert.True(host.Command("tap " + Hero(battle, engine.Heroes.First())));
