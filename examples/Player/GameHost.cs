@@ -282,7 +282,7 @@ namespace SelviTor.Example
 
     /// <summary>
     /// What the user sees: the screen, overlays, window, notifications and tutorial text, then the texts
-    /// of the visible objects of the active screen, open window, overlays, notifications and info
+    /// of the visible objects of the active screen (and the menu it is a subscreen of), open window, overlays, notifications and info
     /// popups, one a line with its path; then the paths of those objects and of the tutorial's
     /// dialogues that take a tap.
     /// </summary>
@@ -290,14 +290,18 @@ namespace SelviTor.Example
     {
       var lines = new List<string> { Shown() };
       var handler = Client.GetComponent<ScreenHandler>();
-      var views = Client.GetComponentsInChildren<UIScreen>().Where(s => s.ScreenType == handler.CurrentScreen || s.IsWindow && s.IsActive).Select(s => s.transform)
+      var screens = Client.GetComponentsInChildren<UIScreen>();
+      var current = screens.FirstOrDefault(s => s.ScreenType == handler.CurrentScreen);
+      var views = screens.Where(s => s == current || s.IsWindow && s.IsActive || current != null && current.ActAsSubscreen && s.ScreenType == current.ParentType).Select(s => s.transform)
         .Concat(Client.GetComponentsInChildren<UIOverlay>().Where(o => o.IsActive).Select(o => o.transform))
         .Concat(Client.GetComponentsInChildren<Notification>().Select(n => n.transform))
         .Concat(Client.GetComponentsInChildren<InfoClient>().Select(i => i.transform));
+      // The screen's objects are its own, not those of the menu it lies in.
+      Func<Transform, Transform, bool> own = (view, t) => current == null || view == current.transform || !Up(t).Contains(current.transform);
       foreach (var view in views)
       {
         var proxied = new HashSet<UnityEngine.UI.Text>(view.GetComponentsInChildren<TextProxy>().SelectMany(p => p.Texts));
-        foreach (var t in view.GetComponentsInChildren<Transform>().Where(Visible))
+        foreach (var t in view.GetComponentsInChildren<Transform>().Where(t => Visible(t) && own(view, t)))
         {
           var proxy = t.GetComponent<TextProxy>();
           var text = t.GetComponent<UnityEngine.UI.Text>();
@@ -310,7 +314,7 @@ namespace SelviTor.Example
       }
       lines.Add("  can tap:");
       foreach (var view in views.Concat(Client.transform.GetComponentsInChildren<Transform>().Where(t => t.name == "Tutorials")))
-        lines.AddRange(view.GetComponentsInChildren<Transform>().Where(Takes).Select(t => "    " + PathOf(view, t)));
+        lines.AddRange(view.GetComponentsInChildren<Transform>().Where(t => Takes(t) && own(view, t)).Select(t => "    " + PathOf(view, t)));
       return string.Join(Environment.NewLine, lines);
     }
 
