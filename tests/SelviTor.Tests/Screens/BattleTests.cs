@@ -53,8 +53,7 @@ namespace SelviTor.Tests.Screens
     /// <summary>Plays on as the start does until a hand is dealt and the player may hit or stand.</summary>
     static bool Turn(GameHost host)
     {
-      return host.Play(6000, () => Offered(host, "HitButton") || Offered(host, "StandButton") || Offered(host, "DealButton"))
-        && host.Run(60, () => Offered(host, "HitButton") || Offered(host, "StandButton")) && host.Look();
+      return host.Play(6000, () => Offered(host, "HitButton") || Offered(host, "StandButton")) && host.Look();
     }
 
     static string Hero(BattleClient battle, BattleHeroId id)
