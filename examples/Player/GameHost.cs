@@ -320,7 +320,7 @@ namespace SelviTor.Example
 
     /// <summary>
     /// Whether a tap on t reaches a handler of t: a control that is interactable, else a pointer-click
-    /// handler, an element that the press's handler above finds there (a hero tile, rune, list entry),
+    /// handler, an element that the event proxy above hands to its client (a hero tile, rune, list entry),
     /// or a pointer-down handler where no drag handler (a scroll view) takes the press; t visible,
     /// on a canvas with a raycaster, and no CanvasGroup above it blocks raycasts.
     /// </summary>
@@ -330,7 +330,8 @@ namespace SelviTor.Example
       var control = t.GetComponent<UnityEngine.UI.Selectable>();
       var canvas = t.GetComponentInParent<Canvas>();
       return Visible(t) && (control != null ? control.isActiveAndEnabled && control.IsInteractable()
-          : handlers.Any(c => c is UnityEngine.EventSystems.IPointerClickHandler || c is IInteractableElement) || handlers.Any(c => c is UnityEngine.EventSystems.IPointerDownHandler) && !handlers.Any(c => c is UnityEngine.EventSystems.IDragHandler))
+          : handlers.Any(c => c is UnityEngine.EventSystems.IPointerClickHandler) || handlers.Any(c => c is UnityEngine.EventSystems.IPointerDownHandler) && !handlers.Any(c => c is UnityEngine.EventSystems.IDragHandler)
+            || handlers.Any(c => c is IInteractableElement) && Up(t.parent).Any(p => p.GetComponent<EventProxy>() != null && p.GetComponent<EventProxy>().isActiveAndEnabled))
         && canvas != null && canvas.GetComponents(typeof(UnityEngine.EventSystems.BaseRaycaster)).Any(r => ((Behaviour)r).isActiveAndEnabled)
         && !Up(t).Any(p => p.GetComponent<CanvasGroup>() != null && !p.GetComponent<CanvasGroup>().blocksRaycasts);
     }
