@@ -47,9 +47,11 @@ namespace SelviTor.Tests.Engine
         Assert.Equal(energy - 3, h.Until<PlayerEnergyChangedEvent>().NewEnergy);
         // A ready combo is cast at once, a special ability once a combo has been (it would use up
         // the tokens a combo needs). Until item, combo and special are used, a turn with nothing
-        // else to do is skipped, so the monsters live on and hurt the party; then it stands.
+        // else to do is skipped, so the monsters live on and hurt the party; then it stands, as it
+        // does in a room whose last monster a cast has killed.
         var finished = h.PlayDungeon(b =>
         {
+          if (!b.LiveMonsters.Any()) return false;
           var ids = b.Heroes.ToArray();
           var combo = ids.FirstOrDefault(id => b.CanHeroUseCombo(id, b.GetAbility(b.GetHeroComboAbilityId(id)).Name));
           bool itemUsed = Seen(h).Any(e => e is ItemUsedEvent), comboUsed = Seen(h).Any(e => e is ComboCastEvent);
