@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.UI.Dropdown (its options, the chosen option's index and its change event; a
 // click opens the options as a "Dropdown List" of "Item" objects, each with a Toggle and an "Item Label" text, that a click chooses).
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -13,26 +12,15 @@ namespace UnityEngine.UI
     {
     }
 
-    public class OptionData
-    {
-      public string text;
-
-      public OptionData(string text)
-      {
-        this.text = text;
-      }
-    }
-
     private int m_Value;
     private GameObject m_Dropdown;
-
-    public List<OptionData> options { get; set; } = new List<OptionData>();
+    private List<string> m_Options = new List<string>();
 
     /// <summary>Stand-in API, not Unity's: the options' texts as a view serialises them, separated by ';'.</summary>
     public string OptionTexts
     {
-      get { return string.Join(";", options.Select(o => o.text)); }
-      set { options = value.Split(';').Select(t => new OptionData(t)).ToList(); }
+      get { return string.Join(";", m_Options); }
+      set { m_Options = new List<string>(value.Split(';')); }
     }
 
     public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
@@ -61,18 +49,18 @@ namespace UnityEngine.UI
     // Opens the option list: an item per option, the chosen one on; choosing one sets the value and closes the list.
     public void Show()
     {
-      if (m_Dropdown != null || options.Count == 0)
+      if (m_Dropdown != null || m_Options.Count == 0)
         return;
       m_Dropdown = new GameObject("Dropdown List", typeof(RectTransform));
       m_Dropdown.transform.SetParent(transform, false);
       var toggles = new List<Toggle>();
-      for (int i = 0; i < options.Count; i++)
+      for (int i = 0; i < m_Options.Count; i++)
       {
         var item = new GameObject("Item", typeof(RectTransform));
         item.transform.SetParent(m_Dropdown.transform, false);
         var label = new GameObject("Item Label", typeof(RectTransform));
         label.transform.SetParent(item.transform, false);
-        label.AddComponent<Text>().text = options[i].text;
+        label.AddComponent<Text>().text = m_Options[i];
         var toggle = item.AddComponent<Toggle>();
         toggle.isOn = i == m_Value;
         toggle.onValueChanged.AddListener(on => OnSelectItem(toggles.IndexOf(toggle)));
