@@ -19,7 +19,7 @@ namespace SelviTor.Tests.Screens
     static string Card(GameHost host, string heroId)
     {
       var list = host.Find("HeroMenuScreen", "HeroesContent").transform;
-      return "HeroMenuScreen/" + list.GetComponentsInChildren<HeroElement>().First(e => e.HeroId.ToString() == heroId).name;
+      return "HeroMenuScreen/" + list.GetComponentsInChildren<HeroElement>(true).First(e => e.HeroId.ToString() == heroId).name;
     }
 
     static void Taps(GameHost host, params string[] commands)
@@ -149,6 +149,27 @@ namespace SelviTor.Tests.Screens
         Assert.Equal(ScreenType.HeroEvolve, host.Screen());
         Assert.Equal("Sprout", host.Client.GameEngine.Metagame.GetHeroData((SelviTor.Engine.HeroId)"h6").Id.ToString());
         Assert.Equal(10150, PlayerPrefs.GetInt("PlayerIdplayer1.Gold"));
+      }
+    }
+
+    [Fact]
+    public void TheHeroMenuShowsTheInfosHeroAndTheOneASwipeLeavesInTheMiddle()
+    {
+      using (var host = SavedPlayer.LaunchFinished())
+      {
+        Taps(host, "tap MainNavigation/Heroes");
+        Taps(host, "tap " + HeroScreens.Tile(host, "HeroCollectionScreen", "h4"));
+        Assert.Contains("HeroInfoScreen/HeroName: Nerida", host.Show());
+        Taps(host, "tap HeroInfoScreen/RuneButton/Button", "tap Tutorials/Dialogue/DialoguePrefab.Dialogue/OKButton/Button");
+        var shown = host.Show();
+        Assert.Contains("HeroMenuScreen/HeroName: Nerida", shown);
+        Assert.Contains("HeroRuneScreen/DefaultPanel/Health: 100", shown);
+        Taps(host, "tap HeroMenuScreen/Evolve");
+        Assert.Equal(ScreenType.HeroEvolve, host.Screen());
+        Assert.Contains("HeroMenuScreen/HeroName: Nerida", host.Show());
+        // Sylvan's card swiped onto Nerida's place in the middle of the list.
+        Taps(host, "drag " + Card(host, "h5") + " " + Card(host, "h4"));
+        Assert.Contains("HeroMenuScreen/HeroName: Sylvan", host.Show());
       }
     }
 
