@@ -284,7 +284,7 @@ namespace SelviTor.Example
     /// What the user sees: the screen, overlays, window, notifications and tutorial text, then the texts
     /// of the visible objects of the active screen (and the menu it is a subscreen of), open window, overlays, notifications and info
     /// popups, one a line with its path; then the paths of those objects and of the tutorial's
-    /// dialogues that take a tap.
+    /// dialogues that take a tap, and of those objects that take a drag (a hero tile with its hero's name).
     /// </summary>
     public string Show()
     {
@@ -315,7 +315,41 @@ namespace SelviTor.Example
       lines.Add("  can tap:");
       foreach (var view in views.Concat(Client.transform.GetComponentsInChildren<Transform>().Where(t => t.name == "Tutorials")))
         lines.AddRange(view.GetComponentsInChildren<Transform>().Where(t => Takes(t) && own(view, t)).Select(t => "    " + PathOf(view, t)));
+      lines.Add("  can drag:");
+      foreach (var view in views)
+        lines.AddRange(view.GetComponentsInChildren<Transform>().Where(t => Drags(t) && own(view, t)).Select(t => "    " + PathOf(view, t) + HeroOf(t)));
       return string.Join(Environment.NewLine, lines);
+    }
+
+    /// <summary>
+    /// Whether a drag can start on t: t has a drag handler that is not only a scroll view's (nor an event
+    /// proxy's, which hands a drag to no one), or t is an item of a list that takes a swipe (a list with such
+    /// a handler, or one that snaps to its items); t visible, on a canvas with a raycaster, and no
+    /// CanvasGroup above it blocks raycasts.
+    /// </summary>
+    static bool Drags(Transform t)
+    {
+      Func<Transform, bool> handles = x => x.GetComponents(typeof(UnityEngine.EventSystems.IDragHandler)).Any(c => ((Behaviour)c).isActiveAndEnabled && !(c is UnityEngine.UI.ScrollRect) && !(c is EventProxy));
+      var list = t.parent == null ? null : t.parent.GetComponentInParent<ScrollList>();
+      var canvas = t.GetComponentInParent<Canvas>();
+      return Visible(t) && (handles(t) && t.GetComponent<ScrollList>() == null || list != null && list.GetAddedItems.Contains(t as RectTransform) && (handles(list.transform) || list.SnapToItems))
+        && canvas != null && canvas.GetComponents(typeof(UnityEngine.EventSystems.BaseRaycaster)).Any(r => ((Behaviour)r).isActiveAndEnabled)
+        && !Up(t).Any(p => p.GetComponent<CanvasGroup>() != null && !p.GetComponent<CanvasGroup>().blocksRaycasts);
+    }
+
+    /// <summary>
+    /// " (Name)" when t is the tile of one of the player's heroes (in battle, of the hero it stands for) or of
+    /// an initial hero to choose, else "".
+    /// </summary>
+    string HeroOf(Transform t)
+    {
+      var tile = t.GetComponent<HeroElement>();
+      if (tile == null || string.IsNullOrEmpty(tile.Id)) return "";
+      var metagame = Client.GameEngine.Metagame;
+      var id = tile.ElementFunction == HeroElementFunctions.Battle ? Client.BattleClient.BattleEngine.GetBaseHeroId(tile.BattleHeroId) : tile.HeroId;
+      var name = metagame.Player.HeroCollection.CollectedHeroes.Contains(id) ? metagame.GetHeroName(id)
+        : metagame.InitialHeroSelection.Contains((HeroDataId)tile.Id) ? metagame.GetHeroData((HeroDataId)tile.Id).Name : null;
+      return name == null ? "" : " (" + name + ")";
     }
 
     /// <summary>
@@ -569,7 +603,7 @@ namespace SelviTor.Example
       return tables;
     }
 
-    /// <summary>The active screen, the active overlays, the open window, the notifications shown and the loading message.</summary>
+    /// <summary>The active screen, the active overlays, the open window, the notifications shown, the tutorial hints open and the loading message.</summary>
     public string Shown()
     {
       var handler = Client == null ? null : Client.GetComponent<ScreenHandler>();
@@ -581,9 +615,11 @@ namespace SelviTor.Example
       var notifications = Client.transform.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == "Notifications");
       if (notifications != null && notifications.childCount > 0)
         text += "; notifications [" + string.Join(", ", notifications.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)) + "]";
-      var dialogue = Client.transform.GetComponentsInChildren<Transform>(true).Any(t => t.name == "Tutorials") ? Dialogue() : null;
-      if (dialogue != null && dialogue.GetComponentsInChildren<UnityEngine.UI.Button>().Any(b => b.interactable))
-        text += "; tutorial \"" + dialogue.GetComponentsInChildren<UnityEngine.UI.Text>().First(t => t.name == "Description").text + "\"";
+      // Every tutorial hint open, with an OK button or not (a dialogue, a speech bubble), but one answered.
+      if (Client.transform.GetComponentsInChildren<Transform>(true).Any(t => t.name == "Tutorials"))
+        foreach (Transform hint in Find("Tutorials", "Dialogue").transform)
+          if (!answered.Contains(hint.gameObject))
+            text += string.Concat(hint.GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => t.name == "Description").Select(t => "; tutorial \"" + t.text + "\""));
       var loading = Client.transform.GetComponentsInChildren<UnityEngine.UI.Text>(true).FirstOrDefault(t => t.name == "LoadingDetailText");
       if (loading != null && handler.CurrentScreen == ScreenType.Loading) text += "; loading \"" + loading.text + "\"";
       return text;
