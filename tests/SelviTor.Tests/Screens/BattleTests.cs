@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using SelviTor.Client;
@@ -75,11 +76,22 @@ namespace SelviTor.Tests.Screens
       {
         var battle = Enter(host, "Area1", 2);
         var engine = battle.BattleEngine;
-        bool special = false, combo = false;
-        for (int turn = 0; turn < 12 && !(special && combo); turn++)
+        bool special = false, combo = false, broken = false, watching = false, whole = true;
+        // Each frame, the board holds the hand's cards from its first on: none left alone.
+        IEnumerator Watch()
+        {
+          while (watching)
+          {
+            whole &= battle.BattleBoard.GameCards.Select((c, i) => c.GetComponent<GameCard>().HandIndex == i + 1).All(b => b);
+            yield return null;
+          }
+        }
+        for (int turn = 0; turn < 12 && !(special && combo && broken); turn++)
         {
           Assert.True(Turn(host));
-          // Every card of the hand dealt is on the board.
+          watching = false;
+          // Every card of the hand dealt is on the board, also after a Stand tapped on a broken hand.
+          Assert.True(whole, "a hand stood as it was dealt");
           Assert.Equal(new[] { 1, 2 }, battle.BattleBoard.GameCards.Select(c => c.GetComponent<GameCard>().HandIndex).OrderBy(i => i));
           var comboCaster = engine.Heroes.FirstOrDefault(h => engine.CanHeroUseCombo(h, engine.GetAbility(engine.GetHeroComboAbilityId(h)).Name));
           var caster = engine.Heroes.FirstOrDefault(h => engine.HasHeroEnoughTokens(h) && (combo || engine.Heroes.All(o => !engine.CanHeroUseCombo(o, engine.GetAbility(engine.GetHeroComboAbilityId(o)).Name))));
@@ -99,9 +111,17 @@ namespace SelviTor.Tests.Screens
             if (useCombo) combo = true; else special = true;
             continue;
           }
+          // Once, the hand is hit until it breaks (over 21): the Stand tapped then, before the
+          // monsters' turn, stands no later hand.
+          while (!broken && Interactable(host, "BattleScreen/HitButton") != null) Assert.True(host.Command("tap BattleScreen/HitButton"));
+          if (!broken && engine.Mana > 21)
+          {
+            broken = watching = true;
+            host.Client.StartCoroutine(Watch());
+          }
           Assert.True(host.Command("tap BattleScreen/StandButton"));
         }
-        Assert.True(special && combo, "special " + special + ", combo " + combo);
+        Assert.True(special && combo && broken, "special " + special + ", combo " + combo + ", broken " + broken);
       }
     }
 

@@ -388,6 +388,7 @@ namespace SelviTor.Engine.Impl
                 var afterFinish = new List<GameEvent>();
                 var waitForRoom = false;
                 var announced = false;
+                var offered = false;
                 PlayerActionEvent dealOffer = null;
                 string monstersTurnId = null;
 
@@ -440,7 +441,9 @@ namespace SelviTor.Engine.Impl
                             actionQueue.Dequeue();
                             waitForRoom = false;
                         }
-                        // An action for the battle itself belongs to the next room, which then
+                        // A hit or stand tapped once its hand is over belongs to no later hand: dropped.
+                        else if (next is HitAction || next is StandAction) actionQueue.Dequeue();
+                        // Any other action for the battle itself belongs to the next room, which then
                         // starts without waiting.
                         else if (next is BattleAction || next is GiveUpDungeonAction) waitForRoom = false;
                         else if (next is OOBAction) yield return OOBRoutine();
@@ -448,7 +451,7 @@ namespace SelviTor.Engine.Impl
                     }
                     // With its hand dealt, the player turn tells the client what it may do, and
                     // again after each action; never before the client has closed the monsters' turn.
-                    if (battle.phase != Phase.Player) { announced = false; dealOffer = null; }
+                    if (battle.phase != Phase.Player) { announced = offered = false; dealOffer = null; }
                     else if (!announced && actionQueue.Count == 0 && battle.room.playerturn.hand.cards.Count >= 2 && battle.room.playerturn.HeroesCanAct())
                     {
                         battle.Events.Post(new PlayerActionEvent {
@@ -457,12 +460,14 @@ namespace SelviTor.Engine.Impl
                             CanDeal = false,
                             PrerequisiteEvents = new[] { typeof(CardDrawnEvent), typeof(RoomEnteredEvent), typeof(OpponentTurnEvent) }
                         });
-                        announced = true;
+                        announced = offered = true;
                     }
                     if (actionQueue.Count > 0)
                     {
                         var action = actionQueue.Peek();
-                        if (battle.phase == Phase.Player && (action is BattleAction || action is GiveUpDungeonAction))
+                        // Before this turn's hand is offered, a hit or stand was tapped for an earlier hand.
+                        if ((action is HitAction || action is StandAction) && !offered) actionQueue.Dequeue();
+                        else if (battle.phase == Phase.Player && (action is BattleAction || action is GiveUpDungeonAction))
                         {
                             announced = false;
                             actionQueue.Dequeue();
