@@ -23,6 +23,7 @@ namespace UnityEngine
     [NonSerialized] private float m_StateEnterTime;
     [NonSerialized] private List<KeyValuePair<float, string>> m_PendingEvents;
     [NonSerialized] private List<KeyValuePair<float, string>> m_PendingStates;
+    [NonSerialized] private StateMachineBehaviour[] m_Behaviours;
 
     /// <summary>
     /// Stand-in API, not Unity's: the animation events of the missing controller's clips, as
@@ -30,7 +31,9 @@ namespace UnityEngine
     /// trigger plays its clip: at each event's time the method is sent to this object's components,
     /// as Unity sends a clip's animation events. An event "Child/Path/Component.member=value" is a
     /// key of the clip's curves instead: at its time that member of the component on the object at
-    /// the path below this one is set (e.g. "Open:Panel/CanvasGroup.alpha=1@0.2").
+    /// the path below this one is set (e.g. "Open:Panel/CanvasGroup.alpha=1@0.2"). Those with no
+    /// trigger (":CanvasGroup.alpha=0@1") are the default state's clip, played when the animator is
+    /// enabled.
     /// </summary>
     public string ClipEvents = "";
 
@@ -45,8 +48,10 @@ namespace UnityEngine
 
     /// <summary>
     /// Stand-in API, not Unity's: the state machine behaviours of the missing controller's default
-    /// state, declared in a view's line after its Animator. Each is told when the state is entered
-    /// (the animator enabled) and updated each frame, as Unity tells a state's behaviours.
+    /// state, declared in a view's line after its Animator. Each animator has its own copies, as
+    /// Unity gives each Animator its own instances of its controller's behaviours; each is told when
+    /// the state is entered (the animator enabled) and updated each frame, as Unity tells a state's
+    /// behaviours.
     /// </summary>
     public StateMachineBehaviour[] Behaviours = new StateMachineBehaviour[0];
 
@@ -55,10 +60,16 @@ namespace UnityEngine
       get { return m_Parameters ?? (m_Parameters = new Dictionary<string, object>()); }
     }
 
+    private StateMachineBehaviour[] behaviours
+    {
+      get { return m_Behaviours ?? (m_Behaviours = Behaviours.Select(b => Instantiate(b)).ToArray()); }
+    }
+
     private void OnEnable()
     {
       m_StateEnterTime = Time.time;
-      foreach (var behaviour in Behaviours)
+      Play("");
+      foreach (var behaviour in behaviours)
         behaviour.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
     }
 
@@ -72,13 +83,7 @@ namespace UnityEngine
     public void SetTrigger(string name)
     {
       parameters[name] = true;
-      foreach (var clipEvent in (ClipEvents ?? "").Split(';'))
-      {
-        if (!clipEvent.StartsWith(name + ":")) continue;
-        var at = clipEvent.Substring(name.Length + 1).Split('@');
-        if (m_PendingEvents == null) m_PendingEvents = new List<KeyValuePair<float, string>>();
-        m_PendingEvents.Add(new KeyValuePair<float, string>(Time.time + float.Parse(at[1], System.Globalization.CultureInfo.InvariantCulture), at[0]));
-      }
+      Play(name);
       foreach (var state in (StateBehaviours ?? "").Split(';'))
       {
         if (!state.StartsWith(name + ":")) continue;
@@ -88,9 +93,21 @@ namespace UnityEngine
       }
     }
 
+    // The clip of the trigger's state (the default state's for ""): its events and keys fall due.
+    private void Play(string name)
+    {
+      foreach (var clipEvent in (ClipEvents ?? "").Split(';'))
+      {
+        if (!clipEvent.StartsWith(name + ":")) continue;
+        var at = clipEvent.Substring(name.Length + 1).Split('@');
+        if (m_PendingEvents == null) m_PendingEvents = new List<KeyValuePair<float, string>>();
+        m_PendingEvents.Add(new KeyValuePair<float, string>(Time.time + float.Parse(at[1], System.Globalization.CultureInfo.InvariantCulture), at[0]));
+      }
+    }
+
     private void Update()
     {
-      foreach (var behaviour in Behaviours)
+      foreach (var behaviour in behaviours)
         behaviour.OnStateUpdate(this, GetCurrentAnimatorStateInfo(0), 0);
       if (m_PendingEvents != null)
         foreach (var due in m_PendingEvents.FindAll(e => e.Key <= Time.time))
