@@ -456,44 +456,58 @@ namespace SelviTor.Tests.Screens
     [Fact]
     public void AWholeDungeonShowsTheMonstersTurnsTheBossAndItsRageAndThenGivingUpLeadsToTheMap()
     {
-      using (var host = SavedPlayer.Launch())
+      // Hit effects the game keeps go back to their pools when it leaves the dungeon, and a back
+      // action finds one button to take it: no error of either is logged.
+      var errors = new StringWriter();
+      var stderr = Console.Error;
+      Console.SetError(errors);
+      try
       {
-        var player = host.Client.GameEngine.Metagame.Player;
-        var battle = Enter(host, "Area1", 1);
-        bool struck = false, warned = false, enraged = false;
-        // Ember Woods: two rooms of imps and thornlings, then the Fire Golem, which rages at each blow.
-        Assert.True(host.Play(30000, () =>
+        using (var host = SavedPlayer.Launch())
         {
-          struck |= host.Find("BattleScreen/HeroField/ClawHitEffect001") != null || host.Find("BattleScreen/HeroField/SlamHitEffect001") != null;
-          warned |= host.Find("BattleScreen/Transitions/EarlyBossWarning") != null;
-          enraged |= host.Find("BattleScreen/MonsterField/EnragedStatusEffect001") != null;
-          return host.Screen() == ScreenType.DungeonReward;
-        }));
-        Assert.True(struck && warned && enraged, "struck " + struck + ", warned " + warned + ", enraged " + enraged);
-        Assert.Equal(TutorialStage.Finished, host.Client.GameEngine.GetTutorialStage);
-        Assert.Equal(50, player.Gems);
-        Assert.True(host.Play(3000, () => host.Find("DungeonRewardScreen/Buttons") != null && host.NextTap() == null));
-        Assert.Contains("DungeonRewardScreen/DungeonName: Ember Woods", host.Show());
-        // With the tutorial done, the map is next; its top bar shows what the dungeon gave.
-        Assert.True(host.Command("tap DungeonRewardScreen/NextDungeonButton"));
-        Assert.True(host.Play(600, () => host.Screen() == ScreenType.Map && host.NextTap() == null));
-        var shown = host.Show();
-        Assert.Contains("PlayerInfo/Level: 3", shown);
-        Assert.Contains("PlayerInfo/Gold: " + player.Gold, shown);
-        Assert.Contains("PlayerInfo/Gems: 50", shown);
-        Assert.True(host.Command("tap DungeonInfo/CloseInfoButton/Button"));
-        Assert.True(host.Command("tap CloseSelectorButton/Button"));
-        Assert.True(host.Command("tap MapScreen/BackButton/Button"));
+          var player = host.Client.GameEngine.Metagame.Player;
+          var battle = Enter(host, "Area1", 1);
+          bool struck = false, warned = false, enraged = false;
+          // Ember Woods: two rooms of imps and thornlings, then the Fire Golem, which rages at each blow.
+          Assert.True(host.Play(30000, () =>
+          {
+            struck |= host.Find("BattleScreen/HeroField/ClawHitEffect001") != null || host.Find("BattleScreen/HeroField/SlamHitEffect001") != null;
+            warned |= host.Find("BattleScreen/Transitions/EarlyBossWarning") != null;
+            enraged |= host.Find("BattleScreen/MonsterField/EnragedStatusEffect001") != null;
+            return host.Screen() == ScreenType.DungeonReward;
+          }));
+          Assert.True(struck && warned && enraged, "struck " + struck + ", warned " + warned + ", enraged " + enraged);
+          Assert.Equal(TutorialStage.Finished, host.Client.GameEngine.GetTutorialStage);
+          Assert.Equal(50, player.Gems);
+          Assert.True(host.Play(3000, () => host.Find("DungeonRewardScreen/Buttons") != null && host.NextTap() == null));
+          Assert.Contains("DungeonRewardScreen/DungeonName: Ember Woods", host.Show());
+          // With the tutorial done, the map is next; its top bar shows what the dungeon gave.
+          Assert.True(host.Command("tap DungeonRewardScreen/NextDungeonButton"));
+          Assert.True(host.Play(600, () => host.Screen() == ScreenType.Map && host.NextTap() == null));
+          var shown = host.Show();
+          Assert.Contains("PlayerInfo/Level: 3", shown);
+          Assert.Contains("PlayerInfo/Gold: " + player.Gold, shown);
+          Assert.Contains("PlayerInfo/Gems: 50", shown);
+          Assert.True(host.Command("tap DungeonInfo/CloseInfoButton/Button"));
+          Assert.True(host.Command("tap CloseSelectorButton/Button"));
+          Assert.True(host.Command("tap MapScreen/BackButton/Button"));
 
-        // With the tutorial done, giving up sends the player where the dungeon panel's button says.
-        Enter(host, "Area1", 1);
-        Assert.True(Turn(host));
-        Assert.True(host.Command("tap BattleScreen/TopMenu/MenuButton/Button"));
-        Assert.True(host.Command("tap SettingsScreen/MapButton"));
-        Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
-        Assert.True(host.Run(1200, () => host.Screen() == ScreenType.Map));
-        Assert.Null(host.Client.BattleClient);
+          // With the tutorial done, giving up sends the player where the dungeon panel's button says.
+          Enter(host, "Area1", 1);
+          Assert.True(Turn(host));
+          Assert.True(host.Command("tap BattleScreen/TopMenu/MenuButton/Button"));
+          Assert.True(host.Command("tap SettingsScreen/MapButton"));
+          Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
+          Assert.True(host.Run(1200, () => host.Screen() == ScreenType.Map));
+          Assert.Null(host.Client.BattleClient);
+        }
       }
+      finally
+      {
+        Console.SetError(stderr);
+      }
+      Assert.DoesNotContain("SpawnPool", errors.ToString());
+      Assert.DoesNotContain("too many back actions", errors.ToString());
     }
   }
 }
