@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using SelviTor.Client;
@@ -75,11 +76,22 @@ namespace SelviTor.Tests.Screens
       {
         var battle = Enter(host, "Area1", 2);
         var engine = battle.BattleEngine;
-        bool special = false, combo = false;
-        for (int turn = 0; turn < 12 && !(special && combo); turn++)
+        bool special = false, combo = false, broken = false, watching = false, whole = true;
+        // Each frame, the board holds the hand's cards from its first on: none left alone.
+        IEnumerator Watch()
+        {
+          while (watching)
+          {
+            whole &= battle.BattleBoard.GameCards.Select((c, i) => c.GetComponent<GameCard>().HandIndex == i + 1).All(b => b);
+            yield return null;
+          }
+        }
+        for (int turn = 0; turn < 12 && !(special && combo && broken); turn++)
         {
           Assert.True(Turn(host));
-          // Every card of the hand dealt is on the board.
+          watching = false;
+          // Every card of the hand dealt is on the board, also after a Stand tapped on a broken hand.
+          Assert.True(whole, "a hand stood as it was dealt");
           Assert.Equal(new[] { 1, 2 }, battle.BattleBoard.GameCards.Select(c => c.GetComponent<GameCard>().HandIndex).OrderBy(i => i));
           var comboCaster = engine.Heroes.FirstOrDefault(h => engine.CanHeroUseCombo(h, engine.GetAbility(engine.GetHeroComboAbilityId(h)).Name));
           var caster = engine.Heroes.FirstOrDefault(h => engine.HasHeroEnoughTokens(h) && (combo || engine.Heroes.All(o => !engine.CanHeroUseCombo(o, engine.GetAbility(engine.GetHeroComboAbilityId(o)).Name))));
@@ -99,9 +111,17 @@ namespace SelviTor.Tests.Screens
             if (useCombo) combo = true; else special = true;
             continue;
           }
+          // Once, the hand is hit until it breaks (over 21): the Stand tapped then, before the
+          // monsters' turn, stands no later hand.
+          while (!broken && Interactable(host, "BattleScreen/HitButton") != null) Assert.True(host.Command("tap BattleScreen/HitButton"));
+          if (!broken && engine.Mana > 21)
+          {
+            broken = watching = true;
+            host.Client.StartCoroutine(Watch());
+          }
           Assert.True(host.Command("tap BattleScreen/StandButton"));
         }
-        Assert.True(special && combo, "special " + special + ", combo " + combo);
+        Assert.True(special && combo && broken, "special " + special + ", combo " + combo + ", broken " + broken);
       }
     }
 
@@ -436,44 +456,58 @@ namespace SelviTor.Tests.Screens
     [Fact]
     public void AWholeDungeonShowsTheMonstersTurnsTheBossAndItsRageAndThenGivingUpLeadsToTheMap()
     {
-      using (var host = SavedPlayer.Launch())
+      // Hit effects the game keeps go back to their pools when it leaves the dungeon, and a back
+      // action finds one button to take it: no error of either is logged.
+      var errors = new StringWriter();
+      var stderr = Console.Error;
+      Console.SetError(errors);
+      try
       {
-        var player = host.Client.GameEngine.Metagame.Player;
-        var battle = Enter(host, "Area1", 1);
-        bool struck = false, warned = false, enraged = false;
-        // Ember Woods: two rooms of imps and thornlings, then the Fire Golem, which rages at each blow.
-        Assert.True(host.Play(30000, () =>
+        using (var host = SavedPlayer.Launch())
         {
-          struck |= host.Find("BattleScreen/HeroField/ClawHitEffect001") != null || host.Find("BattleScreen/HeroField/SlamHitEffect001") != null;
-          warned |= host.Find("BattleScreen/Transitions/EarlyBossWarning") != null;
-          enraged |= host.Find("BattleScreen/MonsterField/EnragedStatusEffect001") != null;
-          return host.Screen() == ScreenType.DungeonReward;
-        }));
-        Assert.True(struck && warned && enraged, "struck " + struck + ", warned " + warned + ", enraged " + enraged);
-        Assert.Equal(TutorialStage.Finished, host.Client.GameEngine.GetTutorialStage);
-        Assert.Equal(50, player.Gems);
-        Assert.True(host.Play(3000, () => host.Find("DungeonRewardScreen/Buttons") != null && host.NextTap() == null));
-        Assert.Contains("DungeonRewardScreen/DungeonName: Ember Woods", host.Show());
-        // With the tutorial done, the map is next; its top bar shows what the dungeon gave.
-        Assert.True(host.Command("tap DungeonRewardScreen/NextDungeonButton"));
-        Assert.True(host.Play(600, () => host.Screen() == ScreenType.Map && host.NextTap() == null));
-        var shown = host.Show();
-        Assert.Contains("PlayerInfo/Level: 3", shown);
-        Assert.Contains("PlayerInfo/Gold: " + player.Gold, shown);
-        Assert.Contains("PlayerInfo/Gems: 50", shown);
-        Assert.True(host.Command("tap DungeonInfo/CloseInfoButton/Button"));
-        Assert.True(host.Command("tap CloseSelectorButton/Button"));
-        Assert.True(host.Command("tap MapScreen/BackButton/Button"));
+          var player = host.Client.GameEngine.Metagame.Player;
+          var battle = Enter(host, "Area1", 1);
+          bool struck = false, warned = false, enraged = false;
+          // Ember Woods: two rooms of imps and thornlings, then the Fire Golem, which rages at each blow.
+          Assert.True(host.Play(30000, () =>
+          {
+            struck |= host.Find("BattleScreen/HeroField/ClawHitEffect001") != null || host.Find("BattleScreen/HeroField/SlamHitEffect001") != null;
+            warned |= host.Find("BattleScreen/Transitions/EarlyBossWarning") != null;
+            enraged |= host.Find("BattleScreen/MonsterField/EnragedStatusEffect001") != null;
+            return host.Screen() == ScreenType.DungeonReward;
+          }));
+          Assert.True(struck && warned && enraged, "struck " + struck + ", warned " + warned + ", enraged " + enraged);
+          Assert.Equal(TutorialStage.Finished, host.Client.GameEngine.GetTutorialStage);
+          Assert.Equal(50, player.Gems);
+          Assert.True(host.Play(3000, () => host.Find("DungeonRewardScreen/Buttons") != null && host.NextTap() == null));
+          Assert.Contains("DungeonRewardScreen/DungeonName: Ember Woods", host.Show());
+          // With the tutorial done, the map is next; its top bar shows what the dungeon gave.
+          Assert.True(host.Command("tap DungeonRewardScreen/NextDungeonButton"));
+          Assert.True(host.Play(600, () => host.Screen() == ScreenType.Map && host.NextTap() == null));
+          var shown = host.Show();
+          Assert.Contains("PlayerInfo/Level: 3", shown);
+          Assert.Contains("PlayerInfo/Gold: " + player.Gold, shown);
+          Assert.Contains("PlayerInfo/Gems: 50", shown);
+          Assert.True(host.Command("tap DungeonInfo/CloseInfoButton/Button"));
+          Assert.True(host.Command("tap CloseSelectorButton/Button"));
+          Assert.True(host.Command("tap MapScreen/BackButton/Button"));
 
-        // With the tutorial done, giving up sends the player where the dungeon panel's button says.
-        Enter(host, "Area1", 1);
-        Assert.True(Turn(host));
-        Assert.True(host.Command("tap BattleScreen/TopMenu/MenuButton/Button"));
-        Assert.True(host.Command("tap SettingsScreen/MapButton"));
-        Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
-        Assert.True(host.Run(1200, () => host.Screen() == ScreenType.Map));
-        Assert.Null(host.Client.BattleClient);
+          // With the tutorial done, giving up sends the player where the dungeon panel's button says.
+          Enter(host, "Area1", 1);
+          Assert.True(Turn(host));
+          Assert.True(host.Command("tap BattleScreen/TopMenu/MenuButton/Button"));
+          Assert.True(host.Command("tap SettingsScreen/MapButton"));
+          Assert.True(host.Command("tap NotificationPrefab_Middle_YesNo/YesButton"));
+          Assert.True(host.Run(1200, () => host.Screen() == ScreenType.Map));
+          Assert.Null(host.Client.BattleClient);
+        }
       }
+      finally
+      {
+        Console.SetError(stderr);
+      }
+      Assert.DoesNotContain("SpawnPool", errors.ToString());
+      Assert.DoesNotContain("too many back actions", errors.ToString());
     }
   }
 }
