@@ -471,7 +471,8 @@ namespace SelviTor.Tests.Screens
           // Ember Woods: two rooms of imps and thornlings, then the Fire Golem, which rages at each blow.
           Assert.True(host.Play(30000, () =>
           {
-            struck |= host.Find("BattleScreen/HeroField/ClawHitEffect001") != null || host.Find("BattleScreen/HeroField/SlamHitEffect001") != null;
+            // A monster's hit effect stays under the hero, hidden at its clip's end, until the dungeon is left.
+            struck |= host.Find("BattleScreen", "HeroField").GetComponentsInChildren<CanvasGroup>().Any(g => (g.name.StartsWith("ClawHitEffect") || g.name.StartsWith("SlamHitEffect")) && g.alpha > 0);
             warned |= host.Find("BattleScreen/Transitions/EarlyBossWarning") != null;
             enraged |= host.Find("BattleScreen/MonsterField/EnragedStatusEffect001") != null;
             return host.Screen() == ScreenType.DungeonReward;
