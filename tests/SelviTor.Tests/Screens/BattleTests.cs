@@ -161,12 +161,15 @@ namespace SelviTor.Tests.Screens
       }
     }
 
-    /// <summary>Stands turn after turn until the monsters have hurt the party.</summary>
-    static void StandUntilHurt(GameHost host, IBattle engine)
+    /// <summary>
+    /// Draws turn after turn until the monsters have hurt the party: a hand drawn until it breaks strikes
+    /// no monster, so the dungeon is not won first (one on 21 stands).
+    /// </summary>
+    static void DrawUntilHurt(GameHost host, IBattle engine)
     {
-      for (int turn = 0; turn < 10 && engine.CombinedHealth == engine.CombinedMaxHealth; turn++)
+      for (int turn = 0; turn < 30 && engine.CombinedHealth == engine.CombinedMaxHealth; turn++)
       {
-        Assert.True(host.Command("tap BattleScreen/StandButton"));
+        Assert.True(host.Command("tap BattleScreen/" + (Interactable(host, "BattleScreen/HitButton") != null ? "HitButton" : "StandButton")));
         Assert.True(Turn(host));
       }
       Assert.True(engine.CombinedHealth < engine.CombinedMaxHealth);
@@ -183,7 +186,7 @@ namespace SelviTor.Tests.Screens
         Assert.True(Turn(host));
         Assert.Contains("ItemSlots/Slot01/ItemPrefab/Count: 2", host.Show());
         Assert.Contains("ItemSlots/Slot02/ItemPrefab/Count: 1", host.Show());
-        StandUntilHurt(host, engine);
+        DrawUntilHurt(host, engine);
         var health = engine.CombinedHealth;
         Assert.True(host.Command("tap BattleScreen/Slot01/ItemPrefab"));
         Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Potion", host.Show());
@@ -196,7 +199,7 @@ namespace SelviTor.Tests.Screens
         // The hero tapped also opens its ability menu.
         Assert.True(host.Command("tap SpecialAbilityMenu/CloseButton"));
 
-        StandUntilHurt(host, engine);
+        DrawUntilHurt(host, engine);
         health = engine.CombinedHealth;
         Assert.True(host.Command("tap BattleScreen/Slot02/ItemPrefab"));
         Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Mega Potion", host.Show());
@@ -226,7 +229,7 @@ namespace SelviTor.Tests.Screens
         Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Potion", host.Show());
         Assert.True(host.Command("tap BattleScreen/ItemUseMenu/SingleButtons/CancelButton"));
         Assert.Null(host.Find("BattleScreen/ItemUseMenu/Menu"));
-        StandUntilHurt(host, engine);
+        DrawUntilHurt(host, engine);
         var health = engine.CombinedHealth;
         Assert.True(host.Command("tap " + Hero(battle, engine.Heroes.First())));
         Assert.True(host.Look());
