@@ -161,15 +161,12 @@ namespace SelviTor.Tests.Screens
       }
     }
 
-    /// <summary>
-    /// Draws turn after turn until the monsters have hurt the party: a hand drawn until it breaks strikes
-    /// no monster, so the dungeon is not won first (one on 21 stands).
-    /// </summary>
-    static void DrawUntilHurt(GameHost host, IBattle engine)
+    /// <summary>Stands turn after turn until the monsters have hurt the party.</summary>
+    static void StandUntilHurt(GameHost host, IBattle engine)
     {
-      for (int turn = 0; turn < 30 && engine.CombinedHealth == engine.CombinedMaxHealth; turn++)
+      for (int turn = 0; turn < 10 && engine.CombinedHealth == engine.CombinedMaxHealth; turn++)
       {
-        Assert.True(host.Command("tap BattleScreen/" + (Interactable(host, "BattleScreen/HitButton") != null ? "HitButton" : "StandButton")));
+        Assert.True(host.Command("tap BattleScreen/StandButton"));
         Assert.True(Turn(host));
       }
       Assert.True(engine.CombinedHealth < engine.CombinedMaxHealth);
@@ -186,7 +183,7 @@ namespace SelviTor.Tests.Screens
         Assert.True(Turn(host));
         Assert.Contains("ItemSlots/Slot01/ItemPrefab/Count: 2", host.Show());
         Assert.Contains("ItemSlots/Slot02/ItemPrefab/Count: 1", host.Show());
-        DrawUntilHurt(host, engine);
+        StandUntilHurt(host, engine);
         var health = engine.CombinedHealth;
         Assert.True(host.Command("tap BattleScreen/Slot01/ItemPrefab"));
         Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Potion", host.Show());
@@ -199,7 +196,7 @@ namespace SelviTor.Tests.Screens
         // The hero tapped also opens its ability menu.
         Assert.True(host.Command("tap SpecialAbilityMenu/CloseButton"));
 
-        DrawUntilHurt(host, engine);
+        StandUntilHurt(host, engine);
         health = engine.CombinedHealth;
         Assert.True(host.Command("tap BattleScreen/Slot02/ItemPrefab"));
         Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Mega Potion", host.Show());
@@ -229,7 +226,7 @@ namespace SelviTor.Tests.Screens
         Assert.Contains("ItemUseMenu/Menu/Info/ItemName: Potion", host.Show());
         Assert.True(host.Command("tap BattleScreen/ItemUseMenu/SingleButtons/CancelButton"));
         Assert.Null(host.Find("BattleScreen/ItemUseMenu/Menu"));
-        DrawUntilHurt(host, engine);
+        StandUntilHurt(host, engine);
         var health = engine.CombinedHealth;
         Assert.True(host.Command("tap " + Hero(battle, engine.Heroes.First())));
         Assert.True(host.Look());

@@ -2976,7 +2976,7 @@ private string DumpState()
         public void Hit()
         {
             // Disable in case application "spams" inputs or skips the default highlight
-            this.BattleBoard.ListenedButtons["CardButtons/StandButton"].GetComponent<Button>().interactable = false;
+            this.BattleBoard.ListenedButtons["CardButtons/HitButton"].GetComponent<Button>().interactable = false;
             this.BattleBoard.ListenedButtons["CardButtons/HitButton"].GetComponent<Button>().interactable = false;
 
             this.gameEngine.HitCard();
