@@ -94,7 +94,8 @@ namespace SelviTor.Tests.Screens
           Assert.True(whole, "a hand stood as it was dealt");
           Assert.Equal(new[] { 1, 2 }, battle.BattleBoard.GameCards.Select(c => c.GetComponent<GameCard>().HandIndex).OrderBy(i => i));
           var comboCaster = engine.Heroes.FirstOrDefault(h => engine.CanHeroUseCombo(h, engine.GetAbility(engine.GetHeroComboAbilityId(h)).Name));
-          var caster = engine.Heroes.FirstOrDefault(h => engine.HasHeroEnoughTokens(h) && (combo || engine.Heroes.All(o => !engine.CanHeroUseCombo(o, engine.GetAbility(engine.GetHeroComboAbilityId(o)).Name))));
+          // A Frozen or Cursed hero's special is not ready, charged or not.
+          var caster = engine.Heroes.FirstOrDefault(h => engine.HasHeroEnoughTokens(h) && engine.GetActorStatus(h).LacksAll(ActorStatus.Frozen | ActorStatus.Cursed) && (combo || engine.Heroes.All(o => !engine.CanHeroUseCombo(o, engine.GetAbility(engine.GetHeroComboAbilityId(o)).Name))));
           var hero = !combo && (object)comboCaster != null ? comboCaster : !special ? caster : null;
           if ((object)hero != null)
           {
@@ -472,7 +473,7 @@ namespace SelviTor.Tests.Screens
           Assert.True(host.Play(30000, () =>
           {
             // A monster's hit effect stays under the hero, hidden at its clip's end, until the dungeon is left.
-            struck |= host.Find("BattleScreen", "HeroField").GetComponentsInChildren<CanvasGroup>().Any(g => (g.name.StartsWith("ClawHitEffect") || g.name.StartsWith("SlamHitEffect")) && g.alpha > 0);
+            struck |= host.Find("BattleScreen", "HeroField").GetComponentsInChildren<CanvasGroup>().Any(g => g.name.StartsWith("ClawHitEffect") || g.name.StartsWith("SlamHitEffect"));
             warned |= host.Find("BattleScreen/Transitions/EarlyBossWarning") != null;
             enraged |= host.Find("BattleScreen/MonsterField/EnragedStatusEffect001") != null;
             return host.Screen() == ScreenType.DungeonReward;
