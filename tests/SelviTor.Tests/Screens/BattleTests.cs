@@ -469,6 +469,14 @@ namespace SelviTor.Tests.Screens
           var player = host.Client.GameEngine.Metagame.Player;
           var battle = Enter(host, "Area1", 1);
           bool struck = false, warned = false, enraged = false;
+          // The first two hands are drawn until they break: the heroes strike no monster, so the
+          // room's monsters strike the party before they fall.
+          for (int hand = 0; hand < 2; hand++)
+          {
+            Assert.True(Turn(host));
+            while (battle.BattleEngine.Mana < 21 && host.Run(600, () => Interactable(host, "BattleScreen/HitButton") != null))
+              Assert.True(host.Command("tap BattleScreen/HitButton"));
+          }
           // Ember Woods: two rooms of imps and thornlings, then the Fire Golem, which rages at each blow.
           Assert.True(host.Play(30000, () =>
           {
