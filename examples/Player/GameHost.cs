@@ -324,17 +324,13 @@ namespace SelviTor.Example
     /// <summary>
     /// Whether a drag can start on t: t has a drag handler that is not only a scroll view's (nor an event
     /// proxy's, which hands a drag to no one), or t is an item of a list that takes a swipe (a list with such
-    /// a handler, or one that snaps to its items); t visible, on a canvas with a raycaster, and no
-    /// CanvasGroup above it blocks raycasts.
+    /// a handler, or one that snaps to its items); and a press reaches t.
     /// </summary>
     static bool Drags(Transform t)
     {
       Func<Transform, bool> handles = x => x.GetComponents(typeof(UnityEngine.EventSystems.IDragHandler)).Any(c => ((Behaviour)c).isActiveAndEnabled && !(c is UnityEngine.UI.ScrollRect) && !(c is EventProxy));
       var list = t.parent == null ? null : t.parent.GetComponentInParent<ScrollList>();
-      var canvas = t.GetComponentInParent<Canvas>();
-      return Visible(t) && (handles(t) && t.GetComponent<ScrollList>() == null || list != null && list.GetAddedItems.Contains(t as RectTransform) && (handles(list.transform) || list.SnapToItems))
-        && canvas != null && canvas.GetComponents(typeof(UnityEngine.EventSystems.BaseRaycaster)).Any(r => ((Behaviour)r).isActiveAndEnabled)
-        && !Up(t).Any(p => p.GetComponent<CanvasGroup>() != null && !p.GetComponent<CanvasGroup>().blocksRaycasts);
+      return Reached(t) && (handles(t) && t.GetComponent<ScrollList>() == null || list != null && list.GetAddedItems.Contains(t as RectTransform) && (handles(list.transform) || list.SnapToItems));
     }
 
     /// <summary>
@@ -355,18 +351,22 @@ namespace SelviTor.Example
     /// <summary>
     /// Whether a tap on t reaches a handler of t: a control that is interactable, else a pointer-click
     /// handler, an element that the event proxy above hands to its client (a hero tile, rune, list entry),
-    /// or a pointer-down handler where no drag handler (a scroll view) takes the press; t visible,
-    /// on a canvas with a raycaster, and no CanvasGroup above it blocks raycasts.
+    /// or a pointer-down handler where no drag handler (a scroll view) takes the press; and a press reaches t.
     /// </summary>
     static bool Takes(Transform t)
     {
       var handlers = t.GetComponents(typeof(Component)).Where(c => !(c is Behaviour) || ((Behaviour)c).isActiveAndEnabled).ToList();
       var control = t.GetComponent<UnityEngine.UI.Selectable>();
-      var canvas = t.GetComponentInParent<Canvas>();
-      return Visible(t) && (control != null ? control.isActiveAndEnabled && control.IsInteractable()
+      return Reached(t) && (control != null ? control.isActiveAndEnabled && control.IsInteractable()
           : handlers.Any(c => c is UnityEngine.EventSystems.IPointerClickHandler) || handlers.Any(c => c is UnityEngine.EventSystems.IPointerDownHandler) && !handlers.Any(c => c is UnityEngine.EventSystems.IDragHandler)
-            || handlers.Any(c => c is IInteractableElement) && Up(t.parent).Any(p => p.GetComponent<EventProxy>() != null && p.GetComponent<EventProxy>().isActiveAndEnabled))
-        && canvas != null && canvas.GetComponents(typeof(UnityEngine.EventSystems.BaseRaycaster)).Any(r => ((Behaviour)r).isActiveAndEnabled)
+            || handlers.Any(c => c is IInteractableElement) && Up(t.parent).Any(p => p.GetComponent<EventProxy>() != null && p.GetComponent<EventProxy>().isActiveAndEnabled));
+    }
+
+    /// <summary>Whether a press can reach t: t visible, on a canvas with a raycaster, and no CanvasGroup above it blocks raycasts.</summary>
+    static bool Reached(Transform t)
+    {
+      var canvas = t.GetComponentInParent<Canvas>();
+      return Visible(t) && canvas != null && canvas.GetComponents(typeof(UnityEngine.EventSystems.BaseRaycaster)).Any(r => ((Behaviour)r).isActiveAndEnabled)
         && !Up(t).Any(p => p.GetComponent<CanvasGroup>() != null && !p.GetComponent<CanvasGroup>().blocksRaycasts);
     }
 
