@@ -334,15 +334,17 @@ namespace SelviTor.Example
     }
 
     /// <summary>
-    /// " (Name)" when t is the tile of one of the player's heroes (in battle, of the hero it stands for) or of
-    /// an initial hero to choose, else "".
+    /// " (Name)" when t is the tile of one of the player's heroes (in battle, of the hero it stands for while
+    /// the battle lasts) or of an initial hero to choose, else "".
     /// </summary>
     string HeroOf(Transform t)
     {
       var tile = t.GetComponent<HeroElement>();
       if (tile == null || string.IsNullOrEmpty(tile.Id)) return "";
       var metagame = Client.GameEngine.Metagame;
-      var id = tile.ElementFunction == HeroElementFunctions.Battle ? Client.BattleClient.BattleEngine.GetBaseHeroId(tile.BattleHeroId) : tile.HeroId;
+      var battle = Client.BattleClient == null ? null : Client.BattleClient.BattleEngine;
+      if (tile.ElementFunction == HeroElementFunctions.Battle && battle == null) return "";
+      var id = tile.ElementFunction == HeroElementFunctions.Battle ? battle.GetBaseHeroId(tile.BattleHeroId) : tile.HeroId;
       var name = metagame.Player.HeroCollection.CollectedHeroes.Contains(id) ? metagame.GetHeroName(id)
         : metagame.InitialHeroSelection.Contains((HeroDataId)tile.Id) ? metagame.GetHeroData((HeroDataId)tile.Id).Name : null;
       return name == null ? "" : " (" + name + ")";

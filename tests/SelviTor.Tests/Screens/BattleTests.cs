@@ -484,6 +484,8 @@ namespace SelviTor.Tests.Screens
             struck |= host.Find("BattleScreen", "HeroField").GetComponentsInChildren<CanvasGroup>().Any(g => g.name.StartsWith("ClawHitEffect") || g.name.StartsWith("SlamHitEffect"));
             warned |= host.Find("BattleScreen/Transitions/EarlyBossWarning") != null;
             enraged |= host.Find("BattleScreen/MonsterField/EnragedStatusEffect001") != null;
+            // The board stays shown under the Victory overlay after the battle is over, and show reads it.
+            if (host.Shown().Contains("Victory")) host.Show();
             return host.Screen() == ScreenType.DungeonReward;
           }));
           Assert.True(struck && warned && enraged, "struck " + struck + ", warned " + warned + ", enraged " + enraged);
