@@ -143,7 +143,7 @@ namespace DungeonMaster
             Vector3 p2 = p3 + nodes[(index + 1) >= length ? 0 : (index + 1)].BackwardTangent;
 
             // This is the derivative of the cubic in t. Its length is not normalized.
-            return root + (-3.0f * Mathf.Pow((1.0f - t), 2f) * p0 + 3.0f * Mathf.Pow((1.0f - t), 2) * p1 - 6.0f * t * (1-t) * p1 - 3.0f * Mathf.Pow(t, 2.0f) * p2 + 6.0f * t * (1-t) * p2 + 3.0f * Mathf.Pow(t, 2.0f) * p3);
+            return (-3.0f * Mathf.Pow((1.0f - t), 2f) * p0 + 3.0f * Mathf.Pow((1.0f - t), 2) * p1 - 6.0f * t * (1-t) * p1 - 3.0f * Mathf.Pow(t, 2.0f) * p2 + 6.0f * t * (1-t) * p2 + 3.0f * Mathf.Pow(t, 2.0f) * p3);
 
         }
 
