@@ -47,10 +47,9 @@ namespace SelviTor.Assets
 			var path = subPath;
 
 			Object obj;
-			if (assetCache.TryGetValue(assetName, out obj))
+			if (assetCache.TryGetValue(assetName, out obj) && obj is T)
 			{
-				// A cached object of another type gives null here, with no fallback and no missing
-				// icon.
+				// A cached object of another type is skipped and loaded below as T.
 				asset = obj as T;
 				return asset;
 			}
@@ -92,7 +91,7 @@ namespace SelviTor.Assets
 			{
 				if (asset != null)
 				{
-					assetCache.Add(assetName, asset);
+					assetCache[assetName] = asset;
 				}
 
 				return asset;
