@@ -234,16 +234,16 @@ namespace SelviTor.Client
                     continue;
                 }
 
-                RectTransform achievementLayout = InstantiateAchievement(achievementId);
-                achievementList.AddItem(achievementLayout);
-
-                // The error is logged before the Add below, which then throws for the same id; the
-                // item is already in the scroll list at that point but is not tracked in
-                // achievementItems.
+                // An id that is already tracked is logged and skipped before any row is created
+                // for it.
                 if (achievementItems.ContainsKey(achievementId))
                 {
                     ClientHandler.LogError("AchievementId {0} already added! Type: {1}", achievementId, metagame.GetAchievementType(achievementId));
+                    continue;
                 }
+
+                RectTransform achievementLayout = InstantiateAchievement(achievementId);
+                achievementList.AddItem(achievementLayout);
 
                 achievementItems.Add(achievementId, achievementLayout);
 
