@@ -1302,7 +1302,7 @@ private string DumpState()
             this.ObjectCache.GetCachedObject("EffectPanel").SetActive(true);
             this.ObjectCache.GetCachedObject("ActionField").GetComponent<Canvas>().enabled = true;
 
-            abilityObj.SetActive(false);
+            if (abilityObj != null) abilityObj.SetActive(false);
         }
         
         private void AddSpecialAbilityHeroes(GameObject abilityObj, BattleHeroId[] casterIds)
@@ -2700,8 +2700,8 @@ private string DumpState()
             IEnumerator specialAbilitySetup = this.BattleBoard.InstantiateSpecialAbilitiesRoutine();
             while (specialAbilitySetup.MoveNext()) yield return specialAbilitySetup.Current;
 
-            // Full mana at fill 1 calls OnManabarFull through reflection; the string argument is
-            // passed to a bool parameter.
+            // Full mana at fill 1 calls OnManabarFull through reflection; the bar swaps "overfill"
+            // for its overfill flag.
             EventProgressBar.ProgressBarEvent e = new EventProgressBar.ProgressBarEvent();
             e.Init(1f, this, "OnManabarFull", new object[] { "overfill" }, EventProgressBar.ProgressBarEvent.Trigger.Finish);
             EventProgressBar pBar = battleBoard.GetPlayerManaBar as EventProgressBar;
