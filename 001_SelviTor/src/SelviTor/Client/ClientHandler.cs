@@ -437,8 +437,8 @@ namespace SelviTor.Client
             ActualScreenWidth = metrics.Get<int>("widthPixels");
             ActualScreenHeight = metrics.Get<int>("heightPixels");
             #else
-            ActualScreenWidth = new Resolution().width;
-            ActualScreenHeight = new Resolution().height;
+            ActualScreenWidth = Screen.currentResolution.width;
+            ActualScreenHeight = Screen.currentResolution.height;
             #endif
             Log("actualw: {0} actualh: {1}", ActualScreenWidth, ActualScreenHeight);
 
@@ -481,7 +481,7 @@ namespace SelviTor.Client
             while (true)
             {
                 int maxprio;
-                var escapePressed = Input.GetKey(KeyCode.Escape);
+                var escapePressed = Input.GetKeyDown(KeyCode.Escape);
                 if (escapePressed)
                 {
                     var activebb = backbuttons.Where(b => b.Key && b.Key.isActiveAndEnabled && b.Key.IsInteractable());
