@@ -493,6 +493,8 @@ namespace SelviTor.Tests.Screens
           Assert.Equal(50, player.Gems);
           Assert.True(host.Play(3000, () => host.Find("DungeonRewardScreen/Buttons") != null && host.NextTap() == null));
           Assert.Contains("DungeonRewardScreen/DungeonName: Ember Woods", host.Show());
+          // Out of the tutorial, the reward screen keeps its way home.
+          Assert.NotNull(host.Find("DungeonRewardScreen/Buttons/HomeButton"));
           // With the tutorial done, the map is next; its top bar shows what the dungeon gave.
           Assert.True(host.Command("tap DungeonRewardScreen/NextDungeonButton"));
           Assert.True(host.Play(600, () => host.Screen() == ScreenType.Map && host.NextTap() == null));

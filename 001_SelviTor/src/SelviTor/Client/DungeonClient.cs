@@ -1434,9 +1434,10 @@ namespace SelviTor.Client
                 metaClient.TutorialClient.OpenSlide((TutorialSlideDataId)"storyslide6.2");
             }
             ObjectCache.GetCachedObject("Dungeon.Reward.Buttons").SetActive(true);
-            // The home button is shown only for these two tutorial stages. This runs after the
-            // per-stage setup in InitDungeonRewardsScreen and overrides its visibility choice.
-            ObjectCache.GetCachedObject("Dungeon.Reward.HomeButton").SetActive(tutStage == TutorialStage.TutorialDungeon || tutStage == TutorialStage.SecondDungeon);
+            // The home button is also shown for these two tutorial stages. This runs after the
+            // per-stage setup in InitDungeonRewardsScreen and otherwise keeps its visibility choice.
+            GameObject homeButtonObject = ObjectCache.GetCachedObject("Dungeon.Reward.HomeButton");
+            homeButtonObject.SetActive(homeButtonObject.activeSelf || tutStage == TutorialStage.TutorialDungeon || tutStage == TutorialStage.SecondDungeon);
             // Both flags are cleared only here, at the end. Until then every reward button and
             // pointer press acts as a skip instead of navigating.
             dungeonRewardsRunning = false;
