@@ -433,12 +433,11 @@ namespace SelviTor.Client
             var partialKey = Str.Format("{0}", targetObj.GetHashCode());
             foreach(var key in effectObjects.Keys)
             {
-                if (key.Contains(partialKey))
+                if (key.StartsWith(partialKey, StringComparison.Ordinal) &&
+                    PoolManager.Pools.ContainsKey(key.Substring(partialKey.Length)))
                 {
-                    // TrimStart removes leading characters from the set of key digits, not the
-                    // prefix itself, so the effect id is only recovered when it does not start
-                    // with one of those digits.
-                    var effectId = key.TrimStart(partialKey.ToCharArray());
+                    // The effect id is whatever follows the target hash prefix of the key.
+                    var effectId = key.Substring(partialKey.Length);
 
                     var effects = effectObjects[key];
                     foreach(var _effect in effects)
