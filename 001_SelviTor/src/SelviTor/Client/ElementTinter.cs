@@ -223,7 +223,6 @@ namespace SelviTor.Client
 				return;
             }
 
-			var battleClient = clientHandler.BattleClient;
 			var color = Color.white;
 			var success = false;
 			foreach (ElementColor ec in ElementColors)
@@ -241,10 +240,9 @@ namespace SelviTor.Client
 			// On failure the error is logged and the colour stays white.
 			if(!success)
             {
-                // The cast to BattleHero fails when the parent is a monster or another HeroElement
-                // type.
+                // Names the parent HeroElement when there is one, else the element asked for.
                 ClientHandler.LogError(this, "Couldn't find proper color for element {0}!",
-					heroElement != null ? battleClient.BattleEngine.GetHeroElements(((SelviTor.Client.Battle.BattleHero)heroElement).Id) : element);
+					heroElement != null ? (object)heroElement : element);
 			}
 
 			Tint(color);
