@@ -207,12 +207,13 @@ namespace SelviTor.Client
 		public void ExitEvolveScreen()
 		{
 			ResetEvolveInfo();
+			previewId = HeroId.Empty;
 		}
 
 		public void RefreshEvolveInfo()
 		{
 			// Rebuilds only when nothing is shown yet or the selected hero has changed.
-			// Re-enabling the screen for the same hero keeps the existing layouts.
+			// Re-selecting the same hero while the screen is open keeps the existing layouts.
 			if (previewId.IsEmpty() || previewId != metaClient.currentHeroId) {
 				RefreshEvolveInfo(metaClient.currentHeroId);
 			}
