@@ -83,9 +83,9 @@ namespace SelviTor.Client
             UIScreen screen = screenHandler.GetScreen(ScreenType.Achievements);
             ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
 
-            // The hierarchy is scanned only while playing with no serialized cache; otherwise the
-            // saved cache is loaded, which expects oCI to exist.
-            if (Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+            // The hierarchy is scanned with no cache attached, or while playing with an empty one;
+            // otherwise the saved cache is loaded.
+            if (oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
             {
                 yield return Coroutines.Start(RefreshAchievementObjectCache());
             }

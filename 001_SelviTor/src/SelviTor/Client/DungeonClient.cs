@@ -82,7 +82,7 @@ namespace SelviTor.Client
             // A missing or empty serialized cache forces a rebuild by walking the screen
             // hierarchy. Otherwise the prebuilt cache is loaded, which expects the
             // ObjectCacheInstance to be present.
-            if (Application.isPlaying && (oCI == null || oCI.IsCacheEmpty)) // NOTE: Automatic refreshing of object cache basically happens only in editor or when skipping the init stage
+            if (oCI == null || (Application.isPlaying && oCI.IsCacheEmpty)) // NOTE: Automatic refreshing of object cache basically happens only in editor or when skipping the init stage
             {
                 yield return Coroutines.Start(RefreshMapObjectCache());
             }

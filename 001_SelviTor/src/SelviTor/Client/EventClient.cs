@@ -51,7 +51,7 @@ namespace SelviTor.Client
 			ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
 
 			//Refresh Object Cache
-			if(Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+			if(oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
 			{ 
 				yield return Coroutines.Start(this.RefreshEventsObjectCache());
 			}

@@ -71,9 +71,8 @@ namespace SelviTor.Client
 			var screen = screenHandler.GetScreen(ScreenType.HeroEvolveResult);
 			var oCI = screen.GetComponent<ObjectCacheInstance>();
 			// Outside play mode, or when the screen has a serialized cache, the serialized cache
-			// is deserialized instead. If oCI is null outside play mode, that deserialize call
-			// dereferences null.
-			if (Application.isPlaying) {
+			// is deserialized instead; with no cache attached it is rebuilt in either mode.
+			if (Application.isPlaying || oCI == null) {
 				if (oCI == null || oCI.IsCacheEmpty) {
 					yield return Coroutines.Start(RefreshEvolveResultCache());
 					yield break;

@@ -59,9 +59,9 @@ namespace SelviTor.Client {
       var screen = screenHandler.GetScreen(ScreenType.Friends);
       var oCI = screen.GetComponent<ObjectCacheInstance>();
 
-      // Outside play mode, and when a cache is already serialized, the cache is loaded from the
-      // ObjectCacheInstance instead of walking the hierarchy.
-      if(Application.isPlaying && (oCI == null || oCI.IsCacheEmpty)) {
+      // When an ObjectCacheInstance is attached, outside play mode or when a cache is already
+      // serialized, the cache is loaded from it instead of walking the hierarchy.
+      if(oCI == null || (Application.isPlaying && oCI.IsCacheEmpty)) {
         yield return Coroutines.Start(RefreshFriendObjectCache());
       }
       else {

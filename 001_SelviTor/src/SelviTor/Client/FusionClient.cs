@@ -74,9 +74,9 @@ namespace SelviTor.Client
 			yield return null;
 			UIScreen screen = screenHandler.GetScreen(ScreenType.HeroFusion);
 			ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
-			// While playing, the cache is rebuilt by scanning the screen when no serialized cache
-			// exists. Otherwise the stored cache is loaded.
-			if (Application.isPlaying && ((oCI == null) || (oCI.IsCacheEmpty))) {
+			// The cache is rebuilt by scanning the screen when no cache is attached, or while
+			// playing when it is empty. Otherwise the stored cache is loaded.
+			if ((oCI == null) || (Application.isPlaying && oCI.IsCacheEmpty)) {
 				yield return Coroutines.Start(this.RefreshFusionCache());
 			}
 			else {
@@ -151,7 +151,7 @@ namespace SelviTor.Client
 
 			UIScreen screen = screenHandler.GetScreen(ScreenType.HeroFusionResult);
 			ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
-			if (Application.isPlaying && ((oCI == null) || (oCI.IsCacheEmpty))) {
+			if ((oCI == null) || (Application.isPlaying && oCI.IsCacheEmpty)) {
 				yield return Coroutines.Start(this.RefreshFusionResultCache());
 			}
 			else {

@@ -143,9 +143,9 @@ namespace SelviTor.Client {
             var screen = screenHandler.GetScreen(ScreenType.HeroRune);
 
             var oCI = screen.GetComponent<ObjectCacheInstance>();
-            // Outside play mode, or with a filled serialized cache, the stored cache is used. In
-            // play mode with a missing or empty cache, it is rebuilt by walking the screen.
-            if(Application.isPlaying && (oCI == null || oCI.IsCacheEmpty)) {
+            // With a cache attached, outside play mode or when it is filled, the stored cache is
+            // used. A missing cache, or in play mode an empty one, is rebuilt by walking the screen.
+            if(oCI == null || (Application.isPlaying && oCI.IsCacheEmpty)) {
                 yield return Coroutines.Start(this.RefreshRuneCache());
             } else {
                 this.DeserializeCache(oCI.SerializedCache);

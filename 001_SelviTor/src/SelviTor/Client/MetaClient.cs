@@ -267,10 +267,9 @@ namespace SelviTor.Client
 
             ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
 
-            // The stored serialized cache is used when present. The hierarchy is scanned only in
-            // play mode when the stored cache is missing or empty. Outside play mode, a null oCI
-            // is dereferenced in the else branch.
-            if(Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+            // The stored serialized cache is used when present. The hierarchy is scanned when the
+            // stored cache is missing, or in play mode when it is empty.
+            if(oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
                 yield return Coroutines.Start(RefreshHeroCollectionCache());
             else
                 DeserializeCache(oCI.SerializedCache);
@@ -401,7 +400,7 @@ namespace SelviTor.Client
 
             ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
 
-            if(Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+            if(oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
                 yield return Coroutines.Start(RefreshMainMenuCache());
             else
                 DeserializeCache(oCI.SerializedCache);
@@ -570,7 +569,7 @@ namespace SelviTor.Client
 
             ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
 
-            if(Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+            if(oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
                 yield return Coroutines.Start(RefreshHeroSelectionCache());
             else
                 DeserializeCache(oCI.SerializedCache);
@@ -644,7 +643,7 @@ namespace SelviTor.Client
 
             ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
 
-            if(Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+            if(oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
                 yield return Coroutines.Start(RefreshReinforcementsCache());
             else
                 DeserializeCache(oCI.SerializedCache);
@@ -772,7 +771,7 @@ namespace SelviTor.Client
 
             ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
 
-            if(Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+            if(oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
                 yield return Coroutines.Start(RefreshHeroMenuCache());
             else
                 DeserializeCache(oCI.SerializedCache);
@@ -877,7 +876,7 @@ namespace SelviTor.Client
 
             ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
 
-            if(Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+            if(oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
                 yield return Coroutines.Start(RefreshHeroInfoCache());
             else
                 DeserializeCache(oCI.SerializedCache);

@@ -76,8 +76,9 @@ namespace SelviTor.Client
             ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
 
             // Editor path: outside play mode the scene is not rebuilt, so the serialized cache is
-            // used; in play mode an empty or missing cache forces a fresh walk of the hierarchy.
-            if (Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+            // used; a missing cache, or in play mode an empty one, forces a fresh walk of the
+            // hierarchy.
+            if (oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
                 yield return Coroutines.Start(RefreshSettingsObjectCache());
             else
                 DeserializeCache(oCI.SerializedCache);

@@ -104,9 +104,9 @@ namespace SelviTor.Client
 			// Summon
             UIScreen screen = screenHandler.GetScreen(ScreenType.HeroSummon);
 			ObjectCacheInstance oCI = screen.GetComponent<ObjectCacheInstance>();
-			// In play mode an empty or absent cache is rebuilt by walking the screen's children;
-			// otherwise the cache serialized on the screen is loaded.
-			if (Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+			// An absent cache, or in play mode an empty one, is rebuilt by walking the screen's
+			// children; otherwise the cache serialized on the screen is loaded.
+			if (oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
 			{
 				yield return Coroutines.Start(RefreshSummonCache());
 			}
@@ -122,7 +122,7 @@ namespace SelviTor.Client
 			// Summon Result
 			screen = screenHandler.GetScreen(ScreenType.SummonResult);
 			oCI = screen.GetComponent<ObjectCacheInstance>();
-			if (Application.isPlaying && (oCI == null || oCI.IsCacheEmpty))
+			if (oCI == null || (Application.isPlaying && oCI.IsCacheEmpty))
 			{
 				yield return Coroutines.Start(RefreshSummonResultCache());
 			}
