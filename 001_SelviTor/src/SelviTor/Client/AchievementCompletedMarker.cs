@@ -16,6 +16,8 @@ namespace SelviTor.Client
             get
             {
                 int count = 0;
+                if (metagame == null)
+                    return count;
                 // Check daily
                 IEnumerable<AchievementDataId> achievmentList = metagame.GetAchievementsInProgress(AchievementType.Daily, string.Empty);
                 foreach (AchievementDataId aId in achievmentList)

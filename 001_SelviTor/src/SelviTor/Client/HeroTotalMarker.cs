@@ -4,8 +4,8 @@ using SelviTor.Engine;
 namespace SelviTor.Client
 {
     /// <summary>
-    /// Total number of collected heroes still flagged new. This needs a metagame, because there is
-    /// no null check.
+    /// Total number of collected heroes still flagged new. Returns zero while there is no
+    /// metagame.
     /// </summary>
     public class HeroTotalMarker : CollectableMarker
     {
@@ -14,6 +14,8 @@ namespace SelviTor.Client
             get
             {
                 int count = 0;
+                if (metagame == null)
+                    return count;
                 foreach (HeroId hId in metagame.CollectedHeroes)
                 {
                     if (metagame.HeroIsNew(hId))

@@ -13,6 +13,8 @@ namespace SelviTor.Client
             get
             {
                 int count = 0;
+                if (metagame == null)
+                    return count;
                 foreach (IRune r in metagame.Player.Runes)
                 {
                     if (r.IsNew)

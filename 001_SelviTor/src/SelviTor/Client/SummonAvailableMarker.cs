@@ -16,6 +16,8 @@ namespace SelviTor.Client
             get 
             {
                 int count = 0;
+                if (metagame == null)
+                    return count;
                 // Uses a strict greater-than, so holding exactly the cost does not light the
                 // marker.
                 if ((Soft && (metagame.Player.FreeSummons > 0 || metagame.Player.Honor > metagame.GetSummonCost(SummonType.Soft)))
