@@ -51,8 +51,10 @@ namespace Area730.Notifications
     /// <summary>The pending notifications, in the order they were scheduled.</summary>
     public static readonly List<Notification> Scheduled = new List<Notification>();
 
+    /// <summary>A notification with the id of a pending one replaces it.</summary>
     public static void scheduleNotification(Notification notification)
     {
+      Scheduled.RemoveAll(n => n.Id == notification.Id);
       Scheduled.Add(notification);
     }
 

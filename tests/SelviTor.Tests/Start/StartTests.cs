@@ -91,7 +91,7 @@ namespace SelviTor.Tests.Start
         Assert.True(player.SecondsToEnergyFull > 0);
         var energy = AndroidNotifications.Scheduled.Single(n => n.Id == 1);
         Assert.Equal(player.SecondsToEnergyFull * 1000L, energy.DelayMs);
-        Assert.Equal(new[] { 20, 44, 92, 164, 236 }.Select(h => h * 3600000L), AndroidNotifications.Scheduled.Where(n => n.Id == 2).Select(n => n.DelayMs));
+        Assert.Equal(new[] { 20, 44, 92, 164, 236 }.Select(h => h * 3600000L), AndroidNotifications.Scheduled.Where(n => n.Title == "Come back!").Select(n => n.DelayMs));
         Assert.DoesNotContain(AndroidNotifications.Scheduled, n => n.Id == 9);
         var count = AndroidNotifications.Scheduled.Count;
         Host.Pause(true);

@@ -78,10 +78,11 @@ namespace SelviTor.Client
 
         private void ScheduleActivationNotifications()
         {
+            int id = ID_ACTIVATION * 10;
             foreach (int hour in hours)
             {
                 int seconds = hour * 3600;
-                Schedule(ID_ACTIVATION, "Come back!", "Your heroes are waiting!", seconds * 1000, 0);
+                Schedule(id++, "Come back!", "Your heroes are waiting!", seconds * 1000, 0);
             }
         }
 
