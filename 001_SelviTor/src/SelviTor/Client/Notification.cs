@@ -96,7 +96,7 @@ namespace SelviTor.Client
             temp.text = data.FormatedDescription;
             // Several line-break forms are split on, so the line count matches the text whatever
             // its endings.
-            string[] lineTemp = data.FormatedDescription.Split(new[] { Environment.NewLine, "\n", "\r", "\r\n" }, StringSplitOptions.None);
+            string[] lineTemp = data.FormatedDescription.Split(new[] { "\r\n", Environment.NewLine, "\n", "\r" }, StringSplitOptions.None);
             // Shown time grows with line count. For example, 3 lines gives 1 + 4.5 = 5.5 seconds.
             Data.Duration = 1 + 1.5f * lineTemp.Length;
             // Resets first so that a repeated refresh does not stack extra height onto the last
