@@ -185,12 +185,12 @@ namespace SelviTor.Client
         }
 
         /// <summary>
-        /// Only removes from the live list; an entry still waiting in the pending list is left
-        /// there.
+        /// Removes from the live list and from the pending list.
         /// </summary>
         public void DestroyNotification(Notification notification)
         {
             notifications.Remove(notification);
+            pendingNotifications.Remove(notification);
 
             UnityEngine.Object.Destroy(notification.gameObject);
         }
