@@ -165,7 +165,7 @@ namespace SelviTor.Client.Observers
         }
 
         /// <summary>
-        /// No matching unsubscribe is made; UnregisterDelegates is not overridden.
+        /// UnregisterDelegates removes these same subscriptions.
         /// </summary>
         public override void RegisterDelegates()
         {
@@ -174,6 +174,15 @@ namespace SelviTor.Client.Observers
             clientHandler.OnPlayerStatRefresh += OnRefreshPlayerStats;
             clientHandler.OnRefreshEnergyTimer += OnRefreshEnergyTimer;
             clientHandler.OnPlayerWalletRefresh += OnPlayerWalletRefresh;
+        }
+
+        public override void UnregisterDelegates()
+        {
+            base.UnregisterDelegates();
+
+            clientHandler.OnPlayerStatRefresh -= OnRefreshPlayerStats;
+            clientHandler.OnRefreshEnergyTimer -= OnRefreshEnergyTimer;
+            clientHandler.OnPlayerWalletRefresh -= OnPlayerWalletRefresh;
         }
 
         protected override void Refresh()
