@@ -25,10 +25,13 @@ namespace SelviTor.Client
 			float time = stateInfo.normalizedTime % 1;
 			// Refreshes at most once per RefreshTime of normalized time. After a loop wraps, time
 			// falls below prevTime and the refresh resumes.
+			if (time < prevTime) {
+				prevTime = time;
+			}
 			if (time >= prevTime + rollingNumber.RefreshTime) {
 				rollingNumber.RefreshNumber(time);
+				prevTime = time;
 			}
-			prevTime = time;
 		}
 		
 		override public void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
