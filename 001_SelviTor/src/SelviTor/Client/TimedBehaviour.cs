@@ -28,17 +28,18 @@ namespace SelviTor.Client
 
 		override public void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
 			triggered = false; 
+			prevTime = 0;
 			if (TriggerPoint == ActivationPoint.Enter) {
 				Trigger(animator);
 			}
 		}
 
 		override public void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {		
-			if (triggered && stateInfo.loop) {
+			if (stateInfo.loop) {
 				// detect state loops and reset trigger
 				float time = stateInfo.normalizedTime % 1;
 				// loop detection
-				if (time < prevTime) {
+				if (triggered && time < prevTime) {
 					triggered = false;
 				}
 				prevTime = time;
