@@ -109,11 +109,12 @@ namespace SelviTor.Client.UI
 		}
 
 		/// <summary>
-		/// Removes the element from Elements only; its fieldElements entry stays.
+		/// Removes the element from Elements and its fieldElements entry.
 		/// </summary>
 		public void RemoveElement(LayoutElement element)
 		{
 			Elements.Remove(element);
+			fieldElements.Remove(element);
 		}
 
 
