@@ -275,6 +275,12 @@ namespace SelviTor.Client {
                 callback();
             }
 
+            foreach (var callback in OneShotPreDisableCallbacks) {
+                callback();
+            }
+
+            OneShotPreDisableCallbacks.Clear();
+
             EnableCanvas(false);
             EnableRaycaster(false);
 
