@@ -84,7 +84,7 @@ namespace SelviTor.Engine.Impl.Battle
 
         internal SkillDataId ReinforcementSkill
         {
-            get { return metagame.LeaderSkill; }
+            get { return metagame.ReinforcementSkill; }
         }
 
         /// <summary>
