@@ -259,7 +259,7 @@ namespace SelviTor.Engine.Impl.Battle
                         TrueDamage = trueDmg,
 
                         NewHealth = Math.Max
-                            (Events.State.GetMonsterHealth(Id) - trueDmg, 0),
+                            (Events.LiveState.GetMonsterHealth(Id) - trueDmg, 0),
                         Effectiveness = effectiveness,
 
                         Elements = element,
@@ -369,7 +369,7 @@ namespace SelviTor.Engine.Impl.Battle
                         Damage = stateDamage,
                         TrueDamage = stateDamage,
                         NewHealth = Math.Max(
-                            Events.State.GetMonsterHealth(Id) - stateDamage,
+                            Events.LiveState.GetMonsterHealth(Id) - stateDamage,
                             0),
                         Effectiveness = AbilityEffectiveness.Neutral,
                         Elements = Elements.None,
