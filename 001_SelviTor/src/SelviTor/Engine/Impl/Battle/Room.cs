@@ -209,7 +209,7 @@ namespace SelviTor.Engine.Impl.Battle {
             var tutorialDeck = new Deck(Events, conf.tutorialCards);
             // The tutorial deck stays full only in the first two rooms of the first tutorial
             // dungeon. Everywhere else it is emptied at once.
-            if (conf.tutorialGlobals.TutorialDungeonIds[0] != dungeon.dungeonData.Id || index > 1)
+            if (conf.tutorialGlobals.TutorialDungeonIds[0] != dungeon.dungeonData.Id || index > 2)
                 tutorialDeck.Deplete();
 
             var overrideCards = new List<Card>();
