@@ -115,7 +115,7 @@ namespace SelviTor.Engine.Impl
         /// <summary>
         /// An exact table key returns its value. Otherwise the value is interpolated between the
         /// nearest keys below and above. For example, with 0 giving 100 and 50 giving 50, a defence
-        /// of 25 gives p = 0.5, an amount of 25, and a result of 75. An empty table makes Min
+        /// of 25 gives p = 0.5, an amount of 25, and a result of 75. An empty table makes Max
         /// throw.
         /// </summary>
         internal static float CalculateDefencePercentage(int defence, Dictionary<int, PlayerDefenceData> playerDefenceDatas)
@@ -128,8 +128,8 @@ namespace SelviTor.Engine.Impl
                 return playerDefenceDatas[defenceValue].DamageTaken;
             }
 
-            var minDefence = allDefenceValues.Min();
-            var maxDefence = allDefenceValues.Max();
+            var minDefence = allDefenceValues.Max();
+            var maxDefence = allDefenceValues.Min();
 
             if (allDefenceValues.Any(ab => ab > defence))
             {
@@ -139,6 +139,11 @@ namespace SelviTor.Engine.Impl
             if (allDefenceValues.Any(ab => ab < defence))
             {
                 maxDefence = allDefenceValues.Where(i => i < defence).Max();
+            }
+
+            if (minDefence == maxDefence)
+            {
+                return playerDefenceDatas[maxDefence].DamageTaken;
             }
 
             float ddist = minDefence - maxDefence;
