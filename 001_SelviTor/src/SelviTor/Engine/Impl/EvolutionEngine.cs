@@ -157,7 +157,11 @@ namespace SelviTor.Engine.Impl
             reasonId = string.Empty;
             for (int i = 0; i < materialIds.Length; i++)
             {
+                // Heroes that an earlier entry of the same material needs are not counted again.
                 int materialsOwned = EvolveMaterialsOwned(heroId, materialIds[i]);
+                for (int j = 0; j < i; j++)
+                    if (materialIds[j] == materialIds[i])
+                        materialsOwned -= materialCounts[j];
                 //not enough materials owned for evolve, so we update missingMaterials dictionary
                 if (materialsOwned < materialCounts[i])
                 {
@@ -221,14 +225,14 @@ namespace SelviTor.Engine.Impl
                         continue; // This is the evolving hero. which might be a material for itself.
 
                     HeroDataId cHeroDataId = metagame.GetHeroDataId(cHeroId);
-                    if (cHeroDataId == materialHeroDataId)
+                    if (cHeroDataId == materialHeroDataId && !collectHeroIds.Contains(cHeroId))
                     {
                         // Collect the Evolution materials to be removed
                         collectHeroIds.Add(cHeroId);
                         materialUsed++;
                         // Stops taking heroes once the required count for this material is
-                        // reached. A later entry for the same data id can still pick heroes that
-                        // were already collected, because collectHeroIds is not checked.
+                        // reached. A later entry for the same data id skips heroes that were
+                        // already collected, because collectHeroIds is checked.
                         if (materialUsed >= materialCount)
                             break;
                     }
