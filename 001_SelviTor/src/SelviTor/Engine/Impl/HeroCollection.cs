@@ -66,7 +66,7 @@ namespace SelviTor.Engine.Impl {
         /// Collects the specified hero if our metagame has the capacity for it.
         /// </summary>
         internal bool CollectHero(HeroId heroId, HeroSource source) {
-            if (CollectedHeroCount < CollectionLimit || source == HeroSource.Battle) {
+            if (CollectedHeroCount < CollectionLimit || source == HeroSource.Battle || source == HeroSource.Internal) {
                 // Heroes restored by LoadCollectedHeroes come in as Internal, so reloading a saved
                 // collection does not report them to analytics again.
                 if (source != HeroSource.Internal) {
