@@ -98,7 +98,9 @@ namespace SelviTor.Tests.Engine
     [Fact]
     public void InitialHeroIsOneOfTheSelectionAndTheTutorialDungeonLeadsToTheFirstDungeon()
     {
-      using (var h = new GameHarness())
+      GameHarness first;
+      int experience;
+      using (var h = first = new GameHarness())
       {
         h.StartNewPlayer();
         h.Game.SelectInitialHero((HeroDataId)"Chronos");
@@ -130,6 +132,14 @@ namespace SelviTor.Tests.Engine
         Assert.Equal(DungeonState.Open, h.Metagame.GetDungeon((DungeonId)"Dungeon01").DungeonState);
         // The client's reinforcement screen enters the tutorial's dungeon of the new stage.
         Assert.Equal((DungeonId)"Dungeon01", h.Game.GetTutorialDungeonId);
+        experience = h.Player.Experience;
+      }
+
+      // A restart finds the level and the experience left over from it.
+      using (var h = new GameHarness(first.PrefsPath, first.Server))
+      {
+        h.Start();
+        Assert.Equal((2, experience), (h.Player.Level, h.Player.Experience));
       }
     }
   }

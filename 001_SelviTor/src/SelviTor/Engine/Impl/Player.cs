@@ -346,6 +346,7 @@ namespace SelviTor.Engine.Impl
                 this.Level += 1;
                 this.Experience = Math.Max(newexp, 0);
                 SavePlayerData<int>("Level", this.Level);
+                SavePlayerData<int>("Experience", this.Experience);
 
                 // The energy gain comes from the new level's entry and is not capped by MaxEnergy.
                 this.Energy = this.CurrentPlayerProgressionData.LevelUpEnergyGain + this.Energy;
