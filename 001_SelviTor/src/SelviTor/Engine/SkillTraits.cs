@@ -1,12 +1,10 @@
 namespace SelviTor.Engine
 {
     /// <summary>
-    /// Values are explicit, so reordering members keeps their numbers. None is the value of a
-    /// spell with no type set, which shares 0 with OffensiveSingle.
+    /// Values are explicit, so reordering members keeps their numbers.
     /// </summary>
     public enum SpellType
     {
-        None = 0,
         OffensiveSingle = 0,
         OffensiveArea = 1,
         DefensiveSingle = 2,

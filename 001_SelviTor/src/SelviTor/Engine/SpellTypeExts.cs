@@ -1,9 +1,9 @@
 namespace SelviTor.Engine {
 	public static class SpellTypeExts {
 		/// <summary>
-		/// None counts as offensive here, so a spell with no type is handled as offensive.
+		/// OffensiveSingle counts as offensive here, alongside the area and transferring types.
 		/// </summary>
-		public static bool IsOffensive(this SpellType st) {return st == SpellType.OffensiveArea || st == SpellType.None || st == SpellType.TransferringSingle || st == SpellType.OffDefArea;	}
+		public static bool IsOffensive(this SpellType st) {return st == SpellType.OffensiveArea || st == SpellType.OffensiveSingle || st == SpellType.TransferringSingle || st == SpellType.OffDefArea;	}
 		/// <summary>
 		/// OffDefArea counts as both area and offensive.
 		/// </summary>
