@@ -89,6 +89,7 @@ namespace SelviTor.UI
             }
 
             //check if we clicked a drag-able party object
+            this.potentialDragObject = null;
             HeroElement heroElement;
             if (ClientUtils.TryGetElementAtPosition(eventData, out heroElement))
             {
