@@ -142,6 +142,8 @@ namespace SelviTor.UI
             // The previous element is hidden only after the new one is fully opaque, so the new
             // panel covers it during the fade.
             cGroup.alpha = 1;
+            cGroup.interactable = true;
+            cGroup.blocksRaycasts = true;
             if (this.currentElement != null)
             {
                 this.currentElement.alpha = 0;
