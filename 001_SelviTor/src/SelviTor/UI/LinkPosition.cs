@@ -29,7 +29,8 @@ namespace SelviTor.UI
              Vector3 parentScale = this.Link.parent.localScale;
 
             Vector2 position = new Vector2(
-                this.Link.localPosition.x + ((this.Anchor.x - 0.5f) * (this.Link.rect.width)),
+                this.Link.localPosition.x + ((this.Anchor.x - 0.5f) * (this.Link.rect.width))
+                + (this.Link.rect.width * (0.5f - this.Link.pivot.x)),
                 this.Link.localPosition.y + ((this.Anchor.y - 0.5f) * (this.Link.rect.height))
                 + (this.Link.rect.height * (0.5f - this.Link.pivot.y)));
 
