@@ -43,7 +43,8 @@ namespace SelviTor.UI
 			{
 				if (fillBar == null)
 				{
-					fillBar = transform.FindRecursiveBreadthFirst("Bar").GetComponent<Image>();
+					var barLookup = transform.FindRecursiveBreadthFirst("Bar");
+					fillBar = barLookup != null ? barLookup.GetComponent<Image>() : null;
 				}
 
 				return fillBar;
@@ -63,7 +64,8 @@ namespace SelviTor.UI
 			{
 				if (text == null)
 				{
-					text = transform.FindRecursiveBreadthFirst("Text").GetComponent<Text>();
+					var textLookup = transform.FindRecursiveBreadthFirst("Text");
+					text = textLookup != null ? textLookup.GetComponent<Text>() : null;
 				}
 
 				return text;
@@ -81,7 +83,8 @@ namespace SelviTor.UI
 		{
 			// Assigned directly so the lookup runs even if fillBar was already set, then read back
 			// through FillBar below.
-			fillBar = transform.FindRecursiveBreadthFirst("Bar").GetComponent<Image>();
+			var initBarLookup = transform.FindRecursiveBreadthFirst("Bar");
+			fillBar = initBarLookup != null ? initBarLookup.GetComponent<Image>() : null;
 			if (FillBar == null)
 			{
 				// A fallback Bar is created as a left-origin horizontal filled image stretched
