@@ -492,7 +492,10 @@ namespace SelviTor.Tests.Screens
           Assert.Equal(TutorialStage.Finished, host.Client.GameEngine.GetTutorialStage);
           Assert.Equal(50, player.Gems);
           Assert.True(host.Play(3000, () => host.Find("DungeonRewardScreen/Buttons") != null && host.NextTap() == null));
-          Assert.Contains("DungeonRewardScreen/DungeonName: Ember Woods", host.Show());
+          var reward = host.Show();
+          Assert.Contains("DungeonRewardScreen/DungeonName: Ember Woods", reward);
+          // The experience the next level still needs rolls to its new value (level 3, 5 of 90).
+          Assert.Contains("DungeonRewardScreen/ExperienceRequired: 85", reward);
           // Out of the tutorial, the reward screen keeps its way home.
           Assert.NotNull(host.Find("DungeonRewardScreen/Buttons/HomeButton"));
           // With the tutorial done, the map is next; its top bar shows what the dungeon gave.

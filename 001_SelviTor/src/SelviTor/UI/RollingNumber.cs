@@ -193,6 +193,10 @@ namespace SelviTor.UI
 		/// </summary>
 		private IEnumerator RollRoutine()
 		{
+		    if (RollingNumberDataQueue.Count == 0)
+		    {
+		        yield break;
+		    }
 		    running = true;
 		    RollingNumberData rollingNumberData = RollingNumberDataQueue.Dequeue();
 		    CurrentData = rollingNumberData;
@@ -212,6 +216,10 @@ namespace SelviTor.UI
             int dif = rollingNumberData.TargetNumber - currentNumber;
 
             PlayAnimation(dif > 0);
+            if (animator == null)
+            {
+                FinishRoll();
+            }
 
             // animating is cleared only by FinishRoll, expected from the animation; with no
             // animator it is never set, so the wait ends immediately.
