@@ -585,13 +585,13 @@ namespace SelviTor.UI
                     {
                         // The first item's centre is placed Margin in from the content's left
                         // edge. With content 340 wide and a centred pivot, xMax is 170, so a
-                        // 100-wide item sits at -170 + 10 + 50 = -110 and the next at -110 + 100 +
-                        // 10 = 0.
+                        // 100-wide item sits at -170 + 10 + 50 = -110 and the next at -110 + 50 + 10
+                        // + 50 = 0.
                         addedItems[i].anchoredPosition = new Vector2(-ScrollContent.rect.xMax + Margin + addedItems[i].rect.width / 2.0f, 0);
                     }
                     else
                     {
-                        addedItems[i].anchoredPosition = new Vector2(prevChild.anchoredPosition.x + prevChild.rect.width + Spacing, 0);
+                        addedItems[i].anchoredPosition = new Vector2(prevChild.anchoredPosition.x + prevChild.rect.width / 2.0f + Spacing + addedItems[i].rect.width / 2.0f, 0);
                     }
 
                     prevChild = addedItems[i];
@@ -610,7 +610,7 @@ namespace SelviTor.UI
                     }
                     else
                     {
-                        addedItems[i].anchoredPosition = new Vector2(0, prevChild.anchoredPosition.y - prevChild.rect.height - Spacing);
+                        addedItems[i].anchoredPosition = new Vector2(0, prevChild.anchoredPosition.y - prevChild.rect.height / 2.0f - Spacing - addedItems[i].rect.height / 2.0f);
                     }
 
                     prevChild = addedItems[i];
@@ -641,7 +641,7 @@ namespace SelviTor.UI
             // frame until it holds.
             var horizontal = GetComponent<ScrollList>().ScrollOrientation == ScrollListDirection.HORIZONTAL;
 
-            var approx = true;
+            var approx = false;
             do
             {
                 // Yields before applying, so the position is set after pending layout or size
@@ -770,7 +770,7 @@ namespace SelviTor.UI
 
             if (ScrollOrientation == ScrollListDirection.HORIZONTAL)
             {
-                float distance = ScrollContent.anchoredPosition.x + item.anchoredPosition.x + offset;
+                float distance = ScrollContent.anchoredPosition.x + item.anchoredPosition.x - offset;
                 distance = Mathf.Abs(distance);
 
                 // Runs until within 1 unit, or until a pointer down clears canSnap. A newer
@@ -782,7 +782,7 @@ namespace SelviTor.UI
 
                     ScrollContent.MoveTowardsAnchored(new Vector2(-item.anchoredPosition.x + offset, ScrollContent.anchoredPosition.y), Vector2.zero, 1f, SnapSpeed);
 
-                    distance = ScrollContent.anchoredPosition.x + item.anchoredPosition.x + offset;
+                    distance = ScrollContent.anchoredPosition.x + item.anchoredPosition.x - offset;
                     distance = Mathf.Abs(distance);
                     RefreshScale();
                     yield return null;
@@ -790,7 +790,7 @@ namespace SelviTor.UI
             }
             else if (ScrollOrientation == ScrollListDirection.VERTICAL)
             {
-                float distance = Mathf.Abs(ScrollContent.anchoredPosition.y) - Mathf.Abs(item.anchoredPosition.y + offset);
+                float distance = Mathf.Abs(ScrollContent.anchoredPosition.y) - Mathf.Abs(item.anchoredPosition.y - offset);
                 distance = Mathf.Abs(distance);
 
                 // The vertical case compares absolute values and stops at a tighter 0.2 units.
@@ -801,7 +801,7 @@ namespace SelviTor.UI
 
                     ScrollContent.MoveTowardsAnchored(new Vector2(ScrollContent.anchoredPosition.x, -item.anchoredPosition.y + offset), Vector2.zero, 1f, SnapSpeed);
                     
-                    distance = Mathf.Abs(ScrollContent.anchoredPosition.y) - Mathf.Abs(item.anchoredPosition.y + offset);
+                    distance = Mathf.Abs(ScrollContent.anchoredPosition.y) - Mathf.Abs(item.anchoredPosition.y - offset);
                     distance = Mathf.Abs(distance);
 
                     RefreshScale();
