@@ -194,14 +194,10 @@ namespace SelviTor.Utility
         {
             List<T> comps = new List<T>();
             // A child named in ignoreStrings is skipped together with its whole subtree. A child
-            // without a T also stops the descent, so components below it are never collected.
+            // without a T is not collected, but its descendants are still searched.
             foreach (Transform child in transform)
             {
                 var childComponent = child.GetComponent<T>();
-                if (childComponent == null)
-                {
-                    continue;
-                }
                 bool ignore = false;
                 foreach (string ignoreString in ignoreStrings)
                 {
@@ -212,7 +208,10 @@ namespace SelviTor.Utility
                 }
                 if (ignore == false)
                 {
-                    comps.Add(childComponent);
+                    if (childComponent != null)
+                    {
+                        comps.Add(childComponent);
+                    }
 
                     var recursiveChildren = child.GetComponentsInChildren<T>(ignoreStrings);
                     foreach (var c in recursiveChildren)
@@ -245,12 +244,12 @@ namespace SelviTor.Utility
 			{
 				result = transform.GetComponentInChildren<T>();
 			}
-			if (result == null)
+			if (result == null && includeInactive)
 			{
 				result = transform.GetComponent<T>();
 			}
 			var checkList = new Queue<Transform>();
-			if (result == null)
+			if (result == null && includeInactive)
 			{
 				checkList.Enqueue(transform);
 				do
