@@ -247,14 +247,15 @@ namespace SelviTor.Utility
             if (gameObject == null)
                 yield break;
 
+            // Remove from instantiated objects; if it was already returned, leave it alone
+            if (!instantiatedObjects.Remove(gameObject))
+                yield break;
+
             gameObject.SetActive(false);
             gameObject.transform.SetParent(pool);
 
             // Add object to the pool again
             poolLists[id].Add(gameObject);
-
-            // And remove from instantiated objects
-            instantiatedObjects.Remove(gameObject);
         }
 
         public bool PoolExists(string objectId)
