@@ -234,10 +234,10 @@ namespace TorvaRio.Math
         {
             if ((time = time / (duration / 2)) < 1)
             {
-                return (to / 2 * (float) System.Math.Sin(System.Math.PI * time / 2)) + from;
+                return -to / 2 * ((float) System.Math.Cos(System.Math.PI * time / 2) - 1) + from;
             }
-            // Cosine minus 2 keeps the second half rising from from+to/2 up to from+to.
-            return -to / 2 * ((float) System.Math.Cos(System.Math.PI * (--time) / 2) - 2) + from;
+            // Sine plus to/2 keeps the second half rising from from+to/2 up to from+to.
+            return (to / 2 * (float) System.Math.Sin(System.Math.PI * (--time) / 2)) + to / 2 + from;
         }
 
         public static float EaseSineOutIn(float time, float from, float to, float duration)
@@ -488,7 +488,7 @@ namespace TorvaRio.Math
             var alpha = Mathf.Acos(dot);
             // Direction follows the arc between the unit directions, while the length is
             // interpolated linearly from |a| to |b|.
-            return (a * Mathf.Sin((1 - t) * alpha) / sin + b * Mathf.Sin(t * alpha) / sin) * AllafenMath.Lerp(a_mag,b_mag,t,1);
+            return (a / a_mag * Mathf.Sin((1 - t) * alpha) / sin + b / b_mag * Mathf.Sin(t * alpha) / sin) * AllafenMath.Lerp(a_mag,b_mag,t,1);
         }
 
         public static Vector2 RotateVector(Vector2 v, float amountAngles)
