@@ -21,15 +21,15 @@ namespace TorvaRio.UniMath
       
     public bool Intersects(Bounds bounds)
     {
-      // Mixed <= and > make a zero-thickness box at another's min count as touching while one at
-      // its max does not.
+      // Both faces are inclusive, so a zero-thickness box at another's min or max counts as
+      // touching.
       return
         m_min.x <= bounds.m_max.x &&
-        m_max.x >  bounds.m_min.x &&
+        m_max.x >= bounds.m_min.x &&
         m_min.y <= bounds.m_max.y &&
-        m_max.y >  bounds.m_min.y &&
+        m_max.y >= bounds.m_min.y &&
         m_min.z <= bounds.m_max.z &&
-        m_max.z >  bounds.m_min.z;
+        m_max.z >= bounds.m_min.z;
     }
 
     /// <summary>
