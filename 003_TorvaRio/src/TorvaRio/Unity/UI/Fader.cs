@@ -95,6 +95,8 @@ namespace TorvaRio.Unity.UI
                 yield return null;
             }
             cGroup.alpha = 1f;
+            cGroup.interactable = true;
+            cGroup.blocksRaycasts = true;
             // deactivate prev element
             if (this.currentElement != null)
             {
