@@ -150,6 +150,7 @@ namespace TorvaRio.Unity.UI
                 {
                     width += this.Margin * 2;
                     height = width;
+                    if (this.ColumnCount <= 0) this.ColumnCount = 1;
                     // With fewer items than columns, the width only spans the items present.
                     var columns = addedItems.Count < this.ColumnCount ? addedItems.Count : this.ColumnCount;
                     width += (columns - 1) * this.Spacing;
@@ -190,8 +191,7 @@ namespace TorvaRio.Unity.UI
         {
             RectTransform previous = null;
             RectTransform rowPrevious = null;
-            // Guards the loops below and the row count in SetScrollAreaSize against a zero column
-            // count.
+            // Guards the loops below against a zero column or row count.
             if (this.RowCount <= 0) this.RowCount = 1;
             if (this.ColumnCount <= 0) this.ColumnCount = 1;
             int index = 0;
