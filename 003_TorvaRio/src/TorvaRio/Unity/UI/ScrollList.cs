@@ -312,9 +312,9 @@ namespace TorvaRio.Unity.UI {
                         addedItems[i].anchoredPosition = new Vector2(-ScrollContent.rect.xMax + Margin + (addedItems[i].rect.width / 2f) * addedItems[i].localScale.x, 0f);
                     }
                     else {
-                        // Each following item is placed from the previous item's position plus its
-                        // full scaled size and Spacing.
-                        addedItems[i].anchoredPosition = new Vector2(prev.anchoredPosition.x + prev.rect.width * prev.transform.localScale.x + Spacing, 0f);
+                        // Each following item is placed from the previous item's position plus half
+                        // of each item's scaled size and Spacing.
+                        addedItems[i].anchoredPosition = new Vector2(prev.anchoredPosition.x + (prev.rect.width / 2f) * prev.transform.localScale.x + Spacing + (addedItems[i].rect.width / 2f) * addedItems[i].localScale.x, 0f);
                     }
                     prev = addedItems[i];
                 }
@@ -328,7 +328,7 @@ namespace TorvaRio.Unity.UI {
                         addedItems[i].anchoredPosition = new Vector2(0f, ScrollContent.rect.yMax - Margin - (addedItems[i].rect.height / 2f) * addedItems[i].localScale.y);
                     }
                     else {
-                        addedItems[i].anchoredPosition = new Vector2(0f, prev.anchoredPosition.y - prev.rect.height * prev.transform.localScale.y - Spacing);
+                        addedItems[i].anchoredPosition = new Vector2(0f, prev.anchoredPosition.y - (prev.rect.height / 2f) * prev.transform.localScale.y - Spacing - (addedItems[i].rect.height / 2f) * addedItems[i].localScale.y);
                     }
                     prev = addedItems[i];
                 }
@@ -422,7 +422,7 @@ namespace TorvaRio.Unity.UI {
 
             ScrollRect scrollRect = GetComponent<ScrollRect>();
             if (ScrollOrientation == ScrollListDirection.HORIZONTAL) {
-                float remaining = ScrollContent.anchoredPosition.x + item.anchoredPosition.x + correction;
+                float remaining = ScrollContent.anchoredPosition.x + item.anchoredPosition.x - correction;
 
                 remaining = Mathf.Abs(remaining);
                 // Pointer down sets canSnap to false, which ends this loop, so a new drag
@@ -435,7 +435,7 @@ namespace TorvaRio.Unity.UI {
                         yield break;
                     
                     ExtensionsUtils.MoveTowardsAnchored(ScrollContent, new Vector2(-item.anchoredPosition.x + correction, ScrollContent.anchoredPosition.y), Vector2.zero, 1f, SnapSpeed);
-                    remaining = ScrollContent.anchoredPosition.x + item.anchoredPosition.x + correction;
+                    remaining = ScrollContent.anchoredPosition.x + item.anchoredPosition.x - correction;
                     remaining = Mathf.Abs(remaining);
 
                     yield return null;
@@ -444,7 +444,7 @@ namespace TorvaRio.Unity.UI {
             else if (ScrollOrientation == ScrollListDirection.VERTICAL) {
                 // The vertical case compares magnitudes of the content and item offsets instead of
                 // summing them as the horizontal case does.
-                float remaining = Mathf.Abs(ScrollContent.anchoredPosition.y) - Mathf.Abs(item.anchoredPosition.y + correction);
+                float remaining = Mathf.Abs(ScrollContent.anchoredPosition.y) - Mathf.Abs(item.anchoredPosition.y - correction);
 
                 remaining = Mathf.Abs(remaining);
                 while (remaining > 0.1f && canSnap) {
@@ -453,7 +453,7 @@ namespace TorvaRio.Unity.UI {
                     
                     ExtensionsUtils.MoveTowardsAnchored(ScrollContent, new Vector2(ScrollContent.anchoredPosition.x, -item.anchoredPosition.y + correction), Vector2.zero, 1f, SnapSpeed);
 
-                    remaining = Mathf.Abs(ScrollContent.anchoredPosition.y) - Mathf.Abs(item.anchoredPosition.y + correction);
+                    remaining = Mathf.Abs(ScrollContent.anchoredPosition.y) - Mathf.Abs(item.anchoredPosition.y - correction);
                     remaining = Mathf.Abs(remaining);
                     
                     yield return null;
@@ -620,9 +620,9 @@ namespace TorvaRio.Unity.UI {
                 currentItem = closest;
             }
             else {
-                int currentIndex = GetIndex(closest);
+                int currentIndex = GetIndex(currentItem);
 
-                // The neighbours are taken around the nearest item without clamping. At either end
+                // The neighbours are taken around the current item without clamping. At either end
                 // of the list the missing side becomes null and counts as infinitely far.
                 RectTransform prev = GetItem(currentIndex - 1, false);
                 RectTransform next = GetItem(currentIndex + 1, false);
