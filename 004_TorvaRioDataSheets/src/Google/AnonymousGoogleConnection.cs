@@ -97,8 +97,8 @@ namespace TorvaRio.DataSheets.Google
 			Hashtable headers = new Hashtable();
 			headers["Content-Type"] = "application/atom+xml";
 
-			// ASCII encoding turns any non-ASCII character in the body into '?'.
-			WWW www = new WWW(endpoint, System.Text.Encoding.ASCII.GetBytes(postData), headers);
+			// UTF-8 encoding keeps non-ASCII characters in the body intact.
+			WWW www = new WWW(endpoint, System.Text.Encoding.UTF8.GetBytes(postData), headers);
 			requests.Add( new GoogleRequest() { OnReady = OnReady, www = www }   ); 
 		}
 
