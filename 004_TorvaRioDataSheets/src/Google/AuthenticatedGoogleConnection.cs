@@ -287,7 +287,7 @@ namespace TorvaRio.DataSheets.Google
 			Dictionary<string, string> headers = new Dictionary<string, string>();  
 			headers["Content-Type"] = "application/atom+xml"; 
 			headers["Authorization"] = AccessData.token_type + " " + AccessData.access_token; 
-			activeRequest = new WWW (endpoint , System.Text.Encoding.ASCII.GetBytes (postData), headers); 
+			activeRequest = new WWW (endpoint , System.Text.Encoding.UTF8.GetBytes (postData), headers); 
 			Status = AuthorizedGoogleConnectionStatus.API_REQUEST_IN_PROGRESS; 
 			this.OnReady = OnReady; 
 		}

@@ -152,7 +152,7 @@ namespace SelviTor.Tests.DataSheets
       sheets = new GoogleSheets(connection); // the first one keeps the document as it was
       book = Await<GoogleSheetDocumentContents>(loop, done => sheets.RequestDocumentData(Url, done));
       var scores = book.worksheets.Single(w => w.Name == "Scores");
-      foreach (var (row, col, value) in new[] { (1, 1, "Player"), (1, 2, "Score"), (2, 1, "ann"), (2, 2, "10") })
+      foreach (var (row, col, value) in new[] { (1, 1, "Player"), (1, 2, "Score"), (2, 1, "Zoë"), (2, 2, "10") })
         Await<string>(loop, done => sheets.RequestSetCellValue(scores, row, col, value, done));
       var rows = GoogleSheetWorksheetContentsListFeed.Create(scores, XmlDocument.Create(Await<string>(loop, done => connection.MakeRequest(scores.ListfeedRef, done))));
       var bob = new GoogleSheetWorksheetRow { Values = new[] { Tuple.Create("player", "bob"), Tuple.Create("score", "7") } };
@@ -161,6 +161,7 @@ namespace SelviTor.Tests.DataSheets
       var sheet = Await<DataSheet>(loop, done => sheets.RequestSheetContents(scores, done));
       Assert.Equal(new[] { "10", "7" }, sheet.GetColumnAsList("Score"));
       Assert.Equal("7", sheet.GetRow("bob")["Score"]);
+      Assert.Equal("Zoë", google["book"].Worksheets.Single(w => w.Title == "Scores").Cells[(2, 1)]);
     }
 
     [Fact]
