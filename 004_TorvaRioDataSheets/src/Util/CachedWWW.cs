@@ -14,6 +14,7 @@ namespace TorvaRio.DataSheets.Util
 	{
 		WWW www; 
 		string _error; 
+		string _cachedText; 
 
 		string endpoint;
 		byte[] postdata; 
@@ -44,7 +45,7 @@ namespace TorvaRio.DataSheets.Util
 			get
 			{ 
 				UpdateCache(); 
-				return www.text; 
+				return _cachedText ?? www.text; 
 			}
 		}
 
@@ -64,8 +65,8 @@ namespace TorvaRio.DataSheets.Util
 				{
 					// Replace contents with cached data, if it exists. 
 					string data = CheckForCache(endpoint, postdata, headers);
-					// _error stays null when cached data exists, yet text still returns the live,
-					// failed response.
+					// _error stays null when cached data exists, and text returns the cached data.
+					_cachedText = data; 
 					if (data == null)
 					{	
 						_error = www.error; 
