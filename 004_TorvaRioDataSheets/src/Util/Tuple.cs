@@ -59,7 +59,7 @@ namespace TorvaRio.DataSheets.Util {
     /// </summary>
     public override bool Equals(object o) => this.Equals(o as Tuple<T1>);
 
-    public override int GetHashCode() => this.Item1.GetHashCode();
+    public override int GetHashCode() => ObjExts.GetHashCode(this.Item1);
   }
 
   public class Tuple<T1, T2> : IEquatable<Tuple<T1, T2>>
@@ -85,7 +85,7 @@ namespace TorvaRio.DataSheets.Util {
     /// The hash folds items left to right: Item1 hash 2 and Item2 hash 5 give 2 * 397 + 5 = 799.
     /// Overflow wraps in the default unchecked context.
     /// </summary>
-    public override int GetHashCode() => this.Item1.GetHashCode() * 397 + this.Item2.GetHashCode();
+    public override int GetHashCode() => ObjExts.GetHashCode(this.Item1) * 397 + ObjExts.GetHashCode(this.Item2);
   }
   public class Tuple<T1, T2, T3> : IEquatable<Tuple<T1, T2, T3>>
   {
@@ -110,7 +110,7 @@ namespace TorvaRio.DataSheets.Util {
     /// <summary>
     /// The same fold extended: hashes 1, 2, 3 give (1 * 397 + 2) * 397 + 3 = 158406.
     /// </summary>
-    public override int GetHashCode() => (this.Item1.GetHashCode() * 397 + this.Item2.GetHashCode()) * 397 + this.Item3.GetHashCode();
+    public override int GetHashCode() => (ObjExts.GetHashCode(this.Item1) * 397 + ObjExts.GetHashCode(this.Item2)) * 397 + ObjExts.GetHashCode(this.Item3);
   }
   public class Tuple<T1, T2, T3, T4> : IEquatable<Tuple<T1, T2, T3, T4>>
   {
@@ -136,7 +136,7 @@ namespace TorvaRio.DataSheets.Util {
       (ObjExts.Equals(Item3, o.Item3)) &&
       (ObjExts.Equals(Item4, o.Item4));
     public override bool Equals(object o) => this.Equals(o as Tuple<T1, T2, T3, T4>);
-    public override int GetHashCode() => ((this.Item1.GetHashCode() * 397 + this.Item2.GetHashCode()) * 397 + this.Item3.GetHashCode()) * 397 + this.Item4.GetHashCode();
+    public override int GetHashCode() => ((ObjExts.GetHashCode(this.Item1) * 397 + ObjExts.GetHashCode(this.Item2)) * 397 + ObjExts.GetHashCode(this.Item3)) * 397 + ObjExts.GetHashCode(this.Item4);
   }
 
   public class Tuple<T1, T2, T3, T4, T5> : IEquatable<Tuple<T1, T2, T3, T4, T5>>
@@ -168,6 +168,6 @@ namespace TorvaRio.DataSheets.Util {
       (ObjExts.Equals(Item5, o.Item5));
     public override bool Equals(object o) => this.Equals(o as Tuple<T1, T2, T3, T4, T5>);
     public override int GetHashCode() =>
-      ((this.Item1.GetHashCode() * 397 + this.Item2.GetHashCode()) * 397 + this.Item3.GetHashCode()) * 397 + this.Item4.GetHashCode() * 397 + this.Item5.GetHashCode();
+      ((ObjExts.GetHashCode(this.Item1) * 397 + ObjExts.GetHashCode(this.Item2)) * 397 + ObjExts.GetHashCode(this.Item3)) * 397 + ObjExts.GetHashCode(this.Item4) * 397 + ObjExts.GetHashCode(this.Item5);
   }
 }
