@@ -110,6 +110,7 @@ namespace TorvaRio.DataSheets.Util {
 
       // Self-closing tag: no text or children are read.
       if (term == '/') {
+        ScanStreamIntoString(ms, ">", out term);
         return node;
       }
 
@@ -125,6 +126,7 @@ namespace TorvaRio.DataSheets.Util {
         // After '<', a '/' ends this node; the closing tag name is not compared.
         var term2 = (char)ms.ReadByte();
         if (term2 == '/') {
+          ScanStreamIntoString(ms, ">", out term2);
           closured = true;
         } else {
           // Pushes the tag's first byte back so LoadNode reads the whole name.
