@@ -9,7 +9,6 @@ using SelviTor.Engine;
 using SelviTor.Client.Battle;
 using System;
 using SelviTor.Utility;
-using dfAnimation = DarkTonic.MasterAudio.MasterAudio;
 
 namespace SelviTor.Client
 {

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using SelviTor.Engine;
 using SelviTor.UI;
 using SelviTor.Utility;
-using dfAnimation = DarkTonic.MasterAudio.MasterAudio;
+using DarkTonic.MasterAudio;
 
 namespace SelviTor.Client.Battle
 {
@@ -147,7 +147,7 @@ namespace SelviTor.Client.Battle
 			this.captured = captured;
 			this.rewards = rewards;
 			this.rewardType = rewardType;
-			dfAnimation.FireCustomEvent("MonsterDeath", transform.position);
+			MasterAudio.FireCustomEvent("MonsterDeath", transform.position);
 
 			animator.SetTrigger("Die");
 			
