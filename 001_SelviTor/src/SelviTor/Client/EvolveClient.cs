@@ -480,9 +480,9 @@ namespace SelviTor.Client
 			backgroundFader.FadeTo(Str.Format("{0}", metagame.GetHeroElements(heroId)));
 
 			var prevPortrait = objectCache.GetCachedObject("Evolve.Result.HeroPortrait").transform;
-			ClientUtils.InstantiatePortrait(heroId, previousFormData.Id, prevPortrait, 5, "Default");
+			ClientUtils.InstantiatePortrait(heroId, previousFormData.Id, prevPortrait, PortraitSize.Medium, "Default");
 			var newPortrait = objectCache.GetCachedObject("Evolve.Result.NextHeroPortrait").transform;
-			ClientUtils.InstantiatePortrait(heroId, metagame.GetHeroData(heroId).Id, newPortrait, 5, "Default");
+			ClientUtils.InstantiatePortrait(heroId, metagame.GetHeroData(heroId).Id, newPortrait, PortraitSize.Medium, "Default");
 		}
 
 		private IEnumerator PlayEvolveResults(HeroId heroId)

@@ -1990,7 +1990,7 @@ namespace SelviTor.Client
 
             if(firstHero.IsEmpty()) return;
 
-            RectTransform lo = ClientUtils.InstantiatePortrait(firstHero, metagame.GetHeroDataId(firstHero), parent, 5, "Default");
+            RectTransform lo = ClientUtils.InstantiatePortrait(firstHero, metagame.GetHeroDataId(firstHero), parent, PortraitSize.Medium, "Default");
             ef.AddElement(lo.GetComponent<LayoutElement>());
         }
         
