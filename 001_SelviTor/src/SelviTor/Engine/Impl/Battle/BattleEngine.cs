@@ -273,7 +273,7 @@ namespace SelviTor.Engine.Impl.Battle
 
         public IEnumerator<GameEvent> DungeonRoutine(DungeonData dung)
         {
-            var et1 = DungeonRoutine2(dung);
+            var et1 = DungeonStepsRoutine(dung);
             while (et1.MoveNext())
             {
                 var grouping = false;
@@ -387,7 +387,7 @@ namespace SelviTor.Engine.Impl.Battle
             groupedEvents = sortedEvents;
         }
 
-        public IEnumerator<Null> DungeonRoutine2(DungeonData dung)
+        public IEnumerator<Null> DungeonStepsRoutine(DungeonData dung)
         {
             DungeonRewards = new DungeonRewards(dung.Name);
             var heroes = SelviTor.Utility.StrTree.Empty;
