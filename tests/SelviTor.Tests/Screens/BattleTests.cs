@@ -467,28 +467,43 @@ namespace SelviTor.Tests.Screens
         using (var host = SavedPlayer.Launch())
         {
           var player = host.Client.GameEngine.Metagame.Player;
-          var battle = Enter(host, "Area1", 1);
           bool struck = false, warned = false, enraged = false;
-          // The first two hands are drawn until they break: the heroes strike no monster, so the
-          // room's monsters strike the party before they fall.
-          for (int hand = 0; hand < 2; hand++)
+          // A monster's hit effect stays under the hero, hidden at its clip's end, until the dungeon is left.
+          Func<bool> hit = () => host.Find("BattleScreen", "HeroField").GetComponentsInChildren<CanvasGroup>().Any(g => g.name.StartsWith("ClawHitEffect") || g.name.StartsWith("SlamHitEffect"));
+          Func<bool> fallen = () => host.Find("NotificationPrefab_Dungeon.Death") != null;
+          // Hands are drawn until they break, so the heroes strike no monster, until the room's
+          // monsters have struck the party; no more, lest it fall. One on 21 takes no card and
+          // strikes: two such can even win the dungeon first.
+          void BreakHands(BattleClient battle)
           {
-            Assert.True(Turn(host));
-            while (battle.BattleEngine.Mana < 21 && host.Run(600, () => Interactable(host, "BattleScreen/HitButton") != null))
-              Assert.True(host.Command("tap BattleScreen/HitButton"));
+            for (int hand = 0; hand < 3 && host.Play(6000, () => battle.IsFinished || Offered(host, "HitButton") || Offered(host, "StandButton")) && !battle.IsFinished && !(struck |= hit()); hand++)
+            {
+              Assert.True(host.Look());
+              while (battle.BattleEngine.Mana < 21 && host.Run(600, () => Interactable(host, "BattleScreen/HitButton") != null))
+                Assert.True(host.Command("tap BattleScreen/HitButton"));
+              if (battle.BattleEngine.Mana == 21) Assert.True(host.Command("tap BattleScreen/StandButton"));
+            }
           }
-          // Ember Woods: two rooms of imps and thornlings, then the Fire Golem, which rages at each blow.
-          Assert.True(host.Play(30000, () =>
+          // The cards are random, and now and then the party falls: it gives up and enters again.
+          for (int entry = 0; entry < 3; entry++)
           {
-            // A monster's hit effect stays under the hero, hidden at its clip's end, until the dungeon is left.
-            struck |= host.Find("BattleScreen", "HeroField").GetComponentsInChildren<CanvasGroup>().Any(g => g.name.StartsWith("ClawHitEffect") || g.name.StartsWith("SlamHitEffect"));
-            warned |= host.Find("BattleScreen/Transitions/EarlyBossWarning") != null;
-            enraged |= host.Find("BattleScreen/MonsterField/EnragedStatusEffect001") != null;
-            // The board stays shown under the Victory overlay after the battle is over, and show reads it.
-            if (host.Shown().Contains("Victory")) host.Show();
-            return host.Screen() == ScreenType.DungeonReward;
-          }));
-          Assert.True(struck && warned && enraged, "struck " + struck + ", warned " + warned + ", enraged " + enraged);
+            BreakHands(Enter(host, "Area1", 1));
+            // Ember Woods: two rooms of imps and thornlings, then the Fire Golem, which rages at each blow.
+            Assert.True(host.Play(30000, () =>
+            {
+              struck |= hit();
+              warned |= host.Find("BattleScreen/Transitions/EarlyBossWarning") != null;
+              enraged |= host.Find("BattleScreen/MonsterField/EnragedStatusEffect001") != null;
+              // The board stays shown under the Victory overlay after the battle is over, and show reads it.
+              if (host.Shown().Contains("Victory")) host.Show();
+              return host.Screen() == ScreenType.DungeonReward || fallen();
+            }));
+            if (!fallen()) break;
+            Assert.True(host.Command("tap NotificationPrefab_Dungeon.Death/CancelButton"));
+            Assert.True(host.Run(1200, () => host.Screen() == ScreenType.MainMenu));
+          }
+          Assert.Equal(ScreenType.DungeonReward, host.Screen());
+          Assert.True(warned && enraged, "warned " + warned + ", enraged " + enraged);
           Assert.Equal(TutorialStage.Finished, host.Client.GameEngine.GetTutorialStage);
           Assert.Equal(50, player.Gems);
           Assert.True(host.Play(3000, () => host.Find("DungeonRewardScreen/Buttons") != null && host.NextTap() == null));
@@ -509,8 +524,10 @@ namespace SelviTor.Tests.Screens
           Assert.True(host.Command("tap CloseSelectorButton/Button"));
           Assert.True(host.Command("tap MapScreen/BackButton/Button"));
 
-          // With the tutorial done, giving up sends the player where the dungeon panel's button says.
-          Enter(host, "Area1", 1);
+          // With the tutorial done, giving up sends the player where the dungeon panel's button says;
+          // before, the monsters strike the party, if they did not in the dungeon won.
+          BreakHands(Enter(host, "Area1", 1));
+          Assert.True(struck);
           Assert.True(Turn(host));
           Assert.True(host.Command("tap BattleScreen/TopMenu/MenuButton/Button"));
           Assert.True(host.Command("tap SettingsScreen/MapButton"));
