@@ -62,6 +62,14 @@ namespace SelviTor.Tests.Engine
       return tables;
     }
 
+    /// <summary>
+    /// A sheet of the data, to be changed before Start.
+    /// </summary>
+    public GConf.Table Sheet(string name)
+    {
+      return gconf.SheetData.Single(t => t.Name == name);
+    }
+
     public IMetagame Metagame { get { return Game.Metagame; } }
     public IPlayer Player { get { return Game.Metagame.Player; } }
 

@@ -65,6 +65,36 @@ namespace SelviTor.Tests.Engine
     }
 
     [Fact]
+    public void AnActiveSetGivesItsBonusBesideAnInactiveSetOfTheSameType()
+    {
+      using (var h = new GameHarness())
+      {
+        // Bulwark (rs2, two runes, 15%) raises attack as Fury (rs1, two runes, 10%) does.
+        h.Sheet("RuneSetData").Rows.Single(r => r.Data[0] == "rs2").Data[3] = "Attack";
+        var pyra = HeroTests.NewPlayer(h)[0];
+        // One Fury rune in a slot before those of two Bulwark runes, so the inactive set is checked first.
+        IRune fury = null, bulwark = null, second = null;
+        for (int i = 0; i < 500 && second == null; i++)
+        {
+          h.Game.Cheater.GiveRune();
+          var rune = h.Player.Runes.Last();
+          if (rune.RuneSetId.ToString() == "rs1" && rune.Slot < 3 && fury == null) fury = rune;
+          else if (rune.RuneSetId.ToString() == "rs2" && fury != null && rune.Slot > fury.Slot)
+          {
+            if (bulwark == null) bulwark = rune;
+            else if (rune.Slot != bulwark.Slot) second = rune;
+          }
+        }
+        foreach (var rune in new[] { fury, bulwark, second })
+        {
+          h.Game.EquipRune(rune.Id, pyra);
+          Assert.True(h.Until<EquipRuneEvent>().Success);
+        }
+        Assert.Equal(0.15f, h.Metagame.GetHeroRuneSetBonus(pyra, RuneType.Attack), 3);
+      }
+    }
+
+    [Fact]
     public void RuneUpgradeNeedsGoldAndShardsAndAnEquippedRuneIsRemovedFirst()
     {
       using (var h = new GameHarness())

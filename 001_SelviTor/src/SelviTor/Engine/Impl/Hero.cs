@@ -371,8 +371,8 @@ namespace SelviTor.Engine.Impl {
 				if (other.RuneSetId == rune.RuneSetId)
 				{
 					++valid;
+					runeSetRunes.Add(other);
 				}
-				runeSetRunes.Add(other);
 			}
 			if (valid >= rune.RuneSet.RunesRequired)
 			{
