@@ -85,7 +85,7 @@ namespace SelviTor.Tests.Engine
     }
 
     [Fact]
-    public void AUsedAcquaintanceCoolsDownIsOfferedAnInviteAndEarnsHonor()
+    public void AUsedAcquaintanceIsOfferedAnInviteEarnsHonorAndIsOfferedAgainLater()
     {
       using (var server = new GameServer.Stub.GameServer())
       {
@@ -109,9 +109,11 @@ namespace SelviTor.Tests.Engine
         }
         using (var bob = Returning(bobPrefs, server))
         {
+          // The backend sends her cooling down, but an acquaintance among the five most recently
+          // active is offered again.
           var a = bob.Metagame.FriendIds.Single();
-          Assert.False(bob.Metagame.GetFriendAvailability(a));
-          Assert.InRange(bob.Metagame.GetFriendCoolDownSeconds(a), 3500, 3600);
+          Assert.True(bob.Metagame.GetFriendAvailability(a));
+          Assert.Equal(0, bob.Metagame.GetFriendCoolDownSeconds(a));
         }
         using (var alice = Returning(alicePrefs, server))
         {

@@ -1543,9 +1543,9 @@ namespace SelviTor.Engine.Impl
             var i = 0;
             foreach (var f in friendList.Keys.OrderBy(fid => -friendList[fid].lastActive)) {
                 if (friendList[f].status == FriendStatus.Acquaintance) {
-                    // The result of ReplaceKey is not assigned here, unlike in InviteFriend.
-                    friendList.ReplaceKey((string)(SelvitorId)f, friendList[f].
-                        ReplaceKey("available", i < 5 ? "1" : "0"));
+                    friendList = SelviTor.Utility.ByteTreeBase.Cast<FriendList>(
+                        friendList.ReplaceKey((string)(SelvitorId)f, friendList[f].
+                        ReplaceKey("available", i < 5 ? "1" : "0")));
 
                     ++i;
                 }
